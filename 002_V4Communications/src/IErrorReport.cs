@@ -1,0 +1,9 @@
+using Tsg.IO;
+
+namespace V4Communications
+{
+    public interface IErrorReport
+    {
+        string ToShortString();
+    }
+}

@@ -1,0 +1,12 @@
+namespace TIPSSystem
+{
+    /// <summary>
+    /// Display option enumeration for the print speed.
+    /// </summary>
+    public enum PrintSpeedDisplayUnit
+    {
+        InchesPerSecond = 0,
+        FeetPerMinute,
+        MetersPerMinute
+    }
+}

@@ -1,0 +1,12 @@
+using TIPSSystem.Jobs;
+using TIPSSystem.Html;
+
+namespace TIPSSystem.Utilities
+{
+    class Compiler
+    {
+        public Compiler()
+        {
+        }
+    }
+}
