@@ -1,6 +1,6 @@
 using System;
 
-using Brarimex.Utilities;
+using Tsg.Utilities;
 
 namespace TIPSSystem.Configuration
 {

@@ -1,4 +1,4 @@
-using Brarimex.Utilities;
+using Tsg.Utilities;
 using TIPSSystem.Drivers;
 
 namespace TIPSSystem.Configuration

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 
-using Brarimex.Utilities;
+using Tsg.Utilities;
 using TIPSSystem.Drivers;
 using V4Communications;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using System.Net;
-using Brarimex.Utilities;
+using Tsg.Utilities;
 using V4Communications;
 
 namespace TIPSSystem.Configuration

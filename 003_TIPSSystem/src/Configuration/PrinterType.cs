@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using Brarimex.Utilities;
+using Tsg.Utilities;
 
 namespace TIPSSystem.Configuration
 {

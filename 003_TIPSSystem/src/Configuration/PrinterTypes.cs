@@ -3,7 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Collections;
-using Brarimex.Utilities;
+using Tsg.Utilities;
 
 #endregion
 
@@ -30,32 +30,32 @@ namespace TIPSSystem.Configuration
         {
             PrinterType type;
 
-            type = new PrinterType((int)JetHW.HP_AC_Imager, "AC Imager", HardwareType.HP);
+            type = new PrinterType((int)JetHW.AC_Imager, "AC Imager", HardwareType.HP);
             type.AddStall(PenStallIDs.HP_Imager, 3);
             type.AddStall(PenStallIDs.HP_Afterburner, 1);
             type.ReadOnly = true;
             _dict[type.ID] = type;
 
-            type = new PrinterType((int)JetHW.HP_MC_Imager, "MC Imager", HardwareType.HP);
+            type = new PrinterType((int)JetHW.MC_Imager, "MC Imager", HardwareType.HP);
             type.AddStall(PenStallIDs.HP_Imager, 3);
             type.AddStall(PenStallIDs.HP_Afterburner, 1);
             type.ReadOnly = true;
             _dict[type.ID] = type;
 
-            _dict[(int)JetHW.HP_PC] = new PrinterType((int)JetHW.HP_PC, "Print Controller", HardwareType.HP);
+            _dict[(int)JetHW.PrintController] = new PrinterType((int)JetHW.PrintController, "Print Controller", HardwareType.HP);
 
-            _dict[(int)JetHW.HP_SATELLITE] = new PrinterType((int)JetHW.HP_SATELLITE, "Satellite Controller", HardwareType.HP);
+            _dict[(int)JetHW.SatelliteController] = new PrinterType((int)JetHW.SatelliteController, "Satellite Controller", HardwareType.HP);
 
-            _dict[(int)JetHW.HP_OEM] = new PrinterType((int)JetHW.HP_OEM, "OEM", HardwareType.HP);
+            _dict[(int)JetHW.OEM] = new PrinterType((int)JetHW.OEM, "OEM", HardwareType.HP);
 
-            _dict[(int)JetHW.HP_LOW_PROFILE] = new PrinterType((int)JetHW.HP_LOW_PROFILE, "HP Low Profile", HardwareType.HP, PenStallTypes.Current[PenStallIDs.HP_Low_Profile], 4);
-            _dict[(int)JetHW.HP_LOW_PROFILE].ReadOnly = true;
+            _dict[(int)JetHW.HP_LowProfile] = new PrinterType((int)JetHW.HP_LowProfile, "HP Low Profile", HardwareType.HP, PenStallTypes.Current[PenStallIDs.HP_Low_Profile], 4);
+            _dict[(int)JetHW.HP_LowProfile].ReadOnly = true;
 
-            _dict[(int)JetHW.HP_CORE_2] = new PrinterType((int)JetHW.HP_CORE_2, "HP Core - 2\"", HardwareType.HP, PenStallTypes.Current[PenStallIDs.HP_OEM_Plastic], 4);
-            _dict[(int)JetHW.HP_CORE_2].ReadOnly = true;
+            _dict[(int)JetHW.HP_Core2] = new PrinterType((int)JetHW.HP_Core2, "HP Core - 2\"", HardwareType.HP, PenStallTypes.Current[PenStallIDs.HP_OEM_Plastic], 4);
+            _dict[(int)JetHW.HP_Core2].ReadOnly = true;
 
-            _dict[(int)JetHW.HP_CORE_1] = new PrinterType((int)JetHW.HP_CORE_1, "HP Core - 1\"", HardwareType.HP, PenStallTypes.Current[PenStallIDs.HP_OEM_Plastic], 2);
-            _dict[(int)JetHW.HP_CORE_1].ReadOnly = true;
+            _dict[(int)JetHW.HP_Core1] = new PrinterType((int)JetHW.HP_Core1, "HP Core - 1\"", HardwareType.HP, PenStallTypes.Current[PenStallIDs.HP_OEM_Plastic], 2);
+            _dict[(int)JetHW.HP_Core1].ReadOnly = true;
         }
 
 

@@ -6,9 +6,8 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.Xml;
 
-using Brarimex.Utilities;
-using Brarimex.Core.Network;
-using BRARIMEXCompact.UI.CE;
+using Tsg.Utilities;
+using TSGCompact.UI.CE;
 
 #endregion
 

@@ -7,9 +7,8 @@ using System.Net;
 using System.Reflection;
 using System.Xml;
 
-using Brarimex.Core.Network;
-using Brarimex.Utilities;
-using BRARIMEXCompact.UI.CE;
+using Tsg.Utilities;
+using TSGCompact.UI.CE;
 
 #endregion
 

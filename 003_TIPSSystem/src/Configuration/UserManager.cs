@@ -1,10 +1,10 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Brarimex.Utilities;
+using Tsg.Utilities;
 using System.Xml;
 using System.IO;
-using BRARIMEXCompact.UI.CE;
+using TSGCompact.UI.CE;
 
 namespace TIPSSystem.Configuration
 {

@@ -271,7 +271,7 @@ namespace TIPSSystem.Hardware
                             {
                                 // Green shows solid when ready and blinks slowly while printing.
                                 // It is sent only on entering one of those states.
-                                StackLightState value = newStatus.State == ControllerState.ReadyToPrint ? StackLightState.SOLID : StackLightState.BLINK_SLOW;
+                                StackLightState value = newStatus.State == ControllerState.ReadyToPrint ? StackLightState.SOLID : StackLightState.FLASH;
                                 Tsg.Messaging.EventManager.FireEvent(m_line.Configuration.Guid, 
                                     new Utilities.StackLightControlEvent(m_line.Configuration.Guid, Hardware.StackLightOutput.GREEN, value));
                             }

@@ -423,7 +423,7 @@ namespace TIPSSystem.Hardware
             var ev = (Imager.ImagerStatusEvent)eventData;
             // The first status seeds the previous one, so the initial comparison does not see
             // every field as changed.
-            if( m_previousImagerStatus.State == ImagerState.Undefined)
+            if( m_previousImagerStatus.State == ImagerState.Unknown)
             {
                 m_previousImagerStatus.CopyStatus(ev.Status);
             }
@@ -437,10 +437,10 @@ namespace TIPSSystem.Hardware
                 case ImagerState.Idle:
                     currentStatus.State = ControllerState.Idle;
                     break;
-                case ImagerState.Ready:
+                case ImagerState.ReadyToPrint:
                     currentStatus.State = ControllerState.ReadyToPrint;
                     break;
-                case ImagerState.Running:
+                case ImagerState.Printing:
                     currentStatus.State = ControllerState.Printing;
                     break;
                 case ImagerState.Error:
@@ -674,7 +674,7 @@ namespace TIPSSystem.Hardware
 
                     // while printing we will calculate the InkLevelLow and InkLevelEmpty bits
                     // the jet engine does not do this
-                    if (newImagerStatus.State != ImagerState.Running && penStatus.TestStatusOK == true && inkTracking.Enable)
+                    if (newImagerStatus.State != ImagerState.Printing && penStatus.TestStatusOK == true && inkTracking.Enable)
                     {
                         ulong warningThreshold = inkTracking.GetWarningThresholdInPixels(penConfig.InkSupplyType);
                         ulong errorThreshold = inkTracking.GetErrorThresholdInPixels(penConfig.InkSupplyType);
@@ -1776,7 +1776,7 @@ namespace TIPSSystem.Hardware
                 {
                     // A reversed pen inverts the direction and the column choice, and also
                     // reverses pixel order.
-                    if(penConfig.PenDirection == PenDirection.Normal)
+                    if(penConfig.PenDirection == PenDirection.Up)
                     {
                         stitchTableVariables.printDirection = (byte) (printDirection ? 0 : 1);
                         stitchTableVariables.columnSelect = (byte) (printDirection ? 0 : 1);
@@ -2180,7 +2180,7 @@ namespace TIPSSystem.Hardware
             Logger.AddLog(LogType.DebugLog,
                 m_configuration.ShortNameWithLine,
                 "Received ACK for message 0x{0:x} ({1}) from imager, responseCode= {2}",
-                ackEvent.messageID, V4Communications.V4Messages.InternalCommunicationMessage.GetMessageName(ackEvent.messageID), ackEvent.responseCode);
+                ackEvent.messageID, V4Communications.V4Messages.V4Messages.GetMessageName(ackEvent.messageID), ackEvent.responseCode);
             lock (this)
             {
                 if (ackEvent.messageID == LOAD_INK_DATABASE_MESSAGE_ID)

@@ -467,23 +467,23 @@ namespace TIPSSystem.Hardware
                 FirmwareImage firmwareImage = new FirmwareImage();
                 firmwareImage.LoadImageInfo(firmwareFile);
 
-                // Versions at or below 2,000,000 fall through to the plain V3 type.
-                JetEngineHardwareType hwType = JetEngineHardwareType.V3_PrintController;
+                // Versions at or below 2,000,000 fall through to Unknown, as in Imager.GetHardwareType.
+                JetEngineHardwareType hwType = JetEngineHardwareType.Unknown;
 
                 // "V4" firmware versions are 9,000,000+
                 if (firmwareImage.Version > 9000000)
                 {
-                    hwType = JetEngineHardwareType.V4_16Bit_PrintController;
+                    hwType = JetEngineHardwareType.V7Hardware;
                 }
                 // "V3" firmware versions are 5,000,000+
                 else if (firmwareImage.Version > 5000000)
                 {
-                    hwType = JetEngineHardwareType.V3_16Bit_PrintController;
+                    hwType = JetEngineHardwareType.V5Hardware;
                 }
                 // "32Bit" firmware versions are 2,000,000+
                 else if (firmwareImage.Version > 2000000)
                 {
-                    hwType = JetEngineHardwareType.V3_32Bit_PrintController;
+                    hwType = JetEngineHardwareType.V4Hardware;
                 }
 
                 Logger.AddLog(LogType.Info, "TipsController", $"Loading firmware file: {firmwareFile}. Version: {firmwareImage.Version}, Hardware Type: {hwType.ToString()}");

@@ -85,7 +85,7 @@ namespace TIPSSystem.SimpleIps
                 if (ctrl.Configuration.Enabled)
                 {
                     if ((ctrl.LineMonitor.CurrentStatus.State == ControllerState.NotConnected) || 
-                        (ctrl.LineMonitor.CurrentStatus.State == ControllerState.Unknown))
+                        (ctrl.LineMonitor.CurrentStatus.State == ControllerState.NotAvailable))
                     {
                         errorCode = 2015;
                         success = false;

@@ -114,7 +114,7 @@ namespace TIPSSystem.Utilities
 
                     item.Details = string.Format(
                         "{0} ({1})\r\n{2}", 
-                        ErrorAndWarningCodes.GetDescription2(TIPSSystem.Configuration.ErrorType.Error, err.ErrorCode),
+                        ErrorAndWarningCodes.GetDescription2(TIPSSystem.Utilities.ErrorType.Error, err.ErrorCode),
                         err.ErrorCode, 
                         item.Details);
                 }
@@ -125,7 +125,7 @@ namespace TIPSSystem.Utilities
 
                     item.Details = string.Format(
                         "{0} ({1})\r\n{2}",
-                        ErrorAndWarningCodes.GetDescription2(TIPSSystem.Configuration.ErrorType.Warning, err.WarningCode),
+                        ErrorAndWarningCodes.GetDescription2(TIPSSystem.Utilities.ErrorType.Warning, err.WarningCode),
                         err.WarningCode,
                         item.Details);
                 }

@@ -133,15 +133,15 @@ namespace TIPSSystem.Utilities
                 {
                     // Firmware codes past the end of the table produce a formatted "unknown
                     // firmware code" text instead of an index error.
-                    if (firmwareCode < V4Messages.ERROR_MESSAGES.Length)
-                        message = V4Messages.ERROR_MESSAGES[firmwareCode];
+                    if (firmwareCode < V4Communications.V4Messages.V4Messages.ERROR_MESSAGES.Length)
+                        message = V4Communications.V4Messages.V4Messages.ERROR_MESSAGES[firmwareCode];
                     else
                         message = string.Format(Properties.Resources.FirmwareErrorCodeMessage, firmwareCode);
                 }
                 else if (code == FIRMWARE_WARNING_CODE)
                 {
-                    if (firmwareCode < V4Messages.WARNING_MESSAGES.Length)
-                        message = V4Messages.WARNING_MESSAGES[firmwareCode];
+                    if (firmwareCode < V4Communications.V4Messages.V4Messages.WARNING_MESSAGES.Length)
+                        message = V4Communications.V4Messages.V4Messages.WARNING_MESSAGES[firmwareCode];
                     else
                         message = string.Format(Properties.Resources.FirmwareWarningCodeMessage, firmwareCode);
                 }

@@ -480,11 +480,11 @@ namespace TIPSSystem.Utilities
 
             // The alarm output is always switched off here, even while errors remain. Red and
             // yellow simply follow whether the counts are nonzero.
-            StackLightState redState = counts.Errors == 0 ? StackLightState.OFF : StackLightState.ON;
+            StackLightState redState = counts.Errors == 0 ? StackLightState.OFF : StackLightState.SOLID;
             EventManager.FireEvent(lineId, new StackLightControlEvent(lineId, StackLightOutput.RED, redState));
             EventManager.FireEvent(lineId, new StackLightControlEvent(lineId, StackLightOutput.ALARM, StackLightState.OFF));
 
-            StackLightState yellowState = counts.Warnings == 0 ? StackLightState.OFF : StackLightState.ON;
+            StackLightState yellowState = counts.Warnings == 0 ? StackLightState.OFF : StackLightState.SOLID;
             EventManager.FireEvent(lineId, new StackLightControlEvent(lineId, StackLightOutput.YELLOW, yellowState));
         }
 

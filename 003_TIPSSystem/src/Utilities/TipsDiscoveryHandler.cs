@@ -68,7 +68,7 @@ namespace TIPSSystem.Utilities
 
                         case FLASH_DEVICE:
                             {
-                                DiscoveryMessages.FlashDevice fd = new DiscoveryMessages.FlashDevice();
+                                Tsg.Discovery.DiscoveryMessages.FlashDevice fd = new Tsg.Discovery.DiscoveryMessages.FlashDevice();
                                 fd.Read(tbr);
 
                                 // Send an event with this information assuming the remote endpoint
@@ -80,7 +80,7 @@ namespace TIPSSystem.Utilities
 
                         case GET_LOADED_JOBS :
                             {
-                                DiscoveryMessages.GetLoadedJobsList gl = new DiscoveryMessages.GetLoadedJobsList();
+                                Tsg.Discovery.DiscoveryMessages.GetLoadedJobsList gl = new Tsg.Discovery.DiscoveryMessages.GetLoadedJobsList();
                                 gl.Read(tbr);
 
                                 // Send an event with this information assuming the remote endpoint
@@ -92,7 +92,7 @@ namespace TIPSSystem.Utilities
 
                         case SEND_LOADED_JOBS:
                             {
-                                DiscoveryMessages.GetLoadedJobsListResponse jl = new DiscoveryMessages.GetLoadedJobsListResponse();
+                                Tsg.Discovery.DiscoveryMessages.GetLoadedJobsListResponse jl = new Tsg.Discovery.DiscoveryMessages.GetLoadedJobsListResponse();
                                 jl.Read(tbr);
                                 
                                 // Send an event with this information assuming the remote endpoint

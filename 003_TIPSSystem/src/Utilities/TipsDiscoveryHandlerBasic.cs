@@ -85,7 +85,7 @@ namespace TIPSSystem.Utilities
 					{
 						case 1003:
 							{
-								DiscoveryMessages.FlashDevice msg = new DiscoveryMessages.FlashDevice();
+								Tsg.Discovery.DiscoveryMessages.FlashDevice msg = new Tsg.Discovery.DiscoveryMessages.FlashDevice();
 								msg.Read(reader);
 								// Events go out on Guid.Empty with the sender's endpoint so a
 								// listener can reply to that address.
@@ -94,14 +94,14 @@ namespace TIPSSystem.Utilities
 							break;
 						case 1005:
 							{
-								DiscoveryMessages.GetLoadedJobsList msg = new DiscoveryMessages.GetLoadedJobsList();
+								Tsg.Discovery.DiscoveryMessages.GetLoadedJobsList msg = new Tsg.Discovery.DiscoveryMessages.GetLoadedJobsList();
 								msg.Read(reader);
 								EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent(1005, msg, remoteEndPoint));
 							}
 							break;
                         case 1006:
 						    {
-							    DiscoveryMessages.GetLoadedJobsListResponse msg = new DiscoveryMessages.GetLoadedJobsListResponse();
+							    Tsg.Discovery.DiscoveryMessages.GetLoadedJobsListResponse msg = new Tsg.Discovery.DiscoveryMessages.GetLoadedJobsListResponse();
 							    msg.Read(reader);
 							    EventManager.FireEvent(Guid.Empty, new DiscoveryMessageEvent(1006, msg, remoteEndPoint));
 						    }
