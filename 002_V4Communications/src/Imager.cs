@@ -10,11 +10,10 @@ using Tsg.Ports;
 using Tsg.Utilities;
 using Tsg.Threading;
 using V4Communications.V4Messages;
+using V4Communications.ImagerMessages;
 
 namespace V4Communications
 {
-    public enum JetEngineHardwareType { Unknown = 0, V4Hardware = 1, V5Hardware = 2, V7Hardware = 3 };
-
     /// <summary>
     /// Client side of one print engine. Commands are queued and sent one at a time by a background
     /// thread, which waits for each ACK before sending the next. Replies from any port are turned
@@ -866,6 +865,12 @@ namespace V4Communications
         /// </summary>
         private void ProcessMessage(int commandId, byte[] data, int partialMessageSequenceNumber, bool endPartialMessage)
         {
+            // The reply a sent message waits for (ResponseCommandId) releases the queue thread.
+            if (m_responseInfo != null && m_responseInfo.Waiting && m_responseInfo.SentMessage.ResponseCommandId == commandId)
+            {
+                m_responseInfo.ReceivedMessage = data;
+                m_receivedResponseEvent.Set();
+            }
             switch (commandId)
             {
                 case (int)MessageID.POWER_UP_MSG:
@@ -892,10 +897,11 @@ namespace V4Communications
                             {
                                 Logger.AddLog(LogType.INFO, m_name, "Received ACK for message 0x{0:x} ({1}) from imager", ackMsg.messageID, V4Messages.V4Messages.GetMessageName(ackMsg.messageID));
                             }
-                            // Of all ACKs, only a READ_ENCODER_COUNT ACK becomes an application
-                            // event, carrying its encoder count.
+                            // Only READ_ENCODER_COUNT and LOAD_EMBEDDED_DATABASE ACKs become
+                            // application events, carrying the response code and encoder count.
                             switch (ackMsg.messageID)
                             {
+                                case (int)MessageID.LOAD_EMBEDDED_DATABASE:
                                 case (int)MessageID.READ_ENCODER_COUNT:
                                     EventManager.FireEvent(m_id, new ReceivedAckEvent(ackMsg.messageID, ackMsg.responseCode, ackMsg.encoderCount));
                                     break;
@@ -1196,6 +1202,29 @@ namespace V4Communications
             var stop = new StopPrinting();
             stop.stop_arg = stopMethod;
             AddMessage(22, stop);
+        }
+
+        public void SendPausePrinting()
+        {
+            AddMessage((byte)MessageID.PAUSE_PRINTING);
+        }
+
+        public void SendResumePrinting()
+        {
+            AddMessage((byte)MessageID.RESUME_PRINTING);
+        }
+
+        /// <summary>
+        /// The XML job travels as the raw data buffer, with no message body.
+        /// </summary>
+        public void SendLoadXmlJob(byte[] jobData)
+        {
+            AddMessage((byte)MessageID.LOAD_XML_JOB, null, jobData);
+        }
+
+        public void SendBiDirectionalConfiguration(BiDirectionalConfiguration config)
+        {
+            AddMessage((byte)MessageID.BIDIRECTIONAL_CONFIGURATION, config);
         }
 
         public void SendEnablePrinting()
@@ -1649,6 +1678,21 @@ namespace V4Communications
             var message = new ImagePreview();
             message.Next_Buffer = 1;
             message.SendOnStaticChanges = 1;
+            message.BufferFormat = 0;
+            message.ImagerPolarity = 0;
+            message.FormatData = 0;
+            Logger.AddLog(LogType.VERBOSE_LOG_MESSAGE, m_name, "Sending IMAGE_PREVIEW");
+            AddMessage(179, message);
+        }
+
+        /// <summary>
+        /// enable false asks the imager to stop sending previews.
+        /// </summary>
+        public void SendImagePreview(bool enable)
+        {
+            var message = new ImagePreview();
+            message.Next_Buffer = (byte)(enable ? 1 : 0);
+            message.SendOnStaticChanges = (byte)(enable ? 1 : 0);
             message.BufferFormat = 0;
             message.ImagerPolarity = 0;
             message.FormatData = 0;

@@ -47,7 +47,7 @@ namespace V4Communications
             // As with the other reports, only the low byte of CommandID picks the name, while the
             // hex shows all 32 bits.
             return string.Format("{0}. {1}(0x{2:X}). {3}", 
-                V4Messages.ERROR_MESSAGES[2], V4Messages.GetMessageName((byte)this.CommandID), this.CommandID, this.Text);
+                V4Messages.V4Messages.ERROR_MESSAGES[2], V4Messages.V4Messages.GetMessageName((byte)this.CommandID), this.CommandID, this.Text);
         }
 
         public string ToShortString()

@@ -31,7 +31,7 @@ namespace V4Communications
         // Only the low byte of CommandID selects the message name. The hex part shows the full
         // 32-bit value, e.g. 0x105 is named as message 0x05 but printed as 0x105.
         return string.Format("{0}. {1}(0x{2:X})",
-          V4Messages.ERROR_MESSAGES[9], V4Messages.GetMessageName((byte)this.CommandID), this.CommandID);
+          V4Messages.V4Messages.ERROR_MESSAGES[9], V4Messages.V4Messages.GetMessageName((byte)this.CommandID), this.CommandID);
     }
 
 

@@ -221,7 +221,7 @@ namespace V4Communications
                             try
                             {
                                 // Allocate the buffer for the long messages
-                                if (V4Messages.IsLongMessage(m_currentHeader.messageID))
+                                if (V4Messages.V4Messages.IsLongMessage(m_currentHeader.messageID))
                                 {
                                     m_readingPartialMessage = true;
                                     m_partialMessageSequenceNumber = 0;

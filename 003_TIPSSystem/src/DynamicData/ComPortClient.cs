@@ -247,7 +247,7 @@ namespace TIPSSystem.DynamicData
                                         // next message.
                                         if (Send(msg) == true)
                                         {
-                                            if (msg.MessageID == (byte)ddMessages.DataMessage)
+                                            if (msg.MessageID == (byte)ddCommand.PrintDynamicData)
                                             {
 
                                                 // Set by OnReceivedMessage on the receive thread. An
@@ -359,7 +359,7 @@ namespace TIPSSystem.DynamicData
             catch (ddUnknownCommandException unknownException)
             {
                 // Send a request for retransmission
-                ImagerError returnMsg = new ImagerError((uint)ddErrors.UnknownCommand, unknownException);
+                ImagerError returnMsg = new ImagerError((uint)DD_Errors.ILLEGAL_COMMAND, unknownException);
                 Send(returnMsg);
             }
             catch (ddException)
@@ -453,15 +453,15 @@ namespace TIPSSystem.DynamicData
         /// </summary>
         internal void OnReceivedMessage(IddCommand command)
         {
-            if (command.MessageID == (byte)ddMessages.Acknowledge)
+            if (command.MessageID == (byte)ddCommand.Command_Acknowledge)
             {
                 m_receivedAckEvent.Set();
             }
-            else if (command.MessageID == (byte)ddMessages.DataAcknowledge)
+            else if (command.MessageID == (byte)ddCommand.Data_Acknowledge)
             {
                 m_receivedDAckEvent.Set();
             }
-            else if (command.MessageID == (byte)ddMessages.DataMessage)
+            else if (command.MessageID == (byte)ddCommand.PrintDynamicData)
             {
                 DataAcknowledge ack = new DataAcknowledge();
                 Send(ack);

@@ -874,19 +874,19 @@ namespace TIPSSystem.Hardware
                     {
                         // After the error reply, handling goes on to the checks below.
                         ipsEvent.Proxy.SendMessage(ipsEvent.Message.Source,
-                            new ResultCmd(false, ErrorType.Warning, IpsMessage.LINE_NUMBER_ERROR, lineNumber.ToString()));
+                            new ResultCmd(false, ErrorType.Warning, ErrorAndWarningCodes.INVALID_LINE_WARNING, lineNumber.ToString()));
                     }
                 }
 
                 // DIR config
-                if (((SimpleIpsEvent)eventData).Message.MessageID == (int)SimpleIpsMessageID.IPS_DIR_CONFIG)
+                if (((SimpleIpsEvent)eventData).Message.MessageID == (int)SimpleIpsCommand.DirConfig)
                 {
                     ProcessIPS_DirConfigCmd(((SimpleIpsEvent)eventData));
                     return;
                 }
 
                 // LOADRUNXML
-                if (((SimpleIpsEvent)eventData).Message.MessageID == (int)SimpleIpsMessageID.IPS_LOAD_RUN_XML_JOB)
+                if (((SimpleIpsEvent)eventData).Message.MessageID == (int)SimpleIpsCommand.LoadRunXMLJob)
                 {
                     ProcessIPS_LoadRunXMLJobCmd(((SimpleIpsEvent)eventData));
                     return;
@@ -1030,7 +1030,7 @@ namespace TIPSSystem.Hardware
             }
             else
             {
-                mProxy.SendMessage(cmd.Source, new ResultCmd(false, ErrorType.Error, IpsMessage.INVALID_PARAM, Properties.Resources.ErrorInvalidParameter));
+                mProxy.SendMessage(cmd.Source, new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.INVALID_PARAMETER_ERROR, Properties.Resources.ErrorInvalidParameter));
                 error = false;
             }
 

@@ -96,7 +96,7 @@ namespace TIPSSystem.Utilities
         {
             ddEvent self = (ddEvent)eventData;
             //Removed ACK 0x20 and NACK 0x30 from the data ddLog.
-            if (self.Message.MessageID != (int)DynData.MID.ACK && self.Message.MessageID != (int)DynData.MID.NACK){
+            if (self.Message.MessageID != (int)ddCommand.Command_Acknowledge && self.Message.MessageID != (int)ddCommand.KeepAlive){
                 DataLogItem item = new DataLogItem()
                 {
                     TimeStamp = self.TimeStamp,
@@ -107,7 +107,7 @@ namespace TIPSSystem.Utilities
                 };
                 // For imager errors and warnings the readable description and the code are put in
                 // front of the raw bytes, e.g. "<text> (1004)\r\n<bytes>".
-                if (self.Message.MessageID == (int)DynData.MID.ImagerError)
+                if (self.Message.MessageID == (int)ddCommand.Imager_Error)
                 {
                     item.LogType = LogType.Error;
                     ImagerError err = self.Message as ImagerError;
@@ -118,7 +118,7 @@ namespace TIPSSystem.Utilities
                         err.ErrorCode, 
                         item.Details);
                 }
-                else if (self.Message.MessageID == (int)DynData.MID.ImagerWarning)
+                else if (self.Message.MessageID == (int)ddCommand.Imager_Warning)
                 {
                     item.LogType = LogType.Warning;
                     ImagerWarning err = self.Message as ImagerWarning;
@@ -131,14 +131,14 @@ namespace TIPSSystem.Utilities
                 }
 
 
-                if (self.Message.MessageID == (int)DynData.MID.ImagerError)
+                if (self.Message.MessageID == (int)ddCommand.Imager_Error)
                 {
                     if ((self.Message as ImagerError).Exception != null)
                     {
                         item.Details += "\n" + (self.Message as ImagerError).Exception.Message;
                     }
                 }
-                else if (self.Message.MessageID == (int)DynData.MID.PrintDynamicData)
+                else if (self.Message.MessageID == (int)ddCommand.PrintDynamicData)
                 {
                     // For PrintDynamicData this replaces the raw byte dump entirely.
                     item.Details = (self.Message as PrintDynamicData).ToString();

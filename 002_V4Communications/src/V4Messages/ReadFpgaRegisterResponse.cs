@@ -1,0 +1,27 @@
+using Tsg.IO;
+
+namespace V4Communications.V4Messages
+{
+    /// <summary>
+    /// READ_FPGA_REGISTER_RETURN body.
+    /// </summary>
+    public class ReadFpgaRegisterResponse : IBinaryReadWrite
+    {
+        public uint fpgaAddress;
+        public uint fpgaData;
+
+        #region IBinaryReadWrite Members
+        public void Read(TsgBinaryReader reader)
+        {
+            fpgaAddress = reader.ReadUInt32();
+            fpgaData = reader.ReadUInt32();
+        }
+
+        public void Write(TsgBinaryWriter writer)
+        {
+            writer.Write(fpgaAddress);
+            writer.Write(fpgaData);
+        }
+        #endregion
+    }
+}
