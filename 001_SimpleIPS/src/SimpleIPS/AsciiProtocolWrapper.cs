@@ -2,9 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Net;
 using TIPSSystem.SimpleIps;
-using Brarimex.Messaging;
+using Tsg.Messaging;
 using Ips.Interface;
-using Message = TIPSSystem.SimpleIps.Message;
 
 namespace SimpleIPS
 {

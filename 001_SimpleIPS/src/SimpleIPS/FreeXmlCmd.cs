@@ -9,7 +9,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using TIPSSystem.SimpleIps;
 using TIPSSystem.SimpleIps.MessageClasses;
-using Brarimex.IO;
+using Tsg.IO;
 
 namespace SimpleIPS
 {
@@ -51,12 +51,12 @@ namespace SimpleIPS
 
         #region IBinaryReadWrite Members
 
-        public void Write(Brarimex.IO.BrarimexBinaryWriter writer)
+        public void Write(Tsg.IO.TsgBinaryWriter writer)
         {
             throw new NotSupportedException();
         }
 
-        public void Read(Brarimex.IO.BrarimexBinaryReader reader)
+        public void Read(Tsg.IO.TsgBinaryReader reader)
         {
             throw new NotSupportedException();
         }

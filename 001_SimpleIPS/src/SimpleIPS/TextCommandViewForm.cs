@@ -23,7 +23,7 @@ namespace SimpleIPS
             // no text.
             if (format == ProtocolFormat.Binary)
                 _contents = command.BuildMessage();
-            else if (format == ProtocolFormat.XML)
+            else if (format == ProtocolFormat.Xml)
                 _contents = BaseCmd.SerializeToBytes((IXmlSerializable)command);
 
             _format = format;
@@ -61,7 +61,7 @@ namespace SimpleIPS
         {
             if (_format == ProtocolFormat.Binary)
                 e.Result = FormatBinaryContents();
-            else if (_format == ProtocolFormat.XML)
+            else if (_format == ProtocolFormat.Xml)
                 e.Result = FormatXmlContents();
         }
 

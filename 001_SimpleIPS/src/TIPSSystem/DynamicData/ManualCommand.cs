@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Text;
-using Brarimex.IO;
+using Tsg.IO;
 using TIPSSystem.SimpleIps;
 
 namespace TIPSSystem.DynamicData
@@ -32,13 +32,13 @@ namespace TIPSSystem.DynamicData
         }
 
         // IBinaryReadWrite
-        public void Write(Brarimex.IO.BrarimexBinaryWriter writer)
+        public void Write(Tsg.IO.TsgBinaryWriter writer)
         {
             OnWrite(writer);
         }
 
         // IBinaryReadWrite
-        public void Read(Brarimex.IO.BrarimexBinaryReader reader)
+        public void Read(Tsg.IO.TsgBinaryReader reader)
         {
             OnRead(reader);
         }
@@ -50,7 +50,7 @@ namespace TIPSSystem.DynamicData
         public byte[] BuildMessage()
         {
             System.IO.MemoryStream ms = new System.IO.MemoryStream();
-            BrarimexBinaryWriter writer = new BrarimexBinaryWriter(ms, false);
+            TsgBinaryWriter writer = new TsgBinaryWriter(ms, false);
             OnWrite(writer);
             ms.Close();
             writer.Close();
@@ -71,7 +71,7 @@ namespace TIPSSystem.DynamicData
             return sb.ToString();
         }
 
-        public void OnWrite(Brarimex.IO.BrarimexBinaryWriter writer)
+        public void OnWrite(Tsg.IO.TsgBinaryWriter writer)
         {
             byte[] buf;
             if (TryConvert(BinData, out buf))
@@ -80,7 +80,7 @@ namespace TIPSSystem.DynamicData
             }
         }
 
-        public void OnRead(BrarimexBinaryReader reader)
+        public void OnRead(TsgBinaryReader reader)
         {
             throw new NotSupportedException();
         }
