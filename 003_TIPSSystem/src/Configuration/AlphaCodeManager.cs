@@ -63,7 +63,7 @@ namespace TIPSSystem.Configuration
                 // Each file entry replaces the Code at its own Index in the default list. Entries
                 // missing from the file keep their default code. An Index outside the default
                 // list's range throws, and only XmlException is caught below.
-                LoadList(serializer, "alphaMinutes", "alphaMinutes", typeof(AlphaMinute), m_alphaMinutes);
+                LoadList(serializer, "alphaMinutes", "alphaMinute", typeof(AlphaMinute), m_alphaMinutes);
                 LoadList(serializer, "alphaDays", "alphaDay", typeof(AlphaDay), m_alphaDays);
                 LoadList(serializer, "alphaDaysOfYear", "alphaDayOfYear", typeof(AlphaDayOfYear), m_alphaDaysOfYear);
                 LoadList(serializer, "alphaDates", "alphaDate", typeof(AlphaDate), m_alphaDates);
@@ -526,7 +526,7 @@ namespace TIPSSystem.Configuration
         {
             // The section and key names written here are the same ones Load reads below, so the
             // two must be changed together.
-            serializer.BeginSection("alphaDayOfYear");
+            serializer.BeginSection("alphaWeek");
             serializer.Write("dayOfYear", m_week);
             serializer.Write("code", m_code);
             serializer.EndSection();

@@ -262,6 +262,8 @@ namespace TIPSSystem.Configuration
             String strIpAddress = serializer.Read("ipAddress", IPAddress.None.ToString());
             m_ipAddress = IPAddress.Parse(strIpAddress);
 
+            SimpleIpsKeepAlivePeriod = serializer.Read("SimpleIpsKeepAlivePeriod", 5000);
+
             DisableEncoderMismatchError = serializer.Read("DisableEncoderMismatchError", false);
 
             DebugLogAutoSave = serializer.Read("DebugLogAutoSave", false);

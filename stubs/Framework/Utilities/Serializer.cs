@@ -287,7 +287,7 @@ namespace Tsg.Utilities
             }
             if (type.IsEnum)
             {
-                return Enum.Parse(type, text, true);
+                return Enum.IsDefined(type, text) ? Enum.Parse(type, text) : Enum.Parse(type, text, true);
             }
             if (type == typeof(bool))
             {
