@@ -23,43 +23,15 @@ namespace Tests.Controller
 {
     /// <summary>
     /// File jobs: debug and data logs (T9), users (T10), alpha codes (T11), ink (T12), hardware
-    /// tables and units (T16). The controller is created but never started, so no line connects.
+    /// tables and units (T16), on the controller that the collection's ControllerFixture started.
     /// Shared singletons that a test changes are put back when it ends.
     /// </summary>
     [Collection("Controller")]
     public class FileJobTests
     {
-        private static readonly object s_lock = new object();
-
-        /// <summary>
-        /// The bootstrap of notes/controller.md 2.1, once per process. Without a configuration
-        /// file a TIPSConfiguration.xml is written first whose user storage lies under the root,
-        /// so the default (the home folder) gets no folders.
-        /// </summary>
         private static TipsController Controller()
         {
-            lock (s_lock)
-            {
-                OemSettings.CreateDefaultInstance();
-                InkTypes.CreateInstance(AppDomain.CurrentDomain.BaseDirectory);
-                ErrorManager.CreateInstance();
-                DataLog.CreateInstance();
-                if (TipsController.Current == null)
-                {
-                    // The controller's root is the parent of the folder holding TIPSSystem.dll.
-                    string root = Path.GetDirectoryName(Path.GetDirectoryName(typeof(TipsController).Assembly.Location));
-                    string file = Path.Combine(root, "Configurations", "TIPSConfiguration.xml");
-                    if (!File.Exists(file))
-                    {
-                        Directory.CreateDirectory(Path.GetDirectoryName(file));
-                        File.WriteAllText(file, "<configuration><ipAddress>127.0.0.1</ipAddress>"
-                            + "<automaticFirmwareUpdate>False</automaticFirmwareUpdate><userStorageFolder>"
-                            + Path.Combine(root, "UserStorage") + Path.DirectorySeparatorChar + "</userStorageFolder></configuration>");
-                    }
-                    TipsController.CreateInstance();
-                }
-                return TipsController.Current;
-            }
+            return TipsController.Current;
         }
 
         private static string NewFolder()

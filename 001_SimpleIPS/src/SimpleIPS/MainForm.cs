@@ -112,6 +112,7 @@ namespace SimpleIPS
             EventManager.Subscribe(Guid.Empty, typeof(SimpleIpsEvent), this, OnSimpleIpsEvent);
             EventManager.Subscribe(Guid.Empty, typeof(ddEvent), this, OnDDEvent);
             EventManager.Subscribe(Guid.Empty, typeof(LogMessageToGUIEvent), this, OnLogMessage);
+            FormClosed += delegate { EventManager.UnSubscribeAll(this); };
         }
 
         private ISimpleIpsCommand Command

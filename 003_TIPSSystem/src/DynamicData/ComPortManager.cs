@@ -81,7 +81,7 @@ namespace TIPSSystem.DynamicData
 
                 if (config != null)
                 {
-                    return this[(config.LineNumber - 1)];
+                    return this[(config.LineNumber)];
                 }
                 return null;
             }
