@@ -3,6 +3,7 @@
 using System;
 using System.IO;
 using System.Threading;
+using Tsg.Discovery;
 using Tsg.Messaging;
 using TIPSSystem.Configuration;
 using TIPSSystem.DynamicData;
@@ -50,6 +51,8 @@ namespace TipsHost
             ddSocketManager.CreateInstance(new ddConfig(controller.Configuration), controller.LineControllers.Count);
             // Before the start, whose line startups fire the ComPortConfigurationChangedEvent it hears.
             ComPortManager.CreateInstance(controller.Configuration.LineConfigs);
+            // Network discovery (UDP 4608): device info and the loaded jobs, for the discovering tools.
+            DiscoveryManager.Current.RegisterHandler(new TipsDiscoveryHandler());
             EventManager.FireEvent(Guid.Empty, new StartControllerEvent());
         }
 
@@ -63,6 +66,7 @@ namespace TipsHost
             IpsProxy.Current.Shutdown();
             ddSocketManager.Current.Shutdown();
             ComPortManager.Shutdown();
+            DiscoveryManager.Current.Shutdown();
         }
     }
 }

@@ -92,6 +92,8 @@ namespace TIPSSystem.Hardware
             EventManager.Subscribe(m_configuration.Guid, typeof(PrintingStoppedEvent), m_configuration.Guid, new EventManager.ProcessEventHandler(OnPrintingStopped));
             EventManager.Subscribe(Guid.Empty, typeof(LineConfigChangedEvent), m_configuration.Guid, new EventManager.ProcessEventHandler(OnLineConfigurationChangedEvent));
             EventManager.Subscribe(Guid.Empty, typeof(DirConfigChangedEvent), m_configuration.Guid, new EventManager.ProcessEventHandler(OnDirConfigChanged));
+            EventManager.Subscribe(m_configuration.Guid, typeof(IO_StartJobEvent), m_configuration.Guid, new EventManager.ProcessEventHandler(OnIOStartJob));
+            EventManager.Subscribe(m_configuration.Guid, typeof(IO_StopJobEvent), m_configuration.Guid, new EventManager.ProcessEventHandler(OnIOStopJob));
 
             m_lineMonitor.Startup();
 
@@ -125,8 +127,9 @@ namespace TIPSSystem.Hardware
 
         public void UnloadJob()
         {
+            JobFileInfo jobFileInfo = m_currentJob.JobFileInfo;
             m_currentJob.UnloadCurrnetJob();
-            EventManager.FireEvent(Configuration.Guid, new JobUnloadedEvent(Configuration.Guid, m_currentJob.JobFileInfo));
+            EventManager.FireEvent(Configuration.Guid, new JobUnloadedEvent(Configuration.Guid, jobFileInfo));
         }
 
         public bool LoadJob(JobFileInfo jobFileInfo, bool saveMRUList)
@@ -578,6 +581,20 @@ namespace TIPSSystem.Hardware
                     pc.ClearEmbeddedDatabase();
                 }
             }
+        }
+
+        /// <summary>
+        /// A start asked by an input or a dynamic-data client starts the loaded job; a client's
+        /// pages come from it, so the job's user variable values are not sent.
+        /// </summary>
+        void OnIOStartJob(object eventData)
+        {
+            StartJob(new StartJobParams { DynamicDataMode = !((IO_StartJobEvent)eventData).FromInput });
+        }
+
+        void OnIOStopJob(object eventData)
+        {
+            StopCurrentJob();
         }
 
         void OnPrintingStopped(object eventData)

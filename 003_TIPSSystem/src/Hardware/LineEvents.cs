@@ -10,6 +10,15 @@ namespace TIPSSystem.Hardware
     public class UpdateStatusEvent
     {
         public Guid Guid { get; private set; }
+
+        public UpdateStatusEvent()
+        {
+        }
+
+        public UpdateStatusEvent(Guid guid)
+        {
+            Guid = guid;
+        }
     }
 
     /// <summary>

@@ -90,8 +90,9 @@ namespace TIPSSystem.Hardware
             Tsg.Messaging.EventManager.Subscribe(m_line.Configuration.Guid, typeof(ErrorPopupEvent), this, OnErrorPopup);
             Tsg.Messaging.EventManager.Subscribe(m_line.Configuration.Guid, typeof(ErrorAcknowledgedEvent), this, OnErrorAcknowledged);
 
-            // The production log is loaded before any production record can be added and saved.
+            // The logs are loaded before any record can be added and saved.
             m_productionLog.Load(ProductionLogFilePath);
+            m_operationsLog.Load(OperationsLogFilePath);
 
             m_needToCalculatePageSyncDelta = true;
 
@@ -219,6 +220,7 @@ namespace TIPSSystem.Hardware
                 if (m_currentStatus.State == ControllerState.ReadyToPrint || m_currentStatus.State == ControllerState.Printing)
                 {
                     CheckEncoderCount();
+                    CheckOverSpeedError(newStatus.EncoderRate);
                 }
 
                 if (!m_currentStatus.Equals(newStatus))
@@ -347,7 +349,7 @@ namespace TIPSSystem.Hardware
                                 m_line.AutoLoadJobOnStartup = false;
                             }
                         }
-                        Tsg.Messaging.EventManager.FireEvent(m_line.Configuration.Guid, new UpdateStatusEvent());
+                        Tsg.Messaging.EventManager.FireEvent(m_line.Configuration.Guid, new UpdateStatusEvent(m_line.Configuration.Guid));
                     }
                 }
             }
@@ -643,7 +645,7 @@ namespace TIPSSystem.Hardware
                 Tsg.Utilities.Logger.AddLog(Tsg.Utilities.LogType.Debug, this.Name, "PrintingStopped. Setting current state to Idle");
                 m_waitingForDatabase = false;
                 m_currentStatus.State = ControllerState.Idle;
-                Tsg.Messaging.EventManager.FireEvent(m_line.Configuration.Guid, new UpdateStatusEvent());
+                Tsg.Messaging.EventManager.FireEvent(m_line.Configuration.Guid, new UpdateStatusEvent(m_line.Configuration.Guid));
 
                 if (m_line.AutoLoadJobOnStartup)
                 {

@@ -1002,7 +1002,7 @@ namespace TIPSSystem.Hardware
             foreach(var inputConfig in iOEventsConfig.InputEventConfigs.Values)
             {
                 // skip any inputs beyond the Imager's input events config..
-                if (inputConfig.InputIndex > imagerConfigTips.inputEvtCfgs.Count)
+                if (inputConfig.InputIndex >= imagerConfigTips.inputEvtCfgs.Count)
                     continue;
 
                 // Solo uses Start Job input (4), but firmware uses Clear Count input (3)
@@ -1051,7 +1051,7 @@ namespace TIPSSystem.Hardware
             foreach (var outputConfig in iOEventsConfig.OutputEventConfigs.Values)
             {
                 // skip any outputs beyond the Imager's input events config..
-                if (outputConfig.OutputIndex > imagerConfigTips.outputEvtCfgs.Count)
+                if (outputConfig.OutputIndex >= imagerConfigTips.outputEvtCfgs.Count)
                     continue;
 
                 if (outputConfig.Enable == true)
@@ -1958,8 +1958,8 @@ namespace TIPSSystem.Hardware
                 Logger.AddLog(LogType.DebugLog,
                               "PrintController",
                               "Firing PrintController.ReadyToPrintEvent");
-                EventManager.FireEvent(Configuration.Guid, 
-                    new StackLightControlEvent(Configuration.Guid, StackLightOutput.GREEN, 
+                EventManager.FireEvent(Configuration.LineConfig.Guid, 
+                    new StackLightControlEvent(Configuration.LineConfig.Guid, StackLightOutput.GREEN, 
                     StackLightState.SOLID, ErrorType.SystemReady));
 
                 EventManager.FireEvent(Configuration.Guid, 

@@ -347,6 +347,7 @@ namespace TIPSSystem.Hardware
             EventManager.Subscribe(Guid.Empty, typeof(TipsConfigChangedEvent), this, new EventManager.ProcessEventHandler(OnTipsConfigChanged));
             EventManager.Subscribe(Guid.Empty, typeof(DiscoveryMessageEvent), this, new EventManager.ProcessEventHandler(OnDiscoveryMessage));
             EventManager.Subscribe(Guid.Empty, typeof(SimpleIpsEvent), this, new EventManager.ProcessEventHandler(OnSimpleIpsEvent));
+            EventManager.Subscribe(Guid.Empty, typeof(StartRemoteXMLJobEvent), this, new EventManager.ProcessEventHandler(OnStartRemoteXMLJob));
             EventManager.Subscribe(Guid.Empty, typeof(JobLoadedEvent), this, new EventManager.ProcessEventHandler(OnJobLoaded));
 
             // create the controller objects for each line
@@ -876,6 +877,12 @@ namespace TIPSSystem.Hardware
                         ipsEvent.Proxy.SendMessage(ipsEvent.Message.Source,
                             new ResultCmd(false, ErrorType.Warning, ErrorAndWarningCodes.INVALID_LINE_WARNING, lineNumber.ToString()));
                     }
+                    else
+                    {
+                        // RUNJOB, LOADRUNJOB, STOPJOB
+                        ProcessIPS_JobCmd(ipsEvent, LineControllers[lineNumber - 1]);
+                        return;
+                    }
                 }
 
                 // DIR config
@@ -1081,6 +1088,46 @@ namespace TIPSSystem.Hardware
             else
                 mProxy.SendMessage(cmd.Source, new ResultCmd(false, ErrorType.Unknown, 0, "LoadRunXMLJob"));
 
+        }
+
+        private void ProcessIPS_JobCmd(SimpleIpsEvent ipsEvent, LineController line)
+        {
+            ISimpleIpsCommand cmd = ipsEvent.Message;
+            RunJobCmd runCmd = cmd as RunJobCmd;
+            LoadRunJobCmd loadRunCmd = cmd as LoadRunJobCmd;
+            int code = 0;
+
+            if (cmd is StopJobCmd)
+            {
+                line.StopCurrentJob();
+            }
+            else
+            {
+                // the job is found by name among the stored jobs
+                string jobName = (runCmd != null) ? runCmd.JobName : loadRunCmd.JobName;
+                JobFileInfo job = JobFileInfo.GetAllJobs().Find(j => j.JobName == jobName);
+                if (job == null || !line.LoadJob(job, false))
+                {
+                    code = ErrorAndWarningCodes.UNABLE_LOAD_JOB;
+                }
+                else if ((runCmd != null || loadRunCmd.AutoStartPrint) && !line.StartJob(new StartJobParams()))
+                {
+                    code = ErrorAndWarningCodes.UNABLE_RUN_JOB;
+                }
+
+                if (code != 0)
+                {
+                    ipsEvent.Proxy.SendMessage(cmd.Source, new ResultCmd(false, ErrorType.Warning, code, jobName));
+                }
+            }
+
+            ipsEvent.Proxy.SendMessage(cmd.Source, new ResultCmd(code == 0, ErrorType.Unknown, 0, cmd.Name));
+        }
+
+        // start the remote XML job that RemoteXMLJobHelper loaded on the line
+        private void OnStartRemoteXMLJob(Object eventData)
+        {
+            LineControllers[((StartRemoteXMLJobEvent)eventData).LineNumber - 1].StartJob(new StartJobParams());
         }
 
         //*****************************************************************************

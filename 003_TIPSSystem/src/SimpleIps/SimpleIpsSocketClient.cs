@@ -230,13 +230,9 @@ namespace TIPSSystem.SimpleIps
 
             try
             {
-                // The event is set even if the socket is not connected, so a refused connection
-                // also wakes the waiting thread, which then treats the client as connected.
-                if ((socket != null) && socket.Connected)
-                {
-                    // Complete the connection
-                    socket.EndConnect(result);
-                }
+                // Complete the connection; a refused connection throws here and leaves the event
+                // unset, so the waiting thread times out and closes the socket.
+                socket.EndConnect(result);
 
                 m_connectEvent.Set();
             }
