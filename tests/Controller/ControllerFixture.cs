@@ -68,10 +68,23 @@ namespace Tests.Controller
         public static void WaitFor(Func<bool> condition, string what, int timeoutMs = 30000)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            while (!condition())
+            // A list the controller is adding to can change under the condition: that reads as not yet.
+            while (!Holds(condition))
             {
                 Assert.True(watch.ElapsedMilliseconds < timeoutMs, "Timed out waiting for " + what);
                 Thread.Sleep(20);
+            }
+        }
+
+        private static bool Holds(Func<bool> condition)
+        {
+            try
+            {
+                return condition();
+            }
+            catch (InvalidOperationException)
+            {
+                return false;
             }
         }
 
