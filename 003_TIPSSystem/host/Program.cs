@@ -53,7 +53,19 @@ namespace TipsHost
             ComPortManager.CreateInstance(controller.Configuration.LineConfigs);
             // Network discovery (UDP 4608): device info and the loaded jobs, for the discovering tools.
             DiscoveryManager.Current.RegisterHandler(new TipsDiscoveryHandler());
+            // A print controller offers a firmware update after its engine's power-up; the console has no
+            // dialog, so the automaticFirmwareUpdate setting is the operator's consent.
+            EventManager.Subscribe(Guid.Empty, typeof(PrintController.FirmwareUpgradeEvent), typeof(Program), OnFirmwareUpgrade);
             EventManager.FireEvent(Guid.Empty, new StartControllerEvent());
+        }
+
+        private static void OnFirmwareUpgrade(object eventData)
+        {
+            PrintController printController = ((PrintController.FirmwareUpgradeEvent)eventData).PrintController;
+            lock (printController)
+            {
+                printController.UpdateFirmwareIfRequired();
+            }
         }
 
         /// <summary>
@@ -61,6 +73,7 @@ namespace TipsHost
         /// </summary>
         public static void Stop()
         {
+            EventManager.UnSubscribeAll(typeof(Program));
             TipsController.Current.Shutdown();
             SimpleIpsSocketManager.Current.Shutdown();
             IpsProxy.Current.Shutdown();

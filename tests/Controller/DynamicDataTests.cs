@@ -6,7 +6,6 @@ using System.Text;
 using Tests.V4;
 using TIPSSystem.DynamicData;
 using TIPSSystem.Hardware;
-using TIPSSystem.Jobs;
 using TIPSSystem.Utilities;
 using MessageID = V4Communications.V4Messages.MessageID;
 using PrintRecord = V4Communications.V4Messages.PrintRecord;
@@ -37,19 +36,22 @@ namespace Tests.Controller
         {
             ControllerFixture f = m_fixture;
             Guid lineId = f.Line1.Configuration.Guid;
-            string folder = Path.Combine(Path.GetTempPath(), "DynamicDataTests_" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(folder);
+            string folder = SimpleIpsTcpTests.MakeJob(JOB_NAME);
             BlockingCollection<IddCommand> received = new BlockingCollection<IddCommand>();
             ddSocketClient client = new ddSocketClient(ddConfig.DD_PORT2, "127.0.0.1", new ddConfig());
-            client.ReceivedMessage += (sender, e) => received.Add(((ddMessageEventArgs)e).Command);
+            // Keep-alives left out.
+            client.ReceivedMessage += (sender, e) =>
+            {
+                IddCommand command = ((ddMessageEventArgs)e).Command;
+                if (command.MessageID != (byte)ddCommand.KeepAlive)
+                {
+                    received.Add(command);
+                }
+            };
             Func<ddCommand, IddCommand> expect = id =>
             {
                 IddCommand next;
-                do
-                {
-                    Assert.True(received.TryTake(out next, TIMEOUT), "Nothing received; waiting for " + id);
-                }
-                while (next.MessageID == (byte)ddCommand.KeepAlive);
+                Assert.True(received.TryTake(out next, TIMEOUT), "Nothing received; waiting for " + id);
                 Assert.Equal(id, (ddCommand)next.MessageID);
                 return next;
             };
@@ -71,17 +73,13 @@ namespace Tests.Controller
                 }
                 ErrorManager.Current.ClearSystemErrorsAndWarnings(lineId);
 
-                // A job whose pages come from print records: StartJob starts it, and the line
-                // reports itself ready once the engine is.
-                File.WriteAllBytes(Path.Combine(folder, JOB_NAME + "_1.ijs"), new byte[] { 0, 0, 0, 1, 0x44, 0x44 });
-                JobFileInfo job = new JobFileInfo(JobFileInfo.JobLocation.CompactFlash, JobFileInfo.JobType.OnBoardRIP);
-                job.JobPath = folder;
-                job.JobName = JOB_NAME;
-                Assert.True(f.Line1.LoadJob(job, false));
+                // A stored job, its pages from print records: StartJob loads it by name and starts
+                // it, and the line reports itself ready once the engine is.
                 f.Engine.RecordsOnly = true;
                 client.SendMessage(new StartJob { JobName = JOB_NAME });
                 expect(ddCommand.Command_Acknowledge);
                 expect(ddCommand.System_Ready);
+                Assert.Equal(JOB_NAME, f.Line1.CurrentJob.JobName);
                 ControllerFixture.WaitFor(() => f.Controller.DDProcessor.GetLineQ(0).IsActivated, "the line's page queue active");
 
                 // A page: acked, sent to the engine as print record 1 with its data, printed.
@@ -99,11 +97,14 @@ namespace Tests.Controller
                 expect(ddCommand.Command_Acknowledge);
                 expect(ddCommand.System_Ready);
 
-                // StopJob stops the line.
+                // StopJob stops the line; StartJob without a name starts the loaded job again.
                 client.SendMessage(new StopJob());
                 expect(ddCommand.Command_Acknowledge);
                 expect(ddCommand.System_Not_Ready);
                 ControllerFixture.WaitFor(() => f.Line1.LineMonitor.CurrentStatus.State == ControllerState.Idle, "line 1 Idle", TIMEOUT);
+                client.SendMessage(new StartJob());
+                expect(ddCommand.Command_Acknowledge);
+                expect(ddCommand.System_Ready);
             }
             finally
             {

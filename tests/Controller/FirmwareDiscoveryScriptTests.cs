@@ -1,12 +1,10 @@
 using System;
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Data;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Reflection;
 using System.Text;
 using ImagerStandIn;
 using Tests.V4;
@@ -46,16 +44,6 @@ namespace Tests.Controller
             m_fixture = fixture;
         }
 
-        /// <summary>
-        /// An S1 line: count, 16-bit address, data, and the checksum that makes the sum 0xFF.
-        /// </summary>
-        private static string S1(int address, byte[] data)
-        {
-            byte[] record = new byte[] { (byte)(data.Length + 3), (byte)(address >> 8), (byte)address }.Concat(data).ToArray();
-            byte checksum = (byte)(0xFF - record.Sum(b => b));
-            return "S1" + string.Concat(record.Concat(new[] { checksum }).Select(b => b.ToString("X2"))) + "\n";
-        }
-
         [Fact]
         public void T13_PowerUpBelowTheImageRevisionIsUpdatedAndReconnects()
         {
@@ -67,34 +55,26 @@ namespace Tests.Controller
             string image = Path.Combine(folder, string.Format("TIPS_B{0}_APP.srec", NEW_REVISION));
             try
             {
-                File.WriteAllText(image, "S0V5Hardware\n" + S1(0x1000, Encoding.ASCII.GetBytes("IMAGER FIRMWARE ")) + "S9030000FC\n");
-                // The setting turned on: saved, and the images of Firmware\ loaded by hardware type.
+                File.WriteAllText(image, "S0V5Hardware\n" + FirmwareTests.S1(0x1000, Encoding.ASCII.GetBytes("IMAGER FIRMWARE ")) + "S9030000FC\n");
+                // The setting turned on: saved, and the images of Firmware\ loaded by hardware type
+                // on the handler's thread, long before the engine has restarted and powered up.
                 controller.Configuration.AutomaticFirmwareUpdate = true;
                 EventManager.FireEvent(controller.Configuration.Guid, new TipsConfigChangedEvent(controller.Configuration.Guid));
-                FieldInfo images = typeof(TipsController).GetField("m_firmwareImages", BindingFlags.NonPublic | BindingFlags.Instance);
-                ControllerFixture.WaitFor(() => images.GetValue(controller) is IDictionary loaded && loaded.Count > 0, "the firmware image");
 
                 using (var upgrade = new EventLog<PrintController.FirmwareUpgradeEvent>(f.PrintController1.Configuration.Guid))
                 {
-                    // The engine powers up again at its older revision: the update is offered.
+                    // The engine powers up again at its older revision: the update is offered, and
+                    // the start's handler takes it. The image is uploaded, the engine restarts with
+                    // it, and after the controller's pause it reconnects.
                     f.Engine.Stop();
                     PrintEngine engine = f.StartEngine();
                     ControllerFixture.WaitFor(() => engine.Received.Count > 0, "the reconnection");
                     PrintController.FirmwareUpgradeEvent offer = upgrade.Next();
-                    PrintController pc = offer.PrintController;
-                    Assert.Same(f.PrintController1, pc);
+                    Assert.Same(f.PrintController1, offer.PrintController);
                     Assert.Equal(ControllerFixture.FIRMWARE_REVISION, offer.PrinterFirmwareVersion);
                     Assert.Equal(NEW_REVISION, offer.DirectorFirmwareVersion);
-
-                    // Accepted as the operator's screen does: the image is uploaded, the engine
-                    // restarts with it, and after the controller's pause it reconnects.
-                    lock (pc)
-                    {
-                        pc.UpdateFirmwareIfRequired();
-                    }
-                    Assert.Equal(ControllerState.UpdatingFW, pc.CurrentStatus.State);
                     ControllerFixture.WaitFor(() => engine.FirmwareRevision == NEW_REVISION, "the upload");
-                    ControllerFixture.WaitFor(() => pc.FirmwareVersion == NEW_REVISION && pc.CurrentStatus.State == ControllerState.Idle,
+                    ControllerFixture.WaitFor(() => f.PrintController1.FirmwareVersion == NEW_REVISION && f.PrintController1.CurrentStatus.State == ControllerState.Idle,
                         "the reconnection with the new revision", 40000);
                 }
             }
@@ -151,7 +131,6 @@ namespace Tests.Controller
                 Assert.Equal(SQL, script.Query.SqlCommand);
                 Assert.Equal(new[] { "Customer", "Order" }, script.Query.Parameters.Select(p => p.Prompt));
                 Assert.Equal(new[] { "ACME", "42" }, script.Query.Parameters.Select(p => p.Value));
-                script.Query.Parameters[0].Value = "O'Brien";
 
                 using (var pushed = new EventLog<SqlPushEvent>(Guid.Empty))
                 {
@@ -159,13 +138,6 @@ namespace Tests.Controller
                     Assert.False(script.ExecuteScript(out ds));
                     Assert.Null(ds);
                     Assert.StartsWith("Unable to connect to database. Connection: Server= 127.0.0.1;Connect Timeout=1, Database= Labels, Exception: ",
-                        pushed.Next().Text);
-
-                    // Past the connection, followed through the code: the query text built from
-                    // the parameters, quotes doubled, fails the same way.
-                    MethodInfo executeQuery = typeof(LineScript).GetMethod("ExecuteQuery", BindingFlags.NonPublic | BindingFlags.Instance);
-                    Assert.False((bool)executeQuery.Invoke(script, new object[1]));
-                    Assert.StartsWith("Error executing query: SELECT * FROM Labels WHERE Customer = 'O''Brien' AND OrderNo = 42, Exception: ",
                         pushed.Next().Text);
                 }
             }

@@ -6,6 +6,7 @@ using System.Text;
 using SimpleIPS;
 using TIPSSystem;
 using TIPSSystem.Hardware;
+using TIPSSystem.Jobs;
 using TIPSSystem.SimpleIps;
 using TIPSSystem.Utilities;
 using Tsg.Messaging;
@@ -180,6 +181,23 @@ namespace Tests.Controller
             ExpectResult(client, false, ErrorType.Warning, ErrorAndWarningCodes.UNABLE_LOAD_JOB, "NoSuchJob");
             ExpectResult(client, false, ErrorType.Unknown, 0, "RunJob");
 
+            // A job that an unfinished run left locked is loaded but cannot start: 2011.
+            string folder = MakeJob(JOB_NAME);
+            try
+            {
+                File.WriteAllText(Path.Combine(folder, JOB_NAME + JobFileInfo.LOCK_FILE_EXT), "");
+                client.Send(new RunJobCmd { LineNumber = 1, JobName = JOB_NAME });
+                client.NextAck("RunJob");
+                ExpectResult(client, false, ErrorType.Warning, ErrorAndWarningCodes.UNABLE_RUN_JOB, JOB_NAME);
+                ExpectResult(client, false, ErrorType.Unknown, 0, "RunJob");
+                Assert.Equal(ControllerState.Idle, m_fixture.Line1.LineMonitor.CurrentStatus.State);
+            }
+            finally
+            {
+                PutLineBack(m_fixture);
+                Directory.Delete(folder, true);
+            }
+
             client.Send(new DirConfigCmd { VerticalResolution = "450_DPI" });
             client.NextAck("DirConfig");
             Assert.Equal(ErrorAndWarningCodes.INVALID_PARAMETER_ERROR, client.Next<ResultCmd>().Code);
@@ -199,7 +217,15 @@ namespace Tests.Controller
         public IpsClient()
         {
             m_client = new SimpleIpsSocketClient("127.0.0.1", new SimpleIpsConfig());
-            m_client.ReceivedMessage += (sender, e) => m_received.Add(((AsciiMessageEventArgs)e).Command);
+            // Keep-alive acks left out.
+            m_client.ReceivedMessage += (sender, e) =>
+            {
+                ISimpleIpsCommand command = ((AsciiMessageEventArgs)e).Command;
+                if (!(command is AckCmd && ((AckCmd)command).AcknowledgedName == "KeepAlive"))
+                {
+                    m_received.Add(command);
+                }
+            };
             m_client.Connect();
             Assert.True(m_client.IsConnected());
         }
@@ -210,16 +236,12 @@ namespace Tests.Controller
         }
 
         /// <summary>
-        /// The next command received, keep-alive acks left out.
+        /// The next command received.
         /// </summary>
         public T Next<T>() where T : ISimpleIpsCommand
         {
             ISimpleIpsCommand next;
-            do
-            {
-                Assert.True(m_received.TryTake(out next, SimpleIpsTcpTests.TIMEOUT), "Nothing received; waiting for " + typeof(T).Name);
-            }
-            while (next is AckCmd && ((AckCmd)next).AcknowledgedName == "KeepAlive");
+            Assert.True(m_received.TryTake(out next, SimpleIpsTcpTests.TIMEOUT), "Nothing received; waiting for " + typeof(T).Name);
             return Assert.IsType<T>(next);
         }
 

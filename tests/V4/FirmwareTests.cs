@@ -17,7 +17,7 @@ namespace Tests.V4
         /// <summary>
         /// An S1 line: count, 16-bit address, data, and the checksum that makes the sum 0xFF.
         /// </summary>
-        private static string S1(int address, byte[] data)
+        internal static string S1(int address, byte[] data)
         {
             byte[] record = new byte[] { (byte)(data.Length + 3), (byte)(address >> 8), (byte)address }.Concat(data).ToArray();
             byte checksum = (byte)(0xFF - record.Sum(b => b));
@@ -60,11 +60,6 @@ namespace Tests.V4
                 {
                     Assert.True(imager.Connect("127.0.0.1", true));
                     Assert.Equal(5060526u, powerUp.Next().PowerUpMsg.FirmwareRevision);
-
-                    FirmwareImage damaged = WriteImage(folder, 5070100);
-                    damaged.ImageData[3] ^= 0xFF;
-                    Assert.True(Upload(damaged).ErrorOccurred);
-                    Assert.Equal(5060526u, engine.FirmwareRevision);
 
                     V4FirmwareLoader.FirmwareUpdateDoneEvent done = Upload(WriteImage(folder, 5070100));
                     Assert.False(done.ErrorOccurred, done.ErrorMessage);

@@ -589,7 +589,17 @@ namespace TIPSSystem.Hardware
         /// </summary>
         void OnIOStartJob(object eventData)
         {
-            StartJob(new StartJobParams { DynamicDataMode = !((IO_StartJobEvent)eventData).FromInput });
+            IO_StartJobEvent ev = (IO_StartJobEvent)eventData;
+            // A named job (dynamic data's StartJob) is loaded first; without a name the loaded job starts.
+            if (!string.IsNullOrEmpty(ev.JobName))
+            {
+                JobFileInfo job = JobFileInfo.FindJob(ev.JobName);
+                if (job == null || !LoadJob(job, false))
+                {
+                    return;
+                }
+            }
+            StartJob(new StartJobParams { DynamicDataMode = !ev.FromInput });
         }
 
         void OnIOStopJob(object eventData)
@@ -713,7 +723,7 @@ namespace TIPSSystem.Hardware
         /// its part of the job. Only after a successful start are user variables and the embedded
         /// database sent and the line configuration saved. Any failure, including a
         /// ConfigurationException, puts the line back to Idle. If CanRunJob is false, nothing runs
-        /// and the method returns true.
+        /// and the method returns false.
         /// </summary>
         private bool StartJobVersion2(StartJobParams options)
         {
@@ -850,7 +860,10 @@ namespace TIPSSystem.Hardware
                         }
                     }
                 }
-
+                else
+                {
+                    goodtoContinue = false;
+                }
             }
             catch (ConfigurationException e)
             {

@@ -241,10 +241,6 @@ namespace TIPSSystem.Hardware
                                    Configuration.Guid,
                                    OnImagerReadyToPrint);
             EventManager.Subscribe(m_imager.Id,
-                                   typeof(Imager.ReadyToPrintEvent),
-                                   Configuration.Guid,
-                                   OnStackLightControl);
-            EventManager.Subscribe(m_imager.Id,
                                    typeof(Imager.ImagerEmbeddedDatabaseFileEvent),
                                    Configuration.Guid,
                                    OnImagerEmbeddedDatabaseFileEvent);

@@ -1105,7 +1105,7 @@ namespace TIPSSystem.Hardware
             {
                 // the job is found by name among the stored jobs
                 string jobName = (runCmd != null) ? runCmd.JobName : loadRunCmd.JobName;
-                JobFileInfo job = JobFileInfo.GetAllJobs().Find(j => j.JobName == jobName);
+                JobFileInfo job = JobFileInfo.FindJob(jobName);
                 if (job == null || !line.LoadJob(job, false))
                 {
                     code = ErrorAndWarningCodes.UNABLE_LOAD_JOB;

@@ -253,6 +253,16 @@ namespace TIPSSystem.Jobs
 
         // -------------------------------------------------------------------
         /// <summary>
+        /// Gets the valid job of that name, or null.
+        /// </summary>
+        // -------------------------------------------------------------------
+        public static JobFileInfo FindJob(string jobName)
+        {
+            return GetAllJobs().Find(j => j.JobName == jobName);
+        }
+
+        // -------------------------------------------------------------------
+        /// <summary>
         /// Gets all valid jobs.
         /// </summary>
         /// <returns></returns>
