@@ -1,5 +1,4 @@
 using System;
-using System.Reflection;
 using System.Text;
 using System.Windows.Forms;
 using SimpleIPS;
@@ -32,7 +31,7 @@ namespace Tests.SimpleIPS
                 form.Show();
                 form.Controls.Find("textBox1", true)[0].Text = "REC 42;ABC";
                 ((Button)form.Controls.Find("btnOk", true)[0]).PerformClick();
-                data = (byte[])typeof(DynamicDataForm).GetMethod("GetData", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(form, null);
+                data = form.GetData();
             }
             Assert.Equal("REC 42;ABC\f", Encoding.ASCII.GetString(data));
 
@@ -63,6 +62,13 @@ namespace Tests.SimpleIPS
                     config.HideDDErrors = hideErrors;
                 }
             }
+        }
+
+        [Fact]
+        public void S4_ManualBytesThatAreNotHexAreRefused()
+        {
+            byte[] bytes;
+            Assert.False(ManualCommand.TryConvert("02 zz 03", out bytes));
         }
     }
 }

@@ -1,6 +1,10 @@
 using System;
+using System.Runtime.CompilerServices;
 using System.Windows.Forms;
 using TIPSSystem.SimpleIps;
+
+// The tests read what a form holds as the main form does.
+[assembly: InternalsVisibleTo("Tests")]
 
 namespace SimpleIPS
 {

@@ -94,9 +94,8 @@ namespace TIPSSystem.DynamicData
         }
 
         /// <summary>
-        /// Returns false only for null; any token that is not hex makes Convert.ToInt32 throw
-        /// rather than return false. Values above 0xFF are truncated to their low byte, so "1FF"
-        /// becomes 0xFF.
+        /// Returns false for null and for a token that is not hex. Values above 0xFF are truncated
+        /// to their low byte, so "1FF" becomes 0xFF.
         /// </summary>
         public static bool TryConvert(string str, out byte[] bytes)
         {
@@ -109,7 +108,14 @@ namespace TIPSSystem.DynamicData
             int i;
             foreach (string s in list)
             {
-                i = System.Convert.ToInt32(s, 16);
+                try
+                {
+                    i = System.Convert.ToInt32(s, 16);
+                }
+                catch (FormatException)
+                {
+                    return false;
+                }
                 binData.Add((byte)i);
             }
             bytes = binData.ToArray();
