@@ -415,6 +415,11 @@ namespace ImagerStandIn
                     case MessageID.TEST_PURGE:
                         SendEvent(MessageID.PURGE_DONE, null);
                         break;
+                    case MessageID.SET_PEN_INK_LEVEL:
+                        // One count serves every pen here.
+                        SetPenInkLevel level = Read(new SetPenInkLevel(), body);
+                        m_pixelsPrinted = ((ulong)level.Ucount << 32) | level.Lcount;
+                        break;
                     case MessageID.LOAD_EMBEDDED_DATABASE:
                         m_database = body;
                         break;

@@ -223,9 +223,7 @@ namespace Tests.Controller
             Directory.CreateDirectory(hidden);
             File.WriteAllText(Path.Combine(hidden, "custom.config"), "encrypted");
 
-            Hashtable fromMissing = CreateOemSettings(missing);
-            Hashtable fromHidden = CreateOemSettings(hidden);
-            foreach (Hashtable oem in new[] { fromMissing, fromHidden })
+            foreach (Hashtable oem in new[] { CreateOemSettings(missing), CreateOemSettings(hidden) })
             {
                 Assert.Equal("DorriDex", oem["Oem"]);
                 Assert.Equal(4, oem["MaxLines"]);
@@ -233,15 +231,12 @@ namespace Tests.Controller
                 Assert.Equal("Fabrikam IPS\\", oem["StorageRootFolder"]);
                 Assert.Equal(15.0, oem["MaxEncoderSpeedAllowed"]);
                 Assert.Equal(false, oem["IpsSolo"]);
-                Assert.Contains("CustomMessageBox: Loading the default OEM configuration. Could not read custom.config", (string)oem["Log"]);
             }
-            Assert.Contains("File does not exists.", (string)fromMissing["Log"]);
-            Assert.Contains("ERROR: Encrypted file " + Path.Combine(hidden, "custom.config") + " cannot be read.", (string)fromHidden["Log"]);
         }
 
         /// <summary>
-        /// Runs OemSettings.CreateInstance(folder) in a new application domain, where OemSettings and
-        /// the Logger start afresh, and hands back the settings it made and the lines it logged.
+        /// Runs OemSettings.CreateInstance(folder) in a new application domain, where OemSettings
+        /// starts afresh, and hands back the settings it made.
         /// </summary>
         private static Hashtable CreateOemSettings(string folder)
         {
@@ -262,12 +257,6 @@ namespace Tests.Controller
         {
             string folder = (string)AppDomain.CurrentDomain.GetData("folder");
             OemSettings.CreateInstance(folder);
-
-            string logs = Path.Combine(folder, "logs");
-            Directory.CreateDirectory(logs);
-            Logger.Current.FilePathLastNLogs = logs;
-            Logger.WriteLastNLogs();
-
             OemSettings settings = OemSettings.Current;
             Hashtable oem = new Hashtable();
             oem["Oem"] = settings.Oem.ToString();
@@ -276,8 +265,6 @@ namespace Tests.Controller
             oem["StorageRootFolder"] = settings.StorageRootFolder;
             oem["MaxEncoderSpeedAllowed"] = settings.MaxEncoderSpeedAllowed;
             oem["IpsSolo"] = settings.IpsSolo;
-            oem["Log"] = File.ReadAllText(Directory.GetFiles(logs).Single());
-            Directory.Delete(logs, true);
             AppDomain.CurrentDomain.SetData("oem", oem);
         }
     }

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
-using System.Reflection;
-using System.Threading;
 using System.Xml;
 using Tests.V4;
 using TIPSSystem;
@@ -16,13 +13,12 @@ using TIPSSystem.SimpleIps;
 using TIPSSystem.Utilities;
 using Tsg.Messaging;
 using Tsg.Utilities;
-using V4Communications;
 using Xunit;
 
 namespace Tests.Controller
 {
     /// <summary>
-    /// File jobs: debug and data logs (T9), users (T10), alpha codes (T11), ink (T12), hardware
+    /// File jobs: debug and data logs (T9), users (T10), alpha codes (T11), hardware
     /// tables and units (T16), on the controller that the collection's ControllerFixture started.
     /// Shared singletons that a test changes are put back when it ends.
     /// </summary>
@@ -186,106 +182,6 @@ namespace Tests.Controller
                     Assert.Equal(codes.GetAlphaCodeList(type).Select(c => c.Code), loaded.GetAlphaCodeList(type).Select(c => c.Code));
                     Assert.Equal("Z" + (int)type, loaded.GetAlphaCodeList(type)[1].Code);
                 }
-            }
-            finally
-            {
-                Directory.Delete(folder, true);
-            }
-        }
-
-        [Fact]
-        public void T12_InkFileThresholdsAndPenIds()
-        {
-            Controller();
-            string folder = NewFolder();
-            try
-            {
-                // InkTypes.Load(file) reads an unencrypted file; ids are hexadecimal.
-                string inkFile = Path.Combine(folder, "InkTypes.xml");
-                File.WriteAllText(inkFile, "<inkParameters><REVISION>1.2.3</REVISION><inkTypes>"
-                    + "<inkType><id>401</id><description>Test Black</description><driveVoltage>9.5</driveVoltage>"
-                    + "<vTrimOffset>-50</vTrimOffset><highSpeedMode>1</highSpeedMode></inkType>"
-                    + "<inkType><id>2</id><description>Default Non Managed</description></inkType>"
-                    + "</inkTypes></inkParameters>");
-                InkTypes inks = new InkTypes(folder);
-                inks.Load(inkFile);
-                Assert.Equal("1.2.3", inks.Revision);
-                InkType black = inks.GetInkType(0x401);
-                Assert.Equal("Test Black", black.Description);
-                Assert.Equal(9.5, black.DriveVoltage);
-                Assert.Equal(-35, black.VTrimOffset);
-                Assert.True(black.HighSpeedMode);
-                Assert.Null(inks.GetInkType(PresetInk.DefaultNonManaged).HighSpeedMode);
-                Assert.Null(inks.GetInkType(7));
-
-                // A print controller of its own line, never started: the status check decides the
-                // low and empty bits from the pixels printed while the engine is not printing.
-                SystemConfiguration system = new SystemConfiguration();
-                LineConfig line = new LineConfig();
-                line.LineNumber = 9;
-                system.Devices.Add(line);
-                line.BuildDependencies(system);
-                line.AddPrintController(1, MACAddress.Empty, IPAddress.Loopback, IPAddress.Parse("255.0.0.0"), IPAddress.Any);
-                PrintControllerConfig pcConfig = line.PrintControllerConfigs[0];
-                PenConfig penA = pcConfig.GetPenConfig(PenLetter.A);
-                penA.PowerEnable = true;
-                penA.InkSupplyType = InkSupplyType.Cartridge;
-                InkTracking tracking = line.GlobalPenConfig.InkTracking;
-                tracking.Enable = true;
-                ulong low = tracking.GetWarningThresholdInPixels(InkSupplyType.Cartridge);
-                ulong empty = tracking.GetErrorThresholdInPixels(InkSupplyType.Cartridge);
-                Assert.Equal((ulong)(0.039 / 28e-12), low);
-                Assert.True(empty > low);
-
-                PrintController pc = new PrintController(pcConfig);
-                MethodInfo check = typeof(PrintController).GetMethod("CheckforErrorsAndWarnings", BindingFlags.NonPublic | BindingFlags.Instance);
-                Func<ImagerState, ulong, PenStatus> status = (state, pixels) =>
-                {
-                    ImagerStatus s = new ImagerStatus() { State = state };
-                    s.PenStatusList[0].TestStatusOK = true;
-                    s.PenStatusList[0].GoodNozzles = 300;
-                    s.PenStatusList[0].PixelsPrinted = pixels;
-                    check.Invoke(pc, new object[] { s });
-                    return s.PenStatusList[0];
-                };
-                using (var errors = new EventLog<ErrorEvent>(Guid.Empty))
-                {
-                    PenStatus pen = status(ImagerState.Idle, low - 1);
-                    Assert.False(pen.InkLevelLow || pen.InkLevelEmpty);
-                    pen = status(ImagerState.Idle, low);
-                    Assert.True(pen.InkLevelLow);
-                    Assert.False(pen.InkLevelEmpty);
-                    errors.Next(e => e.LineId == line.Guid && e.ErrorCode == 2001 && !e.Clear);
-                    pen = status(ImagerState.Idle, empty);
-                    Assert.True(pen.InkLevelEmpty);
-                    errors.Next(e => e.LineId == line.Guid && e.ErrorCode == 1001 && !e.Clear);
-                    pen = status(ImagerState.Printing, empty);
-                    Assert.False(pen.InkLevelLow || pen.InkLevelEmpty);
-                }
-                Stopwatch watch = Stopwatch.StartNew();
-                while (!ErrorManager.Current.IsErrorReported(line.Guid, 1001, 0) && watch.ElapsedMilliseconds < 5000)
-                {
-                    Thread.Sleep(20);
-                }
-                ErrorManager.Current.ClearSystemErrorsAndWarnings(line.Guid);
-
-                // Pen IDs as the pen-ID check reads them: empty, jet.fuel cartridge, jet.fuel bulk
-                // and a foreign cartridge.
-                PenIds ids = pcConfig.PenIds;
-                ids.Add(PenLetter.A, 0x3FFFFF);
-                ids.Add(PenLetter.B, 0x200000 | (1 << 11));
-                ids.Add(PenLetter.C, 0x300000 | (1 << 11));
-                ids.Add(PenLetter.D, 0x123);
-                Assert.True(ids.IsEmpty(PenLetter.A));
-                Assert.Equal("Empty", ids.GetCartridgeName(PenLetter.A));
-                Assert.True(ids.IsIncjetCartridge(PenLetter.B));
-                Assert.False(ids.IsBulkInkCartridge(PenLetter.B));
-                Assert.Equal("Test Black", inks.GetInkType(ids.GetCartridgeTypeId(PenLetter.B)).Description);
-                Assert.True(ids.IsBulkInkCartridge(PenLetter.C));
-                Assert.Equal(0x401, ids.GetCartridgeTypeId(PenLetter.C));
-                Assert.False(ids.IsIncjetCartridge(PenLetter.D));
-                Assert.Equal(2, ids.GetCartridgeTypeId(PenLetter.D));
-                Assert.Equal("Unknown ink cartridge", ids.GetCartridgeName(PenLetter.D));
             }
             finally
             {

@@ -1,18 +1,18 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using Tests.V4;
 using TIPSSystem.Configuration;
 using TIPSSystem.Hardware;
 using TIPSSystem.Utilities;
-using Tsg.Messaging;
-using V4Communications.V4Messages;
 using Xunit;
 
 namespace Tests.Controller
 {
     /// <summary>
-    /// T12 against the engine: pen-ID verification with the pen IDs it reports, and the ink level
-    /// reset sent to it.
+    /// T12: the ink file; against the engine, the ink level it is set to and reports, the low and
+    /// empty thresholds, and pen-ID verification with the pen IDs it reports.
     /// </summary>
     [Collection("Controller")]
     public class InkTests
@@ -20,6 +20,7 @@ namespace Tests.Controller
         private const uint JET_FUEL = 0x200000;
         private const uint BULK = 0x100000;
         private const uint INK = 1 << 11;
+        private const int WARNING_INK_LOW = 2001;
         private const int ERROR_INK_EMPTY = 1001;
 
         private readonly ControllerFixture m_fixture;
@@ -30,12 +31,35 @@ namespace Tests.Controller
         }
 
         [Fact]
-        public void T12_PenIdsFromTheEngineAreVerifiedAndInkLevelReachesIt()
+        public void T12_InkFileInkLevelAndPenIdsFromTheEngine()
         {
+            // InkTypes.Load(file) reads an unencrypted file; ids are hexadecimal.
+            string folder = Path.Combine(Path.GetTempPath(), "InkTests_" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            string inkFile = Path.Combine(folder, "InkTypes.xml");
+            File.WriteAllText(inkFile, "<inkParameters><REVISION>1.2.3</REVISION><inkTypes>"
+                + "<inkType><id>401</id><description>Test Black</description><driveVoltage>9.5</driveVoltage>"
+                + "<vTrimOffset>-50</vTrimOffset><highSpeedMode>1</highSpeedMode></inkType>"
+                + "<inkType><id>2</id><description>Default Non Managed</description></inkType>"
+                + "</inkTypes></inkParameters>");
+            InkTypes inks = new InkTypes(folder);
+            inks.Load(inkFile);
+            Directory.Delete(folder, true);
+            Assert.Equal("1.2.3", inks.Revision);
+            InkType black = inks.GetInkType(0x401);
+            Assert.Equal("Test Black", black.Description);
+            Assert.Equal(9.5, black.DriveVoltage);
+            Assert.Equal(-35, black.VTrimOffset);
+            Assert.True(black.HighSpeedMode);
+            Assert.Null(inks.GetInkType(PresetInk.DefaultNonManaged).HighSpeedMode);
+            Assert.Null(inks.GetInkType(7));
+
             ControllerFixture f = m_fixture;
             LineController line = f.Line1;
+            Guid lineId = line.Configuration.Guid;
             PrintController pc = f.PrintController1;
             List<PenConfig> pens = pc.Configuration.PenConfigs;
+            InkTracking tracking = line.Configuration.GlobalPenConfig.InkTracking;
             uint[] engineIds = f.Engine.PenIds;
             uint[] oldIds = (uint[])engineIds.Clone();
             bool[] oldPower = pens.Select(p => p.PowerEnable).ToArray();
@@ -64,20 +88,27 @@ namespace Tests.Controller
                 Assert.Equal(new[] { jetEngine + "." + pens[3].PenLabel + ", Configured: CartridgeTypeId=7, Installed: "
                     + pc.Configuration.PenIds.GetCartridgeName(PenLetter.D) }, lockMismatch);
 
-                // An empty pen reported on the line stops the check.
-                FireInkEmpty(line, false);
-                ControllerFixture.WaitFor(() => ErrorManager.Current.IsErrorReported(line.Configuration.Guid, ERROR_INK_EMPTY, 0), "the ink empty error");
+                // With ink tracking on, the count the engine is set to comes back in its status:
+                // at the low threshold a warning, at the empty threshold an error, which stops
+                // the pen-ID check.
+                using (EventLog<ErrorEvent> errors = new EventLog<ErrorEvent>(Guid.Empty))
+                {
+                    tracking.Enable = true;
+                    pc.SendSetPenInkLevel(PenLetter.A, (long)tracking.GetWarningThresholdInPixels(InkSupplyType.Cartridge));
+                    errors.Next(e => e.LineId == lineId && e.ErrorCode == WARNING_INK_LOW && !e.Clear);
+                    pc.SendSetPenInkLevel(PenLetter.A, (long)tracking.GetErrorThresholdInPixels(InkSupplyType.Cartridge));
+                    errors.Next(e => e.LineId == lineId && e.ErrorCode == ERROR_INK_EMPTY && !e.Clear);
+                }
+                ControllerFixture.WaitFor(() => ErrorManager.Current.IsErrorReported(lineId, ERROR_INK_EMPTY, 0), "the ink empty error");
                 Assert.False(line.VerifyPenIds(ref nonJetFuel, ref mismatch, ref lockMismatch));
                 Assert.Empty(nonJetFuel.Concat(mismatch).Concat(lockMismatch));
-
-                pc.SendSetPenInkLevel(PenLetter.B, 0x100000005L);
-                ControllerFixture.WaitFor(() => f.Engine.ReadReceived<SetPenInkLevel>(MessageID.SET_PEN_INK_LEVEL)
-                    .Any(m => m.PenID == (byte)PenLetter.B && m.Lcount == 5 && m.Ucount == 1), "SET_PEN_INK_LEVEL");
             }
             finally
             {
-                FireInkEmpty(line, true);
-                ControllerFixture.WaitFor(() => !ErrorManager.Current.IsErrorReported(line.Configuration.Guid, ERROR_INK_EMPTY, 0), "the error cleared");
+                pc.SendSetPenInkLevel(PenLetter.A, 0);
+                ControllerFixture.WaitFor(() => !ErrorManager.Current.IsErrorReported(lineId, ERROR_INK_EMPTY, 0), "the error cleared");
+                tracking.Enable = false;
+                ErrorManager.Current.ClearSystemErrorsAndWarnings(lineId);
                 Array.Copy(oldIds, engineIds, oldIds.Length);
                 for (int i = 0; i < pens.Count; i++)
                 {
@@ -87,11 +118,6 @@ namespace Tests.Controller
                 // The controller reads the engine's own pen IDs again.
                 pc.RetrievePenIds(10000);
             }
-        }
-
-        private static void FireInkEmpty(LineController line, bool clear)
-        {
-            EventManager.FireEvent(Guid.Empty, new ErrorEvent(ERROR_INK_EMPTY, ErrorType.InkError, "InkTests", line.Configuration.Guid, clear));
         }
     }
 }

@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Net;
-using System.Threading;
 using System.Threading.Tasks;
 using TIPSSystem.Configuration;
 using TIPSSystem.Hardware;
@@ -65,9 +64,9 @@ namespace Tests.Controller
             Guid lineId = line.Guid;
             ControllerFixture.WaitFor(() => ErrorManager.Current.IsErrorReported(lineId, WARNING_JET_ENGINE_DISCONNECT, 0), "the disconnect warning");
             f.Controller.RestartController();
-            Thread.Sleep(2000);
+            ControllerFixture.WaitFor(() => f.Line1.LineMonitor.CurrentStatus.State == ControllerState.NotConnected, "line 1 NotConnected");
             Assert.Equal(ControllerState.NotConnected, f.PrintController1.CurrentStatus.State);
-            Assert.Equal(ControllerState.NotConnected, f.Line1.LineMonitor.CurrentStatus.State);
+            Assert.False(f.PrintController1.IsOnline());
             Assert.True(ErrorManager.Current.IsErrorReported(lineId, WARNING_JET_ENGINE_DISCONNECT, 0));
 
             // A new engine and a restart: connected again, and the warning cleared.
