@@ -50,7 +50,7 @@ namespace Tests.Controller
             {
                 // As LineController.Startup does when the line starts.
                 EventManager.FireEvent(Guid.Empty, new ComPortConfigurationChangedEvent(1));
-                Assert.True(SpinWait.SpinUntil(() => ComPortManager.Current[1] != null, 5000));
+                ControllerFixture.WaitFor(() => ComPortManager.Current[1] != null, "line 1's client");
                 ComPortClient client = ComPortManager.Current[1];
                 Assert.Same(client, ComPortManager.Current[line.SerialConfig.PortName]);
                 Assert.Equal(0, client.LineIndex);

@@ -68,7 +68,7 @@ namespace Tests.Controller
         public static void WaitFor(Func<bool> condition, string what, int timeoutMs = 30000)
         {
             Stopwatch watch = Stopwatch.StartNew();
-            // A list the controller is adding to can change under the condition: that reads as not yet.
+            // A list or table the controller is adding to can change under the condition: that reads as not yet.
             while (!Holds(condition))
             {
                 Assert.True(watch.ElapsedMilliseconds < timeoutMs, "Timed out waiting for " + what);
@@ -84,6 +84,11 @@ namespace Tests.Controller
             }
             catch (InvalidOperationException)
             {
+                return false;
+            }
+            catch (NullReferenceException)
+            {
+                // A Dictionary read while its first entry is being added.
                 return false;
             }
         }
