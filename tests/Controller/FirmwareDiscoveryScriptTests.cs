@@ -18,6 +18,7 @@ using Tsg.Discovery.DiscoveryMessages;
 using Tsg.IO;
 using Tsg.Messaging;
 using Tsg.Ports;
+using V4Communications;
 using V4Communications.V4Messages;
 using Xunit;
 
@@ -56,10 +57,10 @@ namespace Tests.Controller
             try
             {
                 File.WriteAllText(image, "S0V5Hardware\n" + FirmwareTests.S1(0x1000, Encoding.ASCII.GetBytes("IMAGER FIRMWARE ")) + "S9030000FC\n");
-                // The setting turned on: saved, and the images of Firmware\ loaded by hardware type
-                // on the handler's thread, long before the engine has restarted and powered up.
+                // The setting turned on: saved, and the images of Firmware\ loaded by hardware type.
                 controller.Configuration.AutomaticFirmwareUpdate = true;
                 EventManager.FireEvent(controller.Configuration.Guid, new TipsConfigChangedEvent(controller.Configuration.Guid));
+                ControllerFixture.WaitFor(() => controller.GetFirmwareImage(JetEngineHardwareType.V5Hardware) != null, "the firmware image");
 
                 using (var upgrade = new EventLog<PrintController.FirmwareUpgradeEvent>(f.PrintController1.Configuration.Guid))
                 {

@@ -324,6 +324,8 @@ namespace Tests.Controller
                 Assert.Contains(line.LineMonitor.OperationsLog.OperationRecords, r => r.Description == V4Messages.ERROR_MESSAGES[5] && r.Action == ErrorAction.New);
 
                 // Clearing: no errors left, the records say so, the red light goes off.
+                Func<int> clearedRecords = () => line.LineMonitor.OperationsLog.OperationRecords.Count(r => r.Description == V4Messages.ERROR_MESSAGES[5] && r.Action == ErrorAction.OpCleared);
+                int clearedBefore = clearedRecords();
                 int lightsBefore = f.Engine.ReadReceived<StackLightControl>(MessageID.STACK_LIGHT_CONTROL).Count;
                 using (EventLog<ErrorClearedEvent> cleared = new EventLog<ErrorClearedEvent>(lineId))
                 {
@@ -331,7 +333,7 @@ namespace Tests.Controller
                     cleared.Next(e => e.ErrorRecord.FirmwareErrorCode == 5);
                 }
                 Assert.False(ErrorManager.Current.IsErrorExists(lineId));
-                ControllerFixture.WaitFor(() => line.LineMonitor.OperationsLog.OperationRecords.Any(r => r.Description == V4Messages.ERROR_MESSAGES[5] && r.Action == ErrorAction.OpCleared), "the cleared record");
+                ControllerFixture.WaitFor(() => clearedRecords() > clearedBefore, "the cleared record");
                 ControllerFixture.WaitFor(() => f.Engine.ReadReceived<StackLightControl>(MessageID.STACK_LIGHT_CONTROL).Skip(lightsBefore).Any(
                     l => l.outputSelect == (byte)StackLightOutput.RED && l.requestedState == (byte)StackLightState.OFF), "the red light off");
 

@@ -584,13 +584,13 @@ namespace TIPSSystem.Hardware
         }
 
         /// <summary>
-        /// A start asked by an input or a dynamic-data client starts the loaded job; a client's
-        /// pages come from it, so the job's user variable values are not sent.
+        /// A start asked by an input or a dynamic-data client starts the loaded job, or first loads
+        /// the stored job the client names; a client's pages come from it, so the job's user
+        /// variable values are not sent.
         /// </summary>
         void OnIOStartJob(object eventData)
         {
             IO_StartJobEvent ev = (IO_StartJobEvent)eventData;
-            // A named job (dynamic data's StartJob) is loaded first; without a name the loaded job starts.
             if (!string.IsNullOrEmpty(ev.JobName))
             {
                 JobFileInfo job = JobFileInfo.FindJob(ev.JobName);
