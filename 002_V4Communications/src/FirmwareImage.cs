@@ -126,9 +126,20 @@ namespace V4Communications
       bool success = false;
       if (Monitor.TryEnter(_syncRoot))
       {
-        InnerLoadImageData();
-        success = this.ImageReady;
-        Monitor.Exit(_syncRoot);
+        try
+        {
+          InnerLoadImageData();
+          success = this.ImageReady;
+        }
+        catch (IndexOutOfRangeException)
+        {
+          // A record cut short by the end of the file fails the load like a bad record.
+          m_imageData = null;
+        }
+        finally
+        {
+          Monitor.Exit(_syncRoot);
+        }
       } 
       else if(_loadingDoneEvent.WaitOne(10000, false))
       {
@@ -150,8 +161,8 @@ namespace V4Communications
         {
           using(FileStream stream = File.OpenRead(m_firmwareFile))
           {
-            // One extra byte holds a 0 terminator. Every scan loop below stops at 0, so the end of
-            // the file is never run past.
+            // One extra byte holds a 0 terminator. Every scan loop below stops at 0, but a record's
+            // count can still reach past the end of a file that is cut short.
             m_imageData = new byte[stream.Length+1];
             int bytesRead = stream.Read(m_imageData, 0, (int)stream.Length);
             m_imageData[bytesRead] = 0;

@@ -30,6 +30,7 @@ namespace Tests.SimpleIPS
             DateTime end = DateTime.Now.AddSeconds(10);
             while (form.Text != "Command Text View" && DateTime.Now < end)
                 Application.DoEvents();
+            Assert.Equal("Command Text View", form.Text);
             string text = Find<TextBox>(form).Text;
             form.Close();
             return text;
@@ -77,6 +78,9 @@ namespace Tests.SimpleIPS
             string xml = ShowText(new TextCommandViewForm(cmd, ProtocolFormat.Xml));
             Assert.Equal("<RunJob>" + Environment.NewLine + "  <LineNumber>1</LineNumber>" + Environment.NewLine
                 + "  <JobName>Demo</JobName>" + Environment.NewLine + "</RunJob>", xml);
+
+            // A format that is neither builds no text, and the view opens empty.
+            Assert.Equal("", ShowText(new TextCommandViewForm(cmd, (ProtocolFormat)2)));
         }
     }
 }

@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Text;
+using System.Threading;
 using V4Communications;
 using Xunit;
 
@@ -65,6 +66,21 @@ namespace Tests.V4
                 Assert.False(failed.LoadImageData());
                 Assert.False(failed.ImageReady);
             }
+
+            // A file cut short inside a record fails the load too, and leaves the image free: once
+            // whole, it loads from another thread, as a second print controller would load it.
+            string cut = WriteImage(folder, 4, "P", S3(0x1000, 1, 2, 3, 4));
+            FirmwareImage shared = new FirmwareImage();
+            shared.LoadImageInfo(cut);
+            File.WriteAllText(cut, File.ReadAllText(cut).Substring(0, 12));
+            Assert.False(shared.LoadImageData());
+            Assert.Null(shared.ImageData);
+            WriteImage(folder, 4, "P", S3(0x1000, 1, 2, 3, 4));
+            bool loaded = false;
+            Thread other = new Thread(() => loaded = shared.LoadImageData());
+            other.Start();
+            other.Join();
+            Assert.True(loaded);
             Directory.Delete(folder, true);
         }
     }

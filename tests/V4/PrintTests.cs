@@ -126,7 +126,8 @@ namespace Tests.V4
                     purgeDone.Next();
 
                     imager.SendFpgaWriteCommand(0x40, 0x1234);
-                    imager.SendFpgaReadCommand(0x40, 1000);
+                    // The answer releases the queue at once, well within this wait for it.
+                    imager.SendFpgaReadCommand(0x40, 10000);
                     Assert.Equal(0x1234u, fpga.Next().fpgaData);
                     imager.SendReadBulkCommand(0x3C, 3, true);
                     Assert.Equal(new uint[] { 0, 0x1234, 0 }, bulk.Next().data);

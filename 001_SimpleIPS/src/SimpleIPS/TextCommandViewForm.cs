@@ -63,20 +63,20 @@ namespace SimpleIPS
                 e.Result = FormatBinaryContents();
             else if (_format == ProtocolFormat.Xml)
                 e.Result = FormatXmlContents();
+            e.Cancel = backgroundWorker1.CancellationPending;
         }
 
         private void backgroundWorker1_RunWorkerCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
             this.Cursor = System.Windows.Forms.Cursors.Default;
-            // Cancel is requested, but DoWork never checks CancellationPending, so Cancelled stays
-            // false.
+            // DoWork reports a Cancel requested while it formatted, and the form is closed.
             if (e.Cancelled)
             {
                 this.Close();
             }
             else
             {
-                StringBuilder sb = e.Result as StringBuilder;
+                StringBuilder sb = e.Result as StringBuilder ?? new StringBuilder();
 
                 // The first 4000 characters are shown and the message loop pumped before the rest
                 // is appended, so the box appears quickly for large dumps.
