@@ -271,7 +271,7 @@ namespace TIPSSystem.Configuration
                                         if (mvnt.Length>0)
                                         {
                                             String[] mvnts = mvnt.Split(',');
-                                            for (int x=0; x<acfg.matchEvent.Length && x<mvnt.Length; x++) 
+                                            for (int x=0; x<acfg.matchEvent.Length && x<mvnts.Length; x++) 
                                             {
                                                 try 
                                                 {

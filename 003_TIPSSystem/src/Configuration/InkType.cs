@@ -54,7 +54,7 @@ namespace TIPSSystem.Configuration
         //----------------------------------------------------
         public void Save(Serializer serializer)
         {
-            serializer.Write("id", this.Id);
+            serializer.Write("id", this.Id.ToString("X"));
             serializer.Write("description", this.Description);
             serializer.Write("driveVoltage", this.DriveVoltage);
             serializer.Write("firePulseLength", this.FirePulseLength);
@@ -78,9 +78,8 @@ namespace TIPSSystem.Configuration
         public void Load(Serializer serializer)
         {
             string id = serializer.Read("id", "0");
-            // The id is parsed as hexadecimal: "400" reads as 1024. Save writes the int in its
-            // decimal form, so a file written by Save and read back here would give a different
-            // id.
+            // The id is parsed as hexadecimal: "400" reads as 1024. Save and SaveAsUserDefined
+            // write it in the same form.
             this.Id = Convert.ToInt32(id, 16);
             this.Description = serializer.Read("description", this.Description);
             this.DriveVoltage = serializer.Read("driveVoltage", this.DriveVoltage);
@@ -119,7 +118,7 @@ namespace TIPSSystem.Configuration
         /// </summary>
         internal void SaveAsUserDefined(Serializer serializer)
         {
-            serializer.Write("id", this.Id);
+            serializer.Write("id", this.Id.ToString("X"));
             serializer.Write("description", this.Description);
             serializer.Write("driveVoltage", "userDefined");
             serializer.Write("firePulseLength", "userDefined");

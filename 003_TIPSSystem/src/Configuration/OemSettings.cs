@@ -694,11 +694,13 @@ namespace TIPSSystem.Configuration
                 // FormatException and sends the whole load to the defaults.
                 byte[] base64bytes = Convert.FromBase64String(GetNodeValue(xmlDoc, ConfigXml.SplashImage.ToString()));
                 ms.Write(base64bytes, 0, base64bytes.Length);
+                ms.Position = 0;
                 SplashImage = new Bitmap(ms);
 
                 ms = new MemoryStream();
                 base64bytes = Convert.FromBase64String(GetNodeValue(xmlDoc, ConfigXml.BackgroundImage.ToString()));
                 ms.Write(base64bytes, 0, base64bytes.Length);
+                ms.Position = 0;
                 BackgroundImage = new Bitmap(ms);
 
                 ms = new MemoryStream();

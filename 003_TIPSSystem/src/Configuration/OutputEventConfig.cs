@@ -188,8 +188,8 @@ namespace TIPSSystem.Configuration
                     break;
                 case PulseUnits.Seconds:
                     delayMultiplier = 0;
-                    // The cast to uint truncates, so 0.123 s gives 12.
-                    delayDuration = (uint)(m_delayDuration * 100);
+                    // Rounded to whole hundredths, so 0.29 s gives 29 and 0.123 s gives 12.
+                    delayDuration = (uint)Math.Round(m_delayDuration * 100);
                     break;
                 default:
                     break;
@@ -202,7 +202,7 @@ namespace TIPSSystem.Configuration
                     break;
                 case PulseUnits.Seconds:
                     pulseMultiplier = 0;
-                    pulseDuration = (uint)(m_pulseDuration * 100);
+                    pulseDuration = (uint)Math.Round(m_pulseDuration * 100);
                     break;
                 default:
                     break;

@@ -228,7 +228,7 @@ namespace TIPSSystem.Configuration
             m_ipMask = IPAddress.Parse(ipString);
             ipString = serializer.Read("ipGateway", "0.0.0.0");
             m_ipGateway = IPAddress.Parse(ipString);
-            m_statusPollingPeriod = serializer.Read("statusPollingPeriod", 2500);
+            m_statusPollingPeriod = serializer.Read("statusPollingPeriod", 1000);
             m_enableStackLight = serializer.Read("enableStackLight", false);
             m_enableStackLightAlarmOnErrors = serializer.Read("enableStackLightAlarmOnErrors", false);
             m_enableStackLightAlarmOnWarnings = serializer.Read("enableStackLightAlarmOnWarnings", false);

@@ -104,7 +104,7 @@ namespace TIPSSystem.Configuration
 
         public static bool operator ==(StringVersion v1, StringVersion v2)
         {
-            return v1.Equals(v2);
+            return Object.ReferenceEquals(v1, null) ? Object.ReferenceEquals(v2, null) : v1.Equals(v2);
         }
 
         public static bool operator !=(StringVersion v1, StringVersion v2)
@@ -135,7 +135,7 @@ namespace TIPSSystem.Configuration
 
         public override int GetHashCode()
         {
-            return Tokens.GetHashCode();
+            return String.Join(".", Tokens).GetHashCode();
         }
 
         public override string ToString()

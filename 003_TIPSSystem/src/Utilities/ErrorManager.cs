@@ -117,12 +117,15 @@ namespace TIPSSystem.Utilities
         {
             bool found = false;
 
-            foreach (ErrorRecord er in m_errors)
+            lock (m_errors)
             {
-                if (er.Source == source && er.Code == code && er.FirmwareErrorCode == firmwareErrorCode)
+                foreach (ErrorRecord er in m_errors)
                 {
-                    found = true;
-                    break;
+                    if (er.Source == source && er.Code == code && er.FirmwareErrorCode == firmwareErrorCode)
+                    {
+                        found = true;
+                        break;
+                    }
                 }
             }
 
@@ -133,12 +136,15 @@ namespace TIPSSystem.Utilities
         {
             bool found = false;
 
-            foreach (ErrorRecord er in m_errors)
+            lock (m_errors)
             {
-                if (er.LineId == lineID && er.Code == code && er.FirmwareErrorCode == firmwareErrorCode)
+                foreach (ErrorRecord er in m_errors)
                 {
-                    found = true;
-                    break;
+                    if (er.LineId == lineID && er.Code == code && er.FirmwareErrorCode == firmwareErrorCode)
+                    {
+                        found = true;
+                        break;
+                    }
                 }
             }
 
@@ -148,12 +154,15 @@ namespace TIPSSystem.Utilities
         private bool IsErrorCleared(string source, int code, uint firmwareErrorCode)
         {
             bool found = false;
-            foreach (ErrorRecord er in m_clearedFirmwareErrors)
+            lock (m_clearedFirmwareErrors)
             {
-                if (er.Source == source && er.Code == code && er.FirmwareErrorCode == firmwareErrorCode)
+                foreach (ErrorRecord er in m_clearedFirmwareErrors)
                 {
-                    found = true;
-                    break;
+                    if (er.Source == source && er.Code == code && er.FirmwareErrorCode == firmwareErrorCode)
+                    {
+                        found = true;
+                        break;
+                    }
                 }
             }
             return found;
@@ -235,12 +244,15 @@ namespace TIPSSystem.Utilities
         private ErrorRecord GetErrorRecord(string source, int code)
         {
             ErrorRecord er = null;
-            foreach (ErrorRecord e in m_errors)
+            lock (m_errors)
             {
-                if (e.Code == code && e.Source == source)
+                foreach (ErrorRecord e in m_errors)
                 {
-                    er = e;
-                    break;
+                    if (e.Code == code && e.Source == source)
+                    {
+                        er = e;
+                        break;
+                    }
                 }
             }
 
@@ -250,12 +262,15 @@ namespace TIPSSystem.Utilities
         private ErrorRecord GetClearedErrorRecord(string source, int code)
         {
             ErrorRecord er = null;
-            foreach (ErrorRecord e in m_clearedFirmwareErrors)
+            lock (m_clearedFirmwareErrors)
             {
-                if (e.Code == code && e.Source == source)
+                foreach (ErrorRecord e in m_clearedFirmwareErrors)
                 {
-                    er = e;
-                    break;
+                    if (e.Code == code && e.Source == source)
+                    {
+                        er = e;
+                        break;
+                    }
                 }
             }
 
@@ -353,13 +368,11 @@ namespace TIPSSystem.Utilities
         public ErrorCounts GetErrorCounts(Guid lineId)
         {
             ErrorCounts counts;
-            // The read happens outside the lock. Two threads reaching a new line together can both
-            // try Add, and the second Add throws on the duplicate key.
-            if (!m_lineErrorCounts.TryGetValue(lineId, out counts))
+            lock (m_lineErrorCounts)
             {
-                counts = new ErrorCounts(lineId);
-                lock (m_lineErrorCounts)
+                if (!m_lineErrorCounts.TryGetValue(lineId, out counts))
                 {
+                    counts = new ErrorCounts(lineId);
                     m_lineErrorCounts.Add(lineId, counts);
                 }
             }
@@ -384,12 +397,15 @@ namespace TIPSSystem.Utilities
         public bool IsErrorExists()
         {
             bool errorExists = false;
-            foreach (ErrorCounts counts in m_lineErrorCounts.Values)
+            lock (m_lineErrorCounts)
             {
-                if (counts.Errors > 0)
+                foreach (ErrorCounts counts in m_lineErrorCounts.Values)
                 {
-                    errorExists = true;
-                    break;
+                    if (counts.Errors > 0)
+                    {
+                        errorExists = true;
+                        break;
+                    }
                 }
             }
 
@@ -399,12 +415,15 @@ namespace TIPSSystem.Utilities
         public bool IsWarningExists()
         {
             bool warningExists = false;
-            foreach (ErrorCounts counts in m_lineErrorCounts.Values)
+            lock (m_lineErrorCounts)
             {
-                if (counts.Warnings > 0)
+                foreach (ErrorCounts counts in m_lineErrorCounts.Values)
                 {
-                    warningExists = true;
-                    break;
+                    if (counts.Warnings > 0)
+                    {
+                        warningExists = true;
+                        break;
+                    }
                 }
             }
 

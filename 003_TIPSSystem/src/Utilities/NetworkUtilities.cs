@@ -65,10 +65,10 @@ namespace TIPSSystem.Utilities
         [DllImport("iphlpapi.dll", CharSet = CharSet.Auto)]
         static extern int GetAdaptersInfo(IntPtr pAdapterInfo, ref Int32 OutBufferLen);
 
-        private static bool GetMyAdaptersInfo(out IP_ADAPTER_INFO info)
+        private static bool GetMyAdaptersInfo(out IP_ADAPTER_INFO info, out IntPtr IpAdapterInfo)
         {
             int BufferSize = 0;
-            IntPtr IpAdapterInfo = IntPtr.Zero;
+            IpAdapterInfo = IntPtr.Zero;
             int Ret = 0;
 
             try
@@ -87,7 +87,13 @@ namespace TIPSSystem.Utilities
             }
             finally
             {
-                Marshal.FreeHGlobal(IpAdapterInfo);
+                // On success the caller frees the buffer once it has walked the adapter list,
+                // whose Next and CurrentIpAddress pointers point into it.
+                if (Ret != 0)
+                {
+                    Marshal.FreeHGlobal(IpAdapterInfo);
+                    IpAdapterInfo = IntPtr.Zero;
+                }
             }
             return true;
         }
@@ -95,25 +101,28 @@ namespace TIPSSystem.Utilities
         public static bool IsAnyAdapterConnected()
         {
             IP_ADAPTER_INFO AdapterInfo;
+            IntPtr buffer;
             bool ok = false;
             bool isAnyConnected = false;
 
-            ok = GetMyAdaptersInfo(out AdapterInfo);
+            ok = GetMyAdaptersInfo(out AdapterInfo, out buffer);
             if (ok && AdapterInfo.CurrentIpAddress != IntPtr.Zero)
             {
                 IP_ADDR_STRING ipInfo = (IP_ADDR_STRING)Marshal.PtrToStructure(AdapterInfo.CurrentIpAddress, typeof(IP_ADDR_STRING));
                 if (ipInfo.IpAddress.Address.Length > 0)
                     isAnyConnected = true;
             }
+            Marshal.FreeHGlobal(buffer);
             return isAnyConnected;
         }
 
         public static List<string> EnumerateIPAddresses()
         {
             IP_ADAPTER_INFO AdapterInfo;
+            IntPtr buffer;
             List<string> ret = new List<string>();
 
-            bool ok = GetMyAdaptersInfo(out AdapterInfo);
+            bool ok = GetMyAdaptersInfo(out AdapterInfo, out buffer);
             if (ok)
             {
 
@@ -131,6 +140,7 @@ namespace TIPSSystem.Utilities
                         );
                 }
             }
+            Marshal.FreeHGlobal(buffer);
 
             return ret;
         }

@@ -200,10 +200,13 @@ namespace TIPSSystem.Utilities
                 ArrayList array = deserializer.ReadCollection("operationsRecords", "operationsRecord", typeof(OperationsRecord));
                 // The list is cleared only after the read succeeds. A bad or unreadable file keeps
                 // the current records and is handed to TryToSaveInvalidFile.
-                m_operationRecords.Clear();
-                foreach (OperationsRecord record in array)
+                lock (m_operationRecords)
                 {
-                    m_operationRecords.Add(record);
+                    m_operationRecords.Clear();
+                    foreach (OperationsRecord record in array)
+                    {
+                        m_operationRecords.Add(record);
+                    }
                 }
             }
             catch (XmlException x)
@@ -230,11 +233,12 @@ namespace TIPSSystem.Utilities
 
                 serializer.BeginSection("operationsRecords");
 
-                // No lock is taken here, unlike in ProductionLog.Save, so an AddRecrod call during
-                // a save can break the enumeration.
-                foreach (OperationsRecord record in m_operationRecords)
+                lock (m_operationRecords)
                 {
-                    record.Save(serializer);
+                    foreach (OperationsRecord record in m_operationRecords)
+                    {
+                        record.Save(serializer);
+                    }
                 }
 
                 serializer.EndSection();

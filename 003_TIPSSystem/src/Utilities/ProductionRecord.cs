@@ -114,12 +114,12 @@ namespace TIPSSystem.Utilities
                 Serializer deserializer = new Serializer(filePath, "tips.ui.productionLog", false);
                 ArrayList array = deserializer.ReadCollection("productionRecords", "productionRecord", typeof(ProductionRecord));
 
-                // This is done outside the lock, unlike Clear and AddRecord. Reset happens only
-                // after the file parsed, so a failed load keeps the old records and total.
-                ProductionRecords.Clear();
-                TotalPages = 0;
+                // Reset happens only after the file parsed, so a failed load keeps the old records
+                // and total.
                 lock (ProductionRecords)
                 {
+                    ProductionRecords.Clear();
+                    TotalPages = 0;
                     foreach (ProductionRecord record in array)
                     {
                         ProductionRecords.Add(record);

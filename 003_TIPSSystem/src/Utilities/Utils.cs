@@ -14,7 +14,7 @@ namespace TIPSSystem.Utilities
             {
                 fullVersion = string.Format("v{0}.{1}.{2}",
                     fullVersion.Substring(0, 3),
-                    fullVersion.Substring(2, 1),
+                    fullVersion.Substring(3, 1),
                     fullVersion.Substring(4));
             }
 
