@@ -84,6 +84,11 @@ namespace Tests.Controller
                 LineStatusStructured line = status.Lines.Single(l => l.LineNumber == 1);
                 Assert.Equal(ControllerState.Idle, line.PrintControllers.Single().Status.State);
 
+                // A start tag with an attribute ends at its plain end tag.
+                client.Send(new FreeXmlCmd { XmlCommand = "<LineStatus version=\"1\"></LineStatus>" });
+                client.NextAck("LineStatus");
+                client.Next<LineStatusResponseCmd>();
+
                 // LoadRunJob without AutoStartPrint only loads the job.
                 client.Send(new LoadRunJobCmd { LineNumber = 1, JobName = JOB_NAME });
                 client.NextAck("LoadRunJob");
@@ -202,6 +207,25 @@ namespace Tests.Controller
             client.NextAck("DirConfig");
             Assert.Equal(ErrorAndWarningCodes.INVALID_PARAMETER_ERROR, client.Next<ResultCmd>().Code);
             ExpectResult(client, false, ErrorType.Unknown, 0, "DirConfig");
+
+            // A remote XML job file that cannot be written (a file holds the folder's place): 1013.
+            string remoteXml = m_fixture.Controller.RemoteXmlJobsPath.Replace('\\', Path.DirectorySeparatorChar).TrimEnd(Path.DirectorySeparatorChar);
+            RemoteXMLJobHelper.PurgeRemoteXmlJobs();
+            File.WriteAllText(remoteXml, "");
+            try
+            {
+                LoadRunXMLJobCmd cmd = new LoadRunXMLJobCmd();
+                cmd.LineNumbers.Add(1);
+                cmd.JetEngineJobs.Add(new XMLJobRecord { JobName = "T4Xml", JetEngineNumber = 1, VericalDPI = 600, HorizontalDPI = 600, JobRecordText = "<Job/>" });
+                client.Send(cmd);
+                client.NextAck("LoadRunXMLJob");
+                ExpectResult(client, false, ErrorType.Unknown, ErrorAndWarningCodes.UNEXPECTED_ERROR, "");
+                ExpectResult(client, false, ErrorType.Unknown, 0, "LoadRunXMLJob");
+            }
+            finally
+            {
+                File.Delete(remoteXml);
+            }
         }
     }
 

@@ -283,8 +283,8 @@ namespace TIPSSystem.SimpleIps
             // GUID. An ACK for another message also ends the wait and yields false, with no retry.
             bool ret = false;
 
-            // The lock covers only the reset and the send. The wait runs outside it, and all
-            // callers share one _ackGuid and one event.
+            // The lock covers the reset, the send, the wait and the check, because all callers
+            // share one _ackGuid and one event.
             lock (this)
             {
                 // Cleared and reset before sending, so an ACK for an earlier message that arrived
@@ -292,14 +292,14 @@ namespace TIPSSystem.SimpleIps
                 _ackGuid = System.Guid.Empty;
                 _receivedAckEvent.Reset();
                 this.SendMessage(endPoint, msg);
-            }
 
-            // The timeout is in milliseconds. Timeout.Infinite (-1) waits without limit.
-            if(_receivedAckEvent.WaitOne(timeout, false))
-            {
-                if (_ackGuid == msg.Guid)
+                // The timeout is in milliseconds. Timeout.Infinite (-1) waits without limit.
+                if(_receivedAckEvent.WaitOne(timeout, false))
                 {
-                    ret = true;
+                    if (_ackGuid == msg.Guid)
+                    {
+                        ret = true;
+                    }
                 }
             }
 
@@ -321,8 +321,8 @@ namespace TIPSSystem.SimpleIps
         /// <param name="responseMsg">This will hold the response for the caller after the method returns</param>
         public bool SendMessageAndGetResponse(IPEndPoint endPoint, ISimpleIpsCommand msg, int timeout, SimpleIpsCommand responseId, out ISimpleIpsCommand responseMsg)
         {
-            // Only one response wait is tracked at a time. A second call overwrites the expected
-            // ID and endpoint set by the first.
+            // Only one response wait is tracked at a time, so a second call waits for the first
+            // to end before it sets the expected ID and endpoint.
             bool ret = false;
 
             lock (this)
@@ -338,22 +338,22 @@ namespace TIPSSystem.SimpleIps
 
                 // send the message and wait until the AutoResetEvent fires when the actual response is received
                 this.SendMessage(endPoint, msg);
-            }
 
-            if (_receivedResponseEvent.WaitOne(timeout, false))
-            {
-                responseMsg = m_responseMsg;
-                ret = true;
-            }
-            else
-            {
-                responseMsg = null;
-            }
+                if (_receivedResponseEvent.WaitOne(timeout, false))
+                {
+                    responseMsg = m_responseMsg;
+                    ret = true;
+                }
+                else
+                {
+                    responseMsg = null;
+                }
 
-            // Cleared after the wait in both outcomes, so later packets stop matching until the
-            // next call.
-            m_responseMsg = null;
-            m_waitingForResponse = false;
+                // Cleared after the wait in both outcomes, so later packets stop matching until the
+                // next call.
+                m_responseMsg = null;
+                m_waitingForResponse = false;
+            }
 
             return ret;
         }

@@ -108,7 +108,7 @@ namespace TIPSSystem.SimpleIps
         public override void OnRead(XmlElement cmdElement)
         {
             LineNumber = Convert.ToInt32(cmdElement["LineNumber"].InnerXml);
-            JobName = cmdElement["JobName"].InnerXml;
+            JobName = cmdElement["JobName"].InnerText;
             AutoStartPrint = Convert.ToBoolean(cmdElement["AutoStartPrint"].InnerXml);
             // InnerXml keeps any markup, matching the raw write in OnWrite.
             this.StaticData = cmdElement["StaticData"].InnerXml;

@@ -57,6 +57,8 @@ namespace TIPSSystem.SimpleIps
                         }
                         else
                         {
+                            // The end tag names the element alone, without the start tag's attributes
+                            m_startTag = m_startTag.Substring(0, m_startTag.IndexOfAny(new char[] { ' ', '\t', '\r', '\n', '>' })) + ">";
                             m_endTag = new byte[m_startTag.Length + 1];
                             m_endTag[0] = (byte)m_startTag[0];
                             m_endTag[1] = 0x2F;

@@ -213,10 +213,12 @@ namespace TIPSSystem.SimpleIps
                         string fileName = Path.Combine(lineFolder, string.Format("JE{0}.xml", xmlJobRecord.JetEngineNumber));
                         // Existing files are overwritten; a duplicate head number in the records
                         // leaves only the last record's text.
-                        StreamWriter fileWriter = new StreamWriter(fileName, false, Encoding.GetEncoding(1252));
-                        fileWriter.Write(xmlJobRecord.JobRecordText);
-                        fileWriter.Flush();
-                        fileWriter.Close();
+                        using (StreamWriter fileWriter = new StreamWriter(fileName, false, Encoding.GetEncoding(1252)))
+                        {
+                            fileWriter.Write(xmlJobRecord.JobRecordText);
+                            fileWriter.Flush();
+                            fileWriter.Close();
+                        }
                     }
                 }
             }
@@ -225,6 +227,12 @@ namespace TIPSSystem.SimpleIps
                 success = false;
                 Logger.AddLog(LogType.Error, LogName, "SaveRemoteXmlJobs. OutOfMemoryException: {0}", oEx.Message);
                 errorCode = 1022;
+            }
+            catch (Exception ex)
+            {
+                success = false;
+                Logger.AddLog(LogType.Error, LogName, "SaveRemoteXmlJobs. Exception: {0}", ex.Message);
+                errorCode = 1013;
             }
 
             return success;
@@ -382,11 +390,6 @@ namespace TIPSSystem.SimpleIps
                 {
                     Logger.AddLog(LogType.Debug, LogName, "AutoStartPrint completed for Job '{0}'", jobName);
                 }
-
-                foreach (var lineEvents in m_lineEvents.Values)
-                {
-                    lineEvents.Close();
-                }
             }
 
             catch (Exception ex)
@@ -397,7 +400,11 @@ namespace TIPSSystem.SimpleIps
             }
 
             // Runs on both the success and the exception path so the handler is detached and the
-            // map emptied whichever way the wait ended.
+            // events closed and the map emptied whichever way the wait ended.
+            foreach (var lineEvents in m_lineEvents.Values)
+            {
+                lineEvents.Close();
+            }
             m_lineEvents.Clear();
             EventManager.UnSubscribeAll(this);
             EventManager.Unregister(this);

@@ -46,10 +46,10 @@ namespace TIPSSystem.SimpleIps
 
         public override void OnRead(XmlElement cmdElement)
         {
-            // Throws if LineNumber is missing or not an integer; JobName keeps any escaped markup
-            // as it was sent.
+            // Throws if LineNumber is missing or not an integer; JobName is read unescaped, as
+            // OnWrite escaped it.
             LineNumber = Convert.ToInt32(cmdElement["LineNumber"].InnerXml);
-            JobName = cmdElement["JobName"].InnerXml;
+            JobName = cmdElement["JobName"].InnerText;
         }
     }
 }

@@ -46,8 +46,7 @@ namespace TIPSSystem.SimpleIps
                                         new ErrorEvent(code, errorType, ipsLineController.Configuration.ShortName, ipsLineController.Configuration.Guid, false));
             }
 
-            // The result is always sent with success false, whatever success was passed in.
-            Proxy.SendMessage(this.Message.Source, new ResultCmd(false, errorType, code, text));
+            Proxy.SendMessage(this.Message.Source, new ResultCmd(success, errorType, code, text));
         }
     }
 }

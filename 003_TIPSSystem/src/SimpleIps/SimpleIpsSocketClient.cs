@@ -210,8 +210,9 @@ namespace TIPSSystem.SimpleIps
                 socket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
                 socket.BeginConnect(remoteIpEndpoint, new AsyncCallback(ConnectCallback), socket);
 
-                // Wait for connect event to be signalled
-                if (m_connectEvent.WaitOne(2000, false))
+                // Wait for connect event to be signalled; a late signal of an earlier attempt
+                // leaves this socket unconnected
+                if (m_connectEvent.WaitOne(2000, false) && socket.Connected)
                 {
                     connected = true;
                     SetSocket(socket);
@@ -327,8 +328,9 @@ namespace TIPSSystem.SimpleIps
                 {
                     Monitor.Enter(_watchdog.SyncRoot, ref lockTaken);
                     // The writer wakes at least once per keep-alive timeout, so it can report a
-                    // stalled partial message even while the reader is blocked in Receive.
-                    if (_watchdog.Expired)
+                    // stalled partial message even while the reader is blocked in Receive; Tag1
+                    // keeps that to one reply per stall.
+                    if (_watchdog.Expired && !_watchdog.Tag1)
                     {
                         var cmd = new ResultCmd(false, ErrorType.Error, 1016, "Timeout");
                         Send(cmd);
@@ -660,6 +662,7 @@ namespace TIPSSystem.SimpleIps
                 m_messageResponse.SentMessage = message;
                 m_messageResponse.ResponseMessageID = responseMessageId;
                 m_messageResponse.Waiting = true;
+                m_receivedResponseEvent.Reset();
             }
 
             //Send message
@@ -690,14 +693,17 @@ namespace TIPSSystem.SimpleIps
 
         private bool Send(ISimpleIpsCommand msg)
         {
-            // Send can be called from the reader, writer and caller threads at once; nothing here
-            // serialises their writes to the socket.
+            // Send can be called from the reader, writer and caller threads at once, so their
+            // writes to the socket are serialised.
             byte[] bytes = BaseCmd.SerializeToBytes(msg);
 
             bool returnValue = true;
             try
             {
-                m_socket.Send(bytes, SocketFlags.None);
+                lock (m_socket)
+                {
+                    m_socket.Send(bytes, SocketFlags.None);
+                }
 
                 if (SentMessage != null)
                 {
@@ -742,8 +748,9 @@ namespace TIPSSystem.SimpleIps
             socket.BeginConnect(remoteIpEndpoint, new AsyncCallback(ConnectCallback), socket);
 
 
-            // Wait for connect event to be signalled
-            if (m_connectEvent.WaitOne(2000, false))
+            // Wait for connect event to be signalled; a late signal of an earlier attempt leaves
+            // this socket unconnected
+            if (m_connectEvent.WaitOne(2000, false) && socket.Connected)
             {
                 SetSocket(socket);
             }
