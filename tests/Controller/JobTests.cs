@@ -141,6 +141,13 @@ namespace Tests.Controller
             f.Engine.PagePeriod = 1000;
             try
             {
+                // A job file that its writer still holds fails to load with the open error.
+                string jobFile = Path.Combine(job.JobPath, JOB_NAME + "_1.ijs");
+                using (File.Open(jobFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    Assert.Throws<IOException>(() => new OnBoardRIPJob(jobFile).Load());
+                }
+
                 // Load: the job file with its schema, properties and variables; JobLoadedEvent.
                 using (EventLog<JobLoadedEvent> loaded = new EventLog<JobLoadedEvent>(lineId))
                 {
@@ -426,6 +433,39 @@ namespace Tests.Controller
             {
                 line.LineMonitor.PrintingStopped();
                 ErrorManager.Current.ClearSystemErrorsAndWarnings(config.Guid);
+            }
+        }
+
+        [Fact]
+        public void PagesPrintedWhileTheLineStopsAreCountedOnce()
+        {
+            // A line of one print controller that is not started: its status is set by hand, as
+            // the engine's status would set it, while the line is Stopping.
+            SystemConfiguration system = new SystemConfiguration();
+            LineConfig config = new LineConfig { LineNumber = 4 };
+            system.Devices.Add(config);
+            config.BuildDependencies(system);
+            config.AddPrintController(1, MACAddress.Empty, IPAddress.Loopback, IPAddress.Loopback, IPAddress.Any);
+            LineController line = new LineController(config);
+            PrintController pc = new PrintController(config.PrintControllerConfigs[0]);
+            line.PrintControllers.Add(pc);
+            line.LineMonitor.Startup();
+            try
+            {
+                line.LineMonitor.CurrentStatus.State = ControllerState.Stopping;
+                pc.CurrentStatus.State = ControllerState.Printing;
+                foreach (uint pages in new uint[] { 1, 2, 3 })
+                {
+                    uint before = line.LineMonitor.PageCounter;
+                    pc.CurrentStatus.PagesPrinted = pages;
+                    EventManager.FireEvent(pc.Configuration.Guid, new UpdateStatusEvent());
+                    ControllerFixture.WaitFor(() => line.LineMonitor.PageCounter != before, "page " + pages + " counted");
+                    Assert.Equal(pages, line.LineMonitor.PageCounter);
+                }
+            }
+            finally
+            {
+                EventManager.UnSubscribeAll(line.LineMonitor);
             }
         }
 

@@ -228,9 +228,12 @@ namespace TIPSSystem.Hardware
                     // Only growth of the lowest controller count is added. When the count falls,
                     // for example after a new job resets the controllers, nothing is subtracted.
                     // Example: the minimum goes from 120 to 125, so m_pageCounter grows by 5.
+                    // The stored count follows, also where the status below is kept, so that
+                    // growth is added once.
                     if (m_currentStatus.PagesPrinted < newStatus.PagesPrinted)
                     {
                         m_pageCounter += (newStatus.PagesPrinted - m_currentStatus.PagesPrinted);
+                        m_currentStatus.PagesPrinted = newStatus.PagesPrinted;
                     }
 
                     bool reportUpdate;
@@ -671,11 +674,10 @@ namespace TIPSSystem.Hardware
             if (!evnt.PagePrinted) 
                 return;
 
-            // Pages at or below the last checked id are ignored. The test is outside the lock, so
-            // two events can both pass it before one of them updates LastPageChecked.
-            if (evnt.PageId > LastPageChecked)
+            // Pages at or below the last checked id are ignored.
+            lock (_syncRoot)
             {
-                lock (_syncRoot)
+                if (evnt.PageId > LastPageChecked)
                 {
                     bool areAllPrinted = true;
 

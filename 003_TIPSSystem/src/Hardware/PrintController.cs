@@ -574,7 +574,7 @@ namespace TIPSSystem.Hardware
                         {
                             // Empty pen positions add 0, so the list keeps one entry per pen
                             // status index.
-                            if (Configuration.PenIds.IsEmpty((PenLetter)Configuration.PenConfigs[i].PenLetter) == true)
+                            if (Configuration.PenIds.IsEmpty((PenLetter)('A' + i)) == true)
                             {
                                 penValues.Add(0);
                                 continue;
@@ -987,6 +987,11 @@ namespace TIPSSystem.Hardware
             // Image preview configuration
             //
             m_imager.SendImagePreview(TipsController.Current.Configuration.EnableImagePreview);
+
+            if (sendSaveConfigData)
+            {
+                SendSaveConfiguration();
+            }
         }
 
         private void BuildEventConfig(ref ImagerConfigurationTips imagerConfigTips, 

@@ -82,12 +82,12 @@ namespace TIPSSystem.Jobs
 
             try
             {
-                // A failure to open the file is ignored here. m_jobData keeps its previous value,
-                // which is null for a new instance.
+                // A failure to open the file goes to the caller, which fails the load.
                 fs = new FileStream(m_jobFullPath, FileMode.Open, FileAccess.Read);
             }
             catch (Exception)
             {
+                throw;
             }
 
             if (fs != null)

@@ -80,7 +80,8 @@ namespace TIPSSystem.LineScriptFiles
 
             byte[] retvalue;
 
-            System.Text.Encoding encoding = System.Text.Encoding.UTF7;
+            // One character for each byte, so that an index found is the byte offset.
+            System.Text.Encoding encoding = System.Text.Encoding.GetEncoding(28591);
             string temp = encoding.GetString(dbbytes);
 
             // Search first 300 characters

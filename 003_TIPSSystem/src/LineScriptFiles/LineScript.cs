@@ -129,6 +129,12 @@ namespace TIPSSystem.LineScriptFiles
                 success = ExecuteQuery(out ds);
             }
 
+            // The data set is filled, so the connection of this call is released.
+            if (m_connection != null)
+            {
+                m_connection.Dispose();
+            }
+
             return success;
         }
 
