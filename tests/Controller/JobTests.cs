@@ -240,6 +240,13 @@ namespace Tests.Controller
             string lockPath = Path.Combine(job.JobPath, JOB_NAME + ".lock");
             try
             {
+                // A job file that its writer still holds fails to load with the open error.
+                string jobFile = Path.Combine(job.JobPath, "JE1.xml");
+                using (File.Open(jobFile, FileMode.Open, FileAccess.ReadWrite, FileShare.None))
+                {
+                    Assert.Throws<IOException>(() => new RemoteXmlJob().Load(jobFile));
+                }
+
                 Assert.True(line.LoadJob(job, false));
                 Assert.True(line.CurrentJob.JobProperties.UseEmbeddedDatabase);
 

@@ -36,11 +36,12 @@ namespace TIPSSystem.Jobs
 
             try
             {
-                // A failure to open the file is ignored, and JobData stays null.
+                // A failure to open the file goes to the caller, which fails the load.
                 fs = new FileStream(jobFilePath, FileMode.Open, FileAccess.Read);
             }
             catch (Exception)
             {
+                throw;
             }
 
             if (fs != null)
