@@ -19,8 +19,8 @@ namespace Tests.Controller
 {
     /// <summary>
     /// T7: dynamic data over a COM port. Mono cannot open a pty here, so each test puts a stream in
-    /// memory under the client's SerialPort, hands received bytes to the client's own DataReceived
-    /// handler and reads back the bytes the client writes to the port.
+    /// memory under the client's SerialPort, raises the port's DataReceived event with received
+    /// bytes and reads back the bytes the client writes to the port.
     /// </summary>
     public class ComPortTests : IDisposable
     {
@@ -66,24 +66,24 @@ namespace Tests.Controller
                     Assert.Empty(port.Reply(client, Hex("02 15 4A 31")));
                     Assert.Equal(Hex("02 20 15 03"), port.Reply(client, Hex("03 41 42")));
                     Assert.Equal(Hex("02 25 03"), port.Reply(client, Hex("43 0D 0A 0C")));
-                    // An unknown command is answered with ImagerError 2 (illegal command). It comes last:
-                    // after a failed parse the client keeps that frame's bytes (it has no reset there).
+                    // An unknown command is answered with ImagerError 2 (illegal command); the next frame is read afresh.
                     Assert.Equal(Hex("02 21 32 03"), port.Reply(client, Hex("02 99 03")));
+                    Assert.Equal(Hex("02 20 12 03"), port.Reply(client, Hex("02 12 03")));
 
                     // Sent replies have no source; received commands name the port.
-                    ddEvent[] seen = Enumerable.Range(0, 8).Select(i => events.Next(e => e.Proxy == client)).ToArray();
+                    ddEvent[] seen = Enumerable.Range(0, 10).Select(i => events.Next(e => e.Proxy == client)).ToArray();
                     Assert.Equal(new[]
                         {
                             "out Command_Acknowledge", "in Get_System_Status", "in KeepAlive",
                             "out Command_Acknowledge", "in StartJob",
                             "out Data_Acknowledge", "in PrintDynamicData",
-                            "out Imager_Error"
+                            "out Imager_Error", "out Command_Acknowledge", "in Get_System_Status"
                         },
                         seen.Select(e => (e.Message.Source == null ? "out " : "in ") + e.Message.Name));
 
                     // DynamicDataProcessor.OnDDEvent queues the IToDirector ones; the line is Proxy.LineIndex.
                     ddEvent[] queued = seen.Where(e => e.Message is IToDirector).ToArray();
-                    Assert.Equal(3, queued.Length);
+                    Assert.Equal(4, queued.Length);
                     Assert.All(queued, e => Assert.Equal(line.SerialConfig.PortName, e.Message.Source));
                     Assert.Equal("J1", ((StartJob)queued[1].Message).JobName);
                     Assert.Equal("ABC\r\n\f", Encoding.ASCII.GetString(((PrintDynamicData)queued[2].Message).Data));
@@ -106,9 +106,12 @@ namespace Tests.Controller
                 DataBits = 8,
                 StopBits = StopBits.One
             });
-            PortStream port = PortStream.PutUnder(client);
             try
             {
+                // A message queued while the port is closed is not sent, and holds no later one back.
+                client.SendMessage(new StopJob());
+                Thread.Sleep(500);
+                PortStream port = PortStream.PutUnder(client);
                 client.SendMessage(new GetSystemStatus());
                 client.SendMessage(new PrintDynamicData(Encoding.ASCII.GetBytes("AB\f")));
                 client.SendMessage(new ddKeepAliveCmd());
@@ -160,7 +163,7 @@ namespace Tests.Controller
             }
 
             /// <summary>
-            /// Raises the client's DataReceived handler with the bytes, as the port would.
+            /// Raises the port's DataReceived event with the bytes, as the port would.
             /// </summary>
             public void Receive(ComPortClient client, byte[] bytes)
             {
@@ -168,8 +171,8 @@ namespace Tests.Controller
                 {
                     m_toRead.Enqueue(b);
                 }
-                typeof(ComPortClient).GetMethod("Port_DataReceived", BindingFlags.NonPublic | BindingFlags.Instance)
-                    .Invoke(client, new object[] { client.Port, null });
+                typeof(SerialPort).GetMethod("OnDataReceived", BindingFlags.NonPublic | BindingFlags.Instance, null, new[] { typeof(SerialDataReceivedEventArgs) }, null)
+                    .Invoke(client.Port, new object[] { null });
             }
 
             /// <summary>

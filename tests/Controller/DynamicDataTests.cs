@@ -1,12 +1,15 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
+using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using Tests.V4;
+using TIPSSystem.Configuration;
 using TIPSSystem.DynamicData;
 using TIPSSystem.Hardware;
 using TIPSSystem.Utilities;
+using Tsg.Messaging;
 using MessageID = V4Communications.V4Messages.MessageID;
 using PrintRecord = V4Communications.V4Messages.PrintRecord;
 using Xunit;
@@ -55,15 +58,32 @@ namespace Tests.Controller
                 Assert.Equal(id, (ddCommand)next.MessageID);
                 return next;
             };
+            TipsConfig config = TipsController.Current.Configuration;
+            bool hideErrors = config.HideDDErrors;
             try
             {
                 client.Connect();
                 Assert.True(client.IsConnected());
 
+                // A COM command whose client was closed before the answer: the answer fails (reported,
+                // kept off the error records here), and the next command is still served.
+                ComPortClient closed = new ComPortClient(0, new ComPortConfig
+                {
+                    PortName = Path.Combine(folder, "ttyDD1"),
+                    BaudRate = 115200,
+                    Parity = Parity.None,
+                    DataBits = 8,
+                    StopBits = StopBits.One
+                });
+                closed.Disconnect();
+                config.HideDDErrors = true;
+                EventManager.FireEvent(Guid.Empty, new ddEvent(new GetSystemStatus(), closed));
+
                 // The line is Idle: not ready, and a page is taken (DataAck) but refused with 1019.
                 client.SendMessage(new GetSystemStatus());
                 Assert.Equal((byte)ddCommand.Get_System_Status, ((CommandAcknowledge)expect(ddCommand.Command_Acknowledge)).AcknowledgedMessageID);
                 expect(ddCommand.System_Not_Ready);
+                config.HideDDErrors = hideErrors;
                 using (EventLog<ErrorAddedEvent> errors = new EventLog<ErrorAddedEvent>(lineId))
                 {
                     client.SendMessage(new PrintDynamicData(Encoding.ASCII.GetBytes("EARLY\f")));
@@ -108,6 +128,7 @@ namespace Tests.Controller
             }
             finally
             {
+                config.HideDDErrors = hideErrors;
                 f.Engine.RecordsOnly = false;
                 client.Disconnect(null);
                 if (f.Line1.LineMonitor.CurrentStatus.State != ControllerState.Idle)

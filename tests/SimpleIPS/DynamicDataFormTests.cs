@@ -1,4 +1,5 @@
 using System;
+using System.Diagnostics;
 using System.Text;
 using System.Windows.Forms;
 using SimpleIPS;
@@ -56,6 +57,11 @@ namespace Tests.SimpleIPS
                     Assert.IsType<DataAcknowledge>(reply);
                     received.Next(e => e.Proxy == socket && e.Message.Source != null && e.Message is ImagerError);
                     sent.Next(e => e.Proxy == socket && e.Message.Source == null && e.Message is ImagerError);
+
+                    // A reply that never comes (a keep-alive is not answered) is given up after the caller's timeout.
+                    Stopwatch watch = Stopwatch.StartNew();
+                    Assert.False(socket.SendMessageAndGetResponse(new ddKeepAliveCmd(), 1000, ddCommand.System_Ready, out reply));
+                    Assert.InRange(watch.ElapsedMilliseconds, 900, 5000);
                 }
                 finally
                 {

@@ -82,6 +82,7 @@ namespace TIPSSystem.DynamicData
             {
                 SerialPortFixer.Execute(config.PortName);
                 Port = new SerialPort(config.PortName, config.BaudRate, config.Parity, config.DataBits, config.StopBits);
+                Port.DataReceived += Port_DataReceived;
                 Port.Open();
                 if (Port.IsOpen)
                 {
@@ -89,7 +90,6 @@ namespace TIPSSystem.DynamicData
                         Port.PortName, config.BaudRate, config.Parity, config.DataBits, config.StopBits);
                     EventManager.FireEvent(Guid.Empty, new ComPortClientConnectionEvent(this, true));
                 }
-                Port.DataReceived += Port_DataReceived;
             }
             catch (Exception ex)
             {
@@ -193,7 +193,7 @@ namespace TIPSSystem.DynamicData
             }
             catch(Exception e)
             {
-                Logger.AddLog(e, "SerialDD", "Cannot open COM port {0}", Port.PortName);
+                Logger.AddLog(e, "SerialDD", "Cannot open COM port {0}", (Port != null) ? Port.PortName : "Unknown");
                 return false;
             }
         }
@@ -227,15 +227,16 @@ namespace TIPSSystem.DynamicData
 
                         // New message to send
                         case 1:
-                            // Nothing is dequeued while the port is closed.
+                            // One message is taken for each count, so the two stay in step; while
+                            // the port is closed it is dropped unsent.
+                            IddCommand msg = null;
+                            lock (m_messageQueue)
+                            {
+                                if (m_messageQueue.Count > 0)
+                                    msg = m_messageQueue.Dequeue();
+                            }
                             if ((Port != null) && (Port.IsOpen == true))
                             {
-                                IddCommand msg = null;
-                                lock (m_messageQueue)
-                                {
-                                    if (m_messageQueue.Count > 0)
-                                        msg = m_messageQueue.Dequeue();
-                                }
                                 if (null != msg)
                                 {
                                     try
@@ -416,14 +417,14 @@ namespace TIPSSystem.DynamicData
                     Array.Copy(m_readBuffer, 0, tempBuff, 0, m_readBufferPos);
                     IddCommand command = null;
 
+                    // Ready for the next frame, also when this one fails to parse.
+                    m_readingHeader = true;
+                    m_readBufferPos = 0;
+
                     ddCommandFactory.ReadBytes(tempBuff, out command);
 
                     command.Source = portName;
                     OnReceivedMessage(command);
-
-                    // Ready for the next frame within the same chunk.
-                    m_readingHeader = true;
-                    m_readBufferPos = 0;
                 }
             }
         }

@@ -130,17 +130,20 @@ namespace TIPSSystem.DynamicData
         /// </summary>
         public void SendNextPage(PrintController printController)
         {
-            byte[] data = null;
-            UInt32 pageNumber = 0;
-            int itemIndex = GetNextPageToSend(printController, ref data, ref pageNumber);
-            int printControllerIndex = printController.Configuration.Number - 1;
-            if (itemIndex != -1)
+            lock (this)
             {
-                Logger.AddLog(LogType.Debug, printController.Configuration.ShortName, "Sending PRINT_RECORD for page({0}), buf({1})", pageNumber, 0);
-                printController.SendPrintRecord(0, pageNumber, data);
-                DecrementNumBuffersAvailable(printControllerIndex);
-                this[itemIndex].MarkSent(printController);
-                FireChangedEvent(printController);
+                byte[] data = null;
+                UInt32 pageNumber = 0;
+                int itemIndex = GetNextPageToSend(printController, ref data, ref pageNumber);
+                int printControllerIndex = printController.Configuration.Number - 1;
+                if (itemIndex != -1)
+                {
+                    Logger.AddLog(LogType.Debug, printController.Configuration.ShortName, "Sending PRINT_RECORD for page({0}), buf({1})", pageNumber, 0);
+                    printController.SendPrintRecord(0, pageNumber, data);
+                    DecrementNumBuffersAvailable(printControllerIndex);
+                    this[itemIndex].MarkSent(printController);
+                    FireChangedEvent(printController);
+                }
             }
         }
         /// <summary>

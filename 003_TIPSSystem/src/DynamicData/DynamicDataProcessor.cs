@@ -126,7 +126,10 @@ namespace TIPSSystem.DynamicData
             if (_disposed)
                 throw new ObjectDisposedException("DynamicDataProcessor");
 
-            _purgeResult.Clear();
+            lock (_syncRoot)
+            {
+                _purgeResult.Clear();
+            }
 
             lock (_queues[lineIndex])
             {
@@ -145,7 +148,10 @@ namespace TIPSSystem.DynamicData
             if (eventData is ddEvent && (eventData as ddEvent).Message is IToDirector)
             {
                 ddEvent rv = (ddEvent)eventData;
-                m_ddQueue.Enqueue(rv);
+                lock (_syncRoot)
+                {
+                    m_ddQueue.Enqueue(rv);
+                }
             }
         }
 
@@ -158,7 +164,11 @@ namespace TIPSSystem.DynamicData
                 {
                     if (m_ddQueue.Count > 0)
                     {
-                        ddEvent info = m_ddQueue.Dequeue();
+                        ddEvent info;
+                        lock (_syncRoot)
+                        {
+                            info = m_ddQueue.Dequeue();
+                        }
                         int lineIndex = info.Proxy.LineIndex;
 
                         SubscribeToLineEvents(lineIndex);
@@ -201,6 +211,10 @@ namespace TIPSSystem.DynamicData
                             catch (ddException)
                             {
                                 info.SendMessageBack(lineIndex, false, ErrorType.Error, 1013, string.Empty);
+                            }
+                            catch (Exception)
+                            {
+                                FireErrorEvent(1013);
                             }
                         }
                     }
@@ -281,12 +295,15 @@ namespace TIPSSystem.DynamicData
                     new object[] { lineIndex, _queues[lineIndex].Count, _queues[lineIndex].NextPageNumber - 1u, string.Join(":", numBuffers.ToArray()) });
             }
 
-            foreach (PrintController pc in lineController.PrintControllers)
+            lock (_syncRoot)
             {
-                while((_queues[lineIndex].HasAvailablePage(pc)) &&
-                      (_queues[lineIndex].GetNumBuffersAvailable(pc) > 0))
+                foreach (PrintController pc in lineController.PrintControllers)
                 {
-                    SendPrintRecord(lineIndex, pc);
+                    while((_queues[lineIndex].HasAvailablePage(pc)) &&
+                          (_queues[lineIndex].GetNumBuffersAvailable(pc) > 0))
+                    {
+                        SendPrintRecord(lineIndex, pc);
+                    }
                 }
             }
             
@@ -330,24 +347,30 @@ namespace TIPSSystem.DynamicData
         private void ProcessDD_ExecutePurge(int lineIndex, ddEvent info)
         {
             LineController lineController = TipsController.Current.LineControllers[lineIndex];
-            _purgeResult.Clear();
+            lock (_syncRoot)
+            {
+                _purgeResult.Clear();
+            }
             lineController.PrintControllers.ForEach((pc) => pc.PurgePens());
         }
 
         private void OnPurgeDone(object eventData)
         {
             PurgeDoneEvent pde = eventData as PurgeDoneEvent;
-            _purgeResult[pde.PrintController.Configuration.Number - 1] = true;
-
-            int lineNumber = pde.PrintController.Configuration.LineConfig.LineNumber;
-            int lineIndex = TipsController.Current.LineControllers.FindIndex((lc) => lc.Configuration.LineNumber == lineNumber);
-            
-            if (_purgeResult.Count == TipsController.Current.LineControllers[lineIndex].PrintControllers.Count)
+            lock (_syncRoot)
             {
-                IddCommand msg = new PurgeCycleCompleted();
-                SendCommand(msg, lineNumber);
+                _purgeResult[pde.PrintController.Configuration.Number - 1] = true;
 
-                _purgeResult.Clear();
+                int lineNumber = pde.PrintController.Configuration.LineConfig.LineNumber;
+                int lineIndex = TipsController.Current.LineControllers.FindIndex((lc) => lc.Configuration.LineNumber == lineNumber);
+                
+                if (_purgeResult.Count == TipsController.Current.LineControllers[lineIndex].PrintControllers.Count)
+                {
+                    IddCommand msg = new PurgeCycleCompleted();
+                    SendCommand(msg, lineNumber);
+
+                    _purgeResult.Clear();
+                }
             }
         }
 

@@ -202,7 +202,7 @@ namespace TIPSSystem.DynamicData
             }
             responseMsg = null;
             bool result = false;
-            if (_client.SendMessageAndGetResponse(msg, (byte)responseId, 10000, ref responseMsg))
+            if (_client.SendMessageAndGetResponse(msg, (byte)responseId, timeout, ref responseMsg))
             {
                 result = true;
             }

@@ -69,13 +69,22 @@ namespace TIPSSystem.DynamicData
 
         private void ListenerThread()
         {
-            m_listener.Start();
+            try
+            {
+                m_listener.Start();
+            }
+            catch (Exception ex)
+            {
+                Logger.AddLog(LogType.Error, "ddSocketServer", "Cannot listen on port {0} ({1})", new object[] { m_serverPort, ex.Message });
+                return;
+            }
 
             while (!m_shutingDown)
             {
+                Socket newSocket = null;
                 try
                 {
-                    Socket newSocket = m_listener.AcceptSocket();
+                    newSocket = m_listener.AcceptSocket();
 
                     newSocket.Blocking = true;
                     LingerOption lo = new LingerOption(false, 0);
@@ -109,8 +118,14 @@ namespace TIPSSystem.DynamicData
 
                     EventManager.FireEvent(m_id, new ClientConnectedEvent(newConnection));
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    // An accepted connection that cannot be set up is closed, not left open.
+                    if (newSocket != null)
+                    {
+                        Logger.AddLog(LogType.Error, "ddSocketServer", "Client not served ({0})", new object[] { ex.Message });
+                        newSocket.Close();
+                    }
                 }
             }
 
