@@ -273,7 +273,7 @@ namespace TIPSSystem.SimpleIps
         /// </summary>
         /// <param name="endPoint">Not used. Present for compatibility with TIPSSystem IPS interface.</param>
         /// <param name="msg">The SIMPLE IPS message to send</param>
-        /// <param name="timeout">Not used. A fixed timeout is applied.</param>
+        /// <param name="timeout">How long to wait for the response, in milliseconds</param>
         /// <param name="responseId">The message ID of the response the caller is waiting for</param>
         /// <param name="responseMsg">This will hold the response for the caller after the method returns</param>
         public bool SendMessageAndGetResponse(IPEndPoint endPoint, ISimpleIpsCommand msg, int timeout, SimpleIpsCommand responseId, out ISimpleIpsCommand responseMsg)
@@ -285,9 +285,8 @@ namespace TIPSSystem.SimpleIps
 
             responseMsg = null;
             bool bResult = false;
-            // The timeout argument is ignored and a fixed 10000 ms is passed instead. responseMsg
-            // starts as null, so false normally comes with a null response.
-            if (_client.SendMessageAndGetResponse(msg, (byte)responseId, 10000, ref responseMsg))
+            // responseMsg starts as null, so false normally comes with a null response.
+            if (_client.SendMessageAndGetResponse(msg, (byte)responseId, timeout, ref responseMsg))
             {
                 bResult = true;
             }

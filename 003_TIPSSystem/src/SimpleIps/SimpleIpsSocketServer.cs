@@ -76,13 +76,22 @@ namespace TIPSSystem.SimpleIps
 
         private void ListenerThread()
         {
-            m_listener.Start();
+            try
+            {
+                m_listener.Start();
+            }
+            catch (Exception ex)
+            {
+                Logger.AddLog(LogType.Error, "SimpleIpsSocketServer", "Cannot listen on port {0} ({1})", _config.PortAscii, ex.Message);
+                return;
+            }
 
             while (m_shutingDown == false)
             {
+                Socket s = null;
                 try
                 {
-                    Socket s = m_listener.AcceptSocket();
+                    s = m_listener.AcceptSocket();
                     
                     s.Blocking = true;
                     LingerOption lo = new LingerOption(false, 0);
@@ -110,11 +119,17 @@ namespace TIPSSystem.SimpleIps
                     }
                     client.Startup(s);
                 }
-                catch (Exception)
+                catch (Exception ex)
                 {
+                    // An accepted connection that cannot be set up is closed, not left open.
+                    if (s != null)
+                    {
+                        Logger.AddLog(LogType.Error, "SimpleIpsSocketServer", "Client not served ({0})", ex.Message);
+                        s.Close();
+                    }
                 }
-                Logger.AddLog(LogType.Error, "SimpleIpsSocketServer", "ListenerThread terminated!");
             }
+            Logger.AddLog(LogType.Error, "SimpleIpsSocketServer", "ListenerThread terminated!");
         }
 
         private void ReceivedMessageFromClient(object sender, EventArgs e)
