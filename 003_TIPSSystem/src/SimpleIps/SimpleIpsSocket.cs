@@ -266,7 +266,7 @@ namespace TIPSSystem.SimpleIps
         /// <summary>
         /// Sends a fully populated SIMPLE IPS command object to the server
         /// and waits for the response message specified in the responseId parameter to
-        /// be received within a fixed timeout of 10 seconds. If no response is received
+        /// be received within the timeout. If no response is received
         /// before timeout a null will be returned in the responseMsg parameter. Note that
         /// there can only be one "special" response occurring at any given time for a
         /// a specific endpoint/IP Address pair.
