@@ -95,17 +95,25 @@ namespace Tests.Controller
             }
         }
 
-        [Fact]
-        public void WriterHoldsTheNextMessageUntilTheAckArrives()
+        /// <summary>
+        /// A client of line 1 (index 0) on a port in the folder that does not exist, so it starts closed.
+        /// </summary>
+        internal static ComPortClient ClientOfLine1(string folder)
         {
-            ComPortClient client = new ComPortClient(0, new ComPortConfig
+            return new ComPortClient(0, new ComPortConfig
             {
-                PortName = Path.Combine(m_folder, "ttyDD1"),
+                PortName = Path.Combine(folder, "ttyDD1"),
                 BaudRate = 115200,
                 Parity = Parity.None,
                 DataBits = 8,
                 StopBits = StopBits.One
             });
+        }
+
+        [Fact]
+        public void WriterHoldsTheNextMessageUntilTheAckArrives()
+        {
+            ComPortClient client = ClientOfLine1(m_folder);
             try
             {
                 // A message queued while the port is closed is not sent, and holds no later one back.

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Concurrent;
 using System.IO;
-using System.IO.Ports;
 using System.Linq;
 using System.Text;
 using Tests.V4;
@@ -67,14 +66,7 @@ namespace Tests.Controller
 
                 // A COM command whose client was closed before the answer: the answer fails (reported,
                 // kept off the error records here), and the next command is still served.
-                ComPortClient closed = new ComPortClient(0, new ComPortConfig
-                {
-                    PortName = Path.Combine(folder, "ttyDD1"),
-                    BaudRate = 115200,
-                    Parity = Parity.None,
-                    DataBits = 8,
-                    StopBits = StopBits.One
-                });
+                ComPortClient closed = ComPortTests.ClientOfLine1(folder);
                 closed.Disconnect();
                 config.HideDDErrors = true;
                 EventManager.FireEvent(Guid.Empty, new ddEvent(new GetSystemStatus(), closed));
