@@ -106,7 +106,7 @@ namespace SimpleIPS
             this.Name = "TextCommandViewForm";
             this.ShowInTaskbar = false;
             this.Text = "Command Text View";
-            this.Load += new System.EventHandler(this.StatusForm_Load);
+            this.Load += new System.EventHandler(this.TextCommandViewForm_Load);
             this.panel1.ResumeLayout(false);
             this.tableLayoutPanel1.ResumeLayout(false);
             this.tableLayoutPanel1.PerformLayout();

@@ -49,7 +49,7 @@ namespace SimpleIPS
                 txtCmdView.Font = new System.Drawing.Font("courier new", 9);
         }
 
-        private void StatusForm_Load(object sender, EventArgs e)
+        private void TextCommandViewForm_Load(object sender, EventArgs e)
         {
             this.Text = "Loading...";
             this.Cursor = System.Windows.Forms.Cursors.WaitCursor;
