@@ -24,7 +24,7 @@ namespace SimpleIPS
             if (format == ProtocolFormat.Binary)
                 _contents = command.BuildMessage();
             else if (format == ProtocolFormat.Xml)
-                _contents = BaseCmd.SerializeToBytes((IXmlSerializable)command);
+                _contents = BaseCmd.SerializeToBytes(command);
 
             _format = format;
             InitializeComponent();
