@@ -142,14 +142,14 @@ namespace SimpleIPS
         StringBuilder FormatBinaryContents()
         {
             StringBuilder result = new StringBuilder();
-            StringBuilder strB = new StringBuilder();
+            StringBuilder rowChars = new StringBuilder();
 
             for (int i = 0; i < _contents.Length; i++)
             {
                 int byteNumber = i % 16;
                 if (byteNumber == 0)
                 {
-                    strB = new StringBuilder();
+                    rowChars = new StringBuilder();
                     result.Append((i).ToString("X6") + ":   ");
                 }
 
@@ -158,7 +158,7 @@ namespace SimpleIPS
                     _contents[i],
                     byteNumber == 7 ? "  " : " ");
 
-                strB.AppendFormat(
+                rowChars.AppendFormat(
                     "{0}{1}",
                     this.Filter(_contents[i]),
                     byteNumber == 7 ? " " : "");
@@ -167,7 +167,7 @@ namespace SimpleIPS
                 {
                     result.AppendFormat(
                         "       {0}{1}",
-                        strB.ToString(),
+                        rowChars.ToString(),
                         System.Environment.NewLine);
                 }
                 else if (i == _contents.Length - 1)
@@ -181,7 +181,7 @@ namespace SimpleIPS
 
                     result.AppendFormat(
                         "       {0}{1}",
-                        strB.ToString(),
+                        rowChars.ToString(),
                         System.Environment.NewLine);
                 }
             }
