@@ -19,7 +19,7 @@ namespace SimpleIPS
     public class FreeXmlCmd : ISimpleIpsCommand, IBinaryReadWrite, IXmlSerializable, IToDirector
     {
         public string XmlCommand { get; set; }
-        #region ISimpleIpsCommand Members
+        #region IXmlSerializable Members
 
         public System.Xml.Schema.XmlSchema GetSchema()
         {
