@@ -83,8 +83,7 @@ namespace SimpleIPS
         /// </summary>
         public byte[] BuildMessage()
         {
-            byte[] bytes = ASCIIEncoding.ASCII.GetBytes(this.XmlCommand);
-            return bytes;
+            return ASCIIEncoding.ASCII.GetBytes(this.XmlCommand);
         }
         #endregion
     }
