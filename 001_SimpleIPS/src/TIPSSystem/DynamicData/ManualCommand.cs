@@ -18,7 +18,7 @@ namespace TIPSSystem.DynamicData
         public byte MessageID
         {
             // Fixed 0, so Name is the ddCommand value 0 rendered as text.
-            get { return 0; }
+            get { return (byte)ddCommand.None; }
         }
 
         public string Name
