@@ -104,19 +104,19 @@ namespace TIPSSystem.DynamicData
                 return false;
             List<byte> binData = new List<byte>();
             str = str.Trim();
-            string[] list = str.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
-            int i;
-            foreach (string s in list)
+            string[] tokens = str.Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+            int value;
+            foreach (string s in tokens)
             {
                 try
                 {
-                    i = System.Convert.ToInt32(s, 16);
+                    value = System.Convert.ToInt32(s, 16);
                 }
                 catch (FormatException)
                 {
                     return false;
                 }
-                binData.Add((byte)i);
+                binData.Add((byte)value);
             }
             bytes = binData.ToArray();
 
