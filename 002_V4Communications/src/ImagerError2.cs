@@ -22,7 +22,7 @@ namespace V4Communications
         /// </summary>
         public void Read(TsgBinaryReader reader)
         {
-            this.CommandID = (uint)reader.ReadUInt32();
+            this.CommandID = reader.ReadUInt32();
             this.Text = string.Empty;
 
             // This needs more than 12 bytes, so at least one text byte follows the three skipped

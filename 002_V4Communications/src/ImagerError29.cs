@@ -46,11 +46,11 @@ namespace V4Communications
     /// </summary>
     public void Read(TsgBinaryReader reader)
     {
-      this.PenID = (uint)reader.ReadUInt32();
-      this.PenStatusReg = (uint)reader.ReadUInt32();
-      this.Field2 = (uint)reader.ReadUInt32();
-      this.Field3 = (uint)reader.ReadUInt32();
-      this.Field4 = (uint)reader.ReadUInt32();
+      this.PenID = reader.ReadUInt32();
+      this.PenStatusReg = reader.ReadUInt32();
+      this.Field2 = reader.ReadUInt32();
+      this.Field3 = reader.ReadUInt32();
+      this.Field4 = reader.ReadUInt32();
       // Description is reset before the optional read, so an instance that is read again never
       // keeps the text from an earlier report.
       this.Description = string.Empty;

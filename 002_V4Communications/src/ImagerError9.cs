@@ -17,7 +17,7 @@ namespace V4Communications
     public void Read(TsgBinaryReader reader)
     {
       // This report's payload is one 32-bit command ID and nothing else.
-      this.CommandID = (uint)reader.ReadUInt32();
+      this.CommandID = reader.ReadUInt32();
     }
 
     public void Write(TsgBinaryWriter writer)
