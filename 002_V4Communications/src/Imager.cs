@@ -712,7 +712,7 @@ namespace V4Communications
                             {
                                 // Enqueued from this thread itself, so the keep-alive is sent on a
                                 // later pass, behind anything already queued.
-                                AddMessage(141);
+                                AddMessage((byte)MessageID.QUERY_STATUS_REQUEST);
                             }
                         }
                         else if (handleIndex == 0)
@@ -747,7 +747,7 @@ namespace V4Communications
                                 }
                                 // Commands 48 and 141 are frequent, so they are not logged here.
                                 // The ACK handler applies the same filter.
-                                if (msg.CommandId != 48 && msg.CommandId != 141)
+                                if (msg.CommandId != (int)MessageID.GUI_ACK_MSG && msg.CommandId != (int)MessageID.QUERY_STATUS_REQUEST)
                                 {
                                     Logger.AddLog(LogType.INFO, m_name, "Sending message 0x{0:x} ({1}) to imager", msg.CommandId, V4Messages.V4Messages.GetMessageName((byte)msg.CommandId));
                                 }
@@ -767,7 +767,7 @@ namespace V4Communications
                                             break;
                                     }
 
-                                    if (msg.CommandId != 141)
+                                    if (msg.CommandId != (int)MessageID.QUERY_STATUS_REQUEST)
                                     {
                                         Logger.AddLog(LogType.INFO, m_name, "Waiting for ack - timeout = {0} MsgID = 0x{1:x}", ackTimeout, msg.CommandId);
                                     }
@@ -776,7 +776,7 @@ namespace V4Communications
                                     // one message is in flight at a time.
                                     if (m_receivedAckEvent.WaitOne(ackTimeout, false))
                                     {
-                                        if (msg.CommandId != 141)
+                                        if (msg.CommandId != (int)MessageID.QUERY_STATUS_REQUEST)
                                         {
                                             Logger.AddLog(LogType.INFO, m_name, "ACK received for 0x{0:x}", msg.CommandId);
                                         }
@@ -891,9 +891,9 @@ namespace V4Communications
                         // This needs m_responseInfo and its SentMessage to be set, which is true
                         // only once the queue thread has sent a message on this connection. The
                         // filter uses the command sent, not ackMsg.messageID.
-                        if (m_responseInfo.SentMessage.CommandId != 48)
+                        if (m_responseInfo.SentMessage.CommandId != (int)MessageID.GUI_ACK_MSG)
                         {
-                            if (m_responseInfo.SentMessage.CommandId != 141)
+                            if (m_responseInfo.SentMessage.CommandId != (int)MessageID.QUERY_STATUS_REQUEST)
                             {
                                 Logger.AddLog(LogType.INFO, m_name, "Received ACK for message 0x{0:x} ({1}) from imager", ackMsg.messageID, V4Messages.V4Messages.GetMessageName(ackMsg.messageID));
                             }
@@ -1152,7 +1152,7 @@ namespace V4Communications
         // Messages that the UI should send to the engine.
         public void SendPenConfiguration(SetPenConfiguration penConfig)
         {
-            AddMessage(138, penConfig);
+            AddMessage((byte)MessageID.SET_PEN_CONFIGURATION, penConfig);
         }
 
         public void SendLoadStitchTable(byte penId, uint tableLength, ushort[] table)
@@ -1163,7 +1163,7 @@ namespace V4Communications
             st.tableLength = tableLength;
             st.table = table;
             message.stitchTable = st;
-            AddMessage(56, message);
+            AddMessage((byte)MessageID.LOAD_STITCH_TABLE, message);
         }
 
         /// <summary>
@@ -1177,22 +1177,22 @@ namespace V4Communications
             st.tableLength = tableLength;
             st.table = table;
             message.stitchTable = st;
-            AddMessage(57, message);
+            AddMessage((byte)MessageID.LOAD_STITCH_TABLE_ZERO_OFFSET, message);
         }
 
         public void SendImagerConfigurationTips(ImagerConfigurationTips imagerConfigTips)
         {
-            AddMessage(143, imagerConfigTips);
+            AddMessage((byte)MessageID.IMAGER_CONFIGURATION_TIPS, imagerConfigTips);
         }
 
         public void SendPowerUp()
         {
-            AddMessage(1);
+            AddMessage((byte)MessageID.POWER_UP_REQUEST);
         }
 
         public void SendClearAllImageBuffers()
         {
-            AddMessage(53);
+            AddMessage((byte)MessageID.CLEAR_ALL_IMAGE_BUFFERS);
         }
 
         // Note that this msg doesn't appear to do anything.  Or, at least, setting the
@@ -1201,7 +1201,7 @@ namespace V4Communications
         {
             var stop = new StopPrinting();
             stop.stop_arg = stopMethod;
-            AddMessage(22, stop);
+            AddMessage((byte)MessageID.STOP_PRINTING, stop);
         }
 
         public void SendPausePrinting()
@@ -1229,24 +1229,24 @@ namespace V4Communications
 
         public void SendEnablePrinting()
         {
-            AddMessage(37);
+            AddMessage((byte)MessageID.ENABLE_PRINTING);
         }
 
         public void SendGuiShutdown()
         {
-            AddMessage(49);
+            AddMessage((byte)MessageID.GUI_SHUTDOWN);
         }
 
         public void SendClearPrintingSystem()
         {
-            AddMessage(134);
+            AddMessage((byte)MessageID.CLEAR_PRINTING_SYSTEM);
         }
 
         public void SendSetRtc(uint utcTime)
         {
             var utc = new V4Communications.V4Messages.Utc();
             utc.utcTime = utcTime;
-            AddMessage(98, utc);
+            AddMessage((byte)MessageID.SET_RTC, utc);
         }
 
         public void SendShiftPenOffset(byte penStallId, int penSensorOffsetShift)
@@ -1254,7 +1254,7 @@ namespace V4Communications
             var penOffset = new ShiftPenOffset();
             penOffset.penStallId = penStallId;
             penOffset.penSensorOffsetShift = penSensorOffsetShift;
-            AddMessage(146, penOffset);
+            AddMessage((byte)MessageID.SHIFT_PEN_OFFSET, penOffset);
         }
 
         /// <summary>
@@ -1268,7 +1268,7 @@ namespace V4Communications
             var startPrint = new StartPrint();
             startPrint.fileName = fileName;
             startPrint.jobRecord = null;
-            AddMessage(86, startPrint);
+            AddMessage((byte)MessageID.START_PRINT, startPrint);
         }
 
         public void SendStartPrintWithJobData(byte[] jobData)
@@ -1276,7 +1276,7 @@ namespace V4Communications
             var startPrint = new StartPrint();
             startPrint.fileName = "";
             startPrint.jobRecord = null;
-            AddMessage(86, startPrint, jobData);
+            AddMessage((byte)MessageID.START_PRINT, startPrint, jobData);
         }
 
         public void SendStartPrintWithJobRecord(V4Messages.JobRecord jobRecord)
@@ -1284,12 +1284,12 @@ namespace V4Communications
             var startPrint = new StartPrint();
             startPrint.fileName = null;
             startPrint.jobRecord = jobRecord;
-            AddMessage(86, startPrint);
+            AddMessage((byte)MessageID.START_PRINT, startPrint);
         }
 
         public void SendStorePrintJob(V4Messages.JobRecord jobRecord)
         {
-            AddMessage(114, jobRecord);
+            AddMessage((byte)MessageID.STORE_PRINT_JOB, jobRecord);
         }
 
         /// <summary>
@@ -1297,45 +1297,45 @@ namespace V4Communications
         /// </summary>
         public void SendStorePrintJob(byte[] jobData)
         {
-            AddMessage(114, null, jobData);
+            AddMessage((byte)MessageID.STORE_PRINT_JOB, null, jobData);
         }
 
         public void SendStoreInternalRipFont(V4Messages.FontRecord fontRecord)
         {
-            AddMessage(121, fontRecord);
+            AddMessage((byte)MessageID.STORE_INTERNAL_RIP_FONT, fontRecord);
         }
 
         public void SendStoreInternalRipBitmap(V4Messages.BitmapRecord bitmapRecord)
         {
-            AddMessage(125, bitmapRecord);
+            AddMessage((byte)MessageID.STORE_INTERNAL_RIP_BITMAP, bitmapRecord);
         }
 
         public void SendDeletePrintJob(string fileName)
         {
             var message = new Filename();
             message.fileName = fileName;
-            AddMessage(115, message);
+            AddMessage((byte)MessageID.DELETE_PRINT_JOB, message);
         }
 
         public void SendDeleteInternalRipFont(string fileName)
         {
             var message = new Filename();
             message.fileName = fileName;
-            AddMessage(122, message);
+            AddMessage((byte)MessageID.DELETE_INTERNAL_RIP_FONT, message);
         }
 
         public void SendDeleteInternalRipBitmap(string fileName)
         {
             var message = new Filename();
             message.fileName = fileName;
-            AddMessage(126, message);
+            AddMessage((byte)MessageID.DELETE_INTERNAL_RIP_BITMAP, message);
         }
 
         public void SendSetDefaultPrintJob(string fileName)
         {
             var message = new Filename();
             message.fileName = fileName;
-            AddMessage(118, message);
+            AddMessage((byte)MessageID.SET_DEFAULT_PRINT_JOB, message);
         }
 
         public void SendSaveConfiguration(bool saveConfigData, bool saveRasterBuffers, bool autoRun)
@@ -1345,7 +1345,7 @@ namespace V4Communications
             message.saveRasterBuffers = saveRasterBuffers;
             message.autoRun = autoRun;
             Logger.AddLog(LogType.VERBOSE_LOG_MESSAGE, m_name, "Sending SAVE_CONFIGURATION");
-            AddMessage(64, message);
+            AddMessage((byte)MessageID.SAVE_CONFIGURATION, message);
         }
 
         /// <summary>
@@ -1360,7 +1360,7 @@ namespace V4Communications
             printRecord.ucGeneratePulse_2 = generatePulse2;
             printRecord.uliByteCount = (uint)recordData.Length;
             printRecord.recordBytes = recordData;
-            AddMessage(85, printRecord);
+            AddMessage((byte)MessageID.PRINT_RECORD, printRecord);
         }
 
         public void SendLoggingRequest(ImagerLogLevels ethernetFilter, ImagerLogLevels stdioFilter)
@@ -1368,7 +1368,7 @@ namespace V4Communications
             var info = new LoggingRequest();
             info.ethernetFilter = (uint)ethernetFilter;
             info.standardIoFilter = (uint)stdioFilter;
-            AddMessage(72, info);
+            AddMessage((byte)MessageID.LOGGING_REQUEST, info);
         }
 
         /// <summary>
@@ -1383,12 +1383,12 @@ namespace V4Communications
             reader.Read(data, 14, (int)fileStream.Length);
             reader.Close();
             fileStream.Close();
-            AddMessage(86, null, data);
+            AddMessage((byte)MessageID.START_PRINT, null, data);
         }
 
         public void SendIoStatesRequest()
         {
-            AddMessage(101);
+            AddMessage((byte)MessageID.IO_STATES_REQUEST);
         }
 
         // 0x8d
@@ -1408,7 +1408,7 @@ namespace V4Communications
             message.fpgaAddress = address;
             message.fpgaData = data;
             Logger.AddLog(LogType.INFO, m_name, "Writing to imager:  address=0x{0:x8}, data=0x{1:x8}", message.fpgaAddress, message.fpgaData);
-            AddMessage(16, message);
+            AddMessage((byte)MessageID.WRITE_FPGA_REGISTER, message);
         }
 
         /// <summary>
@@ -1420,17 +1420,17 @@ namespace V4Communications
         {
             var message = new ReadFpgaRegister();
             message.fpgaAddress = address;
-            Message msg = new Message(17, message);
+            Message msg = new Message((byte)MessageID.READ_FPGA_REGISTER, message);
             if (timeout > 0)
             {
-                msg.SetResponseInfo(18, timeout);
+                msg.SetResponseInfo((byte)MessageID.READ_FPGA_REGISTER_RETURN, timeout);
             }
             AddMessage(msg);
         }
 
         public void SendGetPenIds()
         {
-            AddMessage(130);
+            AddMessage((byte)MessageID.GET_PEN_IDS);
         }
 
         /// <summary>
@@ -1443,7 +1443,7 @@ namespace V4Communications
 
         public void SendListPrintJobs()
         {
-            AddMessage(116);
+            AddMessage((byte)MessageID.LIST_PRINT_JOBS);
         }
 
 
@@ -1459,7 +1459,7 @@ namespace V4Communications
 
         public void SendTestPurge()
         {
-            AddMessage(32);
+            AddMessage((byte)MessageID.TEST_PURGE);
         }
 
         public void SendStackLightControl(byte outputSelect, byte requestedState)
@@ -1467,12 +1467,12 @@ namespace V4Communications
             var message = new StackLightControl();
             message.outputSelect = outputSelect;
             message.requestedState = requestedState;
-            AddMessage(147, message);
+            AddMessage((byte)MessageID.STACK_LIGHT_CONTROL, message);
         }
 
         public void SendGenerateStitchingTable(StitchTableParams info)
         {
-            AddMessage(153, info);
+            AddMessage((byte)MessageID.GENERATE_STITCHING_TABLE, info);
         }
 
         /// <summary>
@@ -1488,45 +1488,45 @@ namespace V4Communications
             message.ucGeneratePulse_2 = 0;
             message.uliByteCount = (uint)recordBytes.Length;
             message.recordBytes = recordBytes;
-            AddMessage(133, message);
+            AddMessage((byte)MessageID.INITIALIZE_STATIC_RECORD_DATA, message);
         }
 
         public void SendAlphaCodesTable(byte[] alphaCodeData)
         {
-            AddMessage(152, null, alphaCodeData);
+            AddMessage((byte)MessageID.ALPHA_CODES_TABLE, null, alphaCodeData);
         }
 
         public void SendCommunicationsConfiguration(PortConfiguration portCfg)
         {
             Logger.AddLog(LogType.VERBOSE_LOG_MESSAGE, m_name, "Sending LOAD_COMMUNICATIONS_CONFIG");
-            AddMessage(154, portCfg);
+            AddMessage((byte)MessageID.LOAD_COMMUNICATIONS_CONFIG, portCfg);
         }
 
         public void SendProgramFPGA(byte[] Data)
         {
-            AddMessage(20, null, Data);
+            AddMessage((byte)MessageID.PROGRAM_FPGA, null, Data);
         }
 
         public void SendLoadEmbeddedDatabase(string databaseFile)
         {
             var message = new LoadEmbeddedDatabase();
             message.dataFile = databaseFile;
-            AddMessage(155, message);
+            AddMessage((byte)MessageID.LOAD_EMBEDDED_DATABASE, message);
         }
 
         public void SendRequestEmbeddedDatabase()
         {
-            AddMessage(156);
+            AddMessage((byte)MessageID.REQUEST_EMBEDDED_DATABASE);
         }
 
         public void SendClearEmbeddedDatabase()
         {
-            AddMessage(158);
+            AddMessage((byte)MessageID.CLEAR_EMBEDDED_DATABASE);
         }
 
         public void SendRequestRecordCount()
         {
-            AddMessage(159);
+            AddMessage((byte)MessageID.REQUEST_RECORD_COUNT);
         }
 
         /// <summary>
@@ -1604,7 +1604,7 @@ namespace V4Communications
             outputControl.uliPulseDuration = pulseDuration;
             outputControl.ucPulseMultiplier = pulseMultiplier;
             outputControl.ucOutputAssign = (byte)outputIndex;
-            AddMessage(66, outputControl);
+            AddMessage((byte)MessageID.PULSE_OUTPUT_CONFIG, outputControl);
         }
 
         /// <summary>
@@ -1615,7 +1615,7 @@ namespace V4Communications
             var outputControl = new SetOutputChannel();
             outputControl.outputChannelNum = (byte)(outputNumber - 1);
             outputControl.outputValue = (byte)(value ? 1: 0);
-            AddMessage(33, outputControl);
+            AddMessage((byte)MessageID.SET_OUTPUT_CHANNEL, outputControl);
         }
 
         /// <summary>
@@ -1625,7 +1625,7 @@ namespace V4Communications
         {
             var triggerPulseGeneratorMessage = new TriggerPulseGenerator();
             triggerPulseGeneratorMessage.outputChannelNum = (byte)(outputNumber - 1);
-            AddMessage(103, triggerPulseGeneratorMessage);
+            AddMessage((byte)MessageID.TRIGGER_PULSE_GENERATOR, triggerPulseGeneratorMessage);
         }
 
         public void SendInputControl(int inputIndex, InputChangeNotificationType changeType)
@@ -1633,13 +1633,13 @@ namespace V4Communications
             var inputControl = new InputControl();
             inputControl.inputIndex = (byte)inputIndex;
             inputControl.changeDirection = (byte)changeType; 
-            AddMessage(67, inputControl);
+            AddMessage((byte)MessageID.INPUT_CONTROL, inputControl);
         }
 
         public void SendLoadInkManagementTables(LoadInkManagementTables command)
         {
             Logger.AddLog(LogType.VERBOSE_LOG_MESSAGE, m_name, "Sending LOAD_INK_MANAGEMENT_TABLES");
-            AddMessage(172, command);
+            AddMessage((byte)MessageID.LOAD_INK_MANAGEMENT_TABLES, command);
         }
 
         public void SendReadBulkCommand(uint startAddress, uint readLength, bool incrementAddress)
@@ -1649,7 +1649,7 @@ namespace V4Communications
             message.startAddress = startAddress;
             message.readLength = readLength;
             message.incrementAddress = (byte)(incrementAddress ? 1 : 0);
-            AddMessage(161, message);
+            AddMessage((byte)MessageID.READ_BULK_DATA, message);
         }
 
         public void SendLoadInkDatabase(string databaseContents)
@@ -1660,7 +1660,7 @@ namespace V4Communications
                                 };
 
             Logger.AddLog(LogType.VERBOSE_LOG_MESSAGE, m_name, "Sending LOAD_INK_DATABASE");
-            AddMessage(178, command);
+            AddMessage((byte)MessageID.LOAD_INK_DATABASE, command);
         }
 
         /// <summary>
@@ -1682,7 +1682,7 @@ namespace V4Communications
             message.ImagerPolarity = 0;
             message.FormatData = 0;
             Logger.AddLog(LogType.VERBOSE_LOG_MESSAGE, m_name, "Sending IMAGE_PREVIEW");
-            AddMessage(179, message);
+            AddMessage((byte)MessageID.IMAGE_PREVIEW, message);
         }
 
         /// <summary>
@@ -1697,7 +1697,7 @@ namespace V4Communications
             message.ImagerPolarity = 0;
             message.FormatData = 0;
             Logger.AddLog(LogType.VERBOSE_LOG_MESSAGE, m_name, "Sending IMAGE_PREVIEW");
-            AddMessage(179, message);
+            AddMessage((byte)MessageID.IMAGE_PREVIEW, message);
         }
 
         /// <summary>
@@ -1730,7 +1730,7 @@ namespace V4Communications
         private bool IsSupportedByFirmware(int commandID)
         {
             FW_Version imagerBinVersion = new FW_Version(VersionNumber);
-            if (commandID == 179)
+            if (commandID == (int)MessageID.IMAGE_PREVIEW)
             {
                 // While VersionNumber is still 0 its hardware type is Unknown, so the V4 test
                 // blocks nothing until a POWER_UP_MSG has arrived.
@@ -1753,7 +1753,7 @@ namespace V4Communications
             message.Lcount = (uint)(count & 0xFFFFFFFF);
             message.Ucount = (uint)(count >> 32);
             Logger.AddLog(LogType.VERBOSE_LOG_MESSAGE, m_name, "Sending SET_PEN_INK_LEVEL");
-            AddMessage(177, message);
+            AddMessage((byte)MessageID.SET_PEN_INK_LEVEL, message);
         }
     }
 }
