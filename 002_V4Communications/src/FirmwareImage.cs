@@ -227,7 +227,7 @@ namespace V4Communications
             {
               // data record
               Address = 0;
-              int numAddressByte = (int)(cp[index + 1] - '0') + 1;
+              int numAddressByte = (cp[index + 1] - '0') + 1;
               index += 4;
               // The count covers the address, data and checksum bytes. Taking one off for the
               // checksum and one per address byte leaves the data length. Example: S1 count 0x13 =
@@ -267,7 +267,7 @@ namespace V4Communications
                   ep[epRecordIndex++] = 0;
                 }
 
-                if ((epRecordIndex > (int)index))
+                if (epRecordIndex > index)
                 {
                   m_imageData = null;
                   return false; //not enough space for record
@@ -291,7 +291,7 @@ namespace V4Communications
               if (cp[index + 1] >= '7')	//start address
               {
                 data = 0;
-                int numAddressByte = 0x39 - (int)cp[index + 1] + 2;
+                int numAddressByte = 0x39 - cp[index + 1] + 2;
                 index += 4;
                 while (numAddressByte > 0)
                 {

@@ -185,8 +185,7 @@ namespace V4Communications
             header.receiveSequenceNum = ++m_sequenceNumber;
             header.messageID = (byte)msg.CommandId;
             Logger.AddLog(LogType.Debug, "ImagerPort", "Building long message header. MessageId=0x{0:x}, numBytesToFollow={1}, dataLength={2}", header.messageID, header.numBytesToFollow, dataLength);
-            byte[] array =  CreateArray(header);
-            return array;
+            return CreateArray(header);
         }
 
         /// <summary>

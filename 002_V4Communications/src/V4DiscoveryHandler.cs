@@ -172,7 +172,7 @@ namespace V4Communications
       MemoryStream msOut = new MemoryStream();
       TsgBinaryWriter tsgWriter = new TsgBinaryWriter(msOut, true);
 
-      tsgWriter.Write((uint) ImagerRecord.VERIFY_FROM_PC_TO_NDK);
+      tsgWriter.Write(ImagerRecord.VERIFY_FROM_PC_TO_NDK);
       tsgWriter.Write((byte) 0x49);
       tsgWriter.Write(macAddress.AddressBytes, false);
       tsgWriter.Write(ipAddress.GetAddressBytes(), false);
@@ -184,9 +184,7 @@ namespace V4Communications
       msOut.Close();
       tsgWriter.Close();
 
-      byte[] OutData = msOut.ToArray();
-      
-      m_udpPort.Send(OutData, m_endPoint);
+      m_udpPort.Send(msOut.ToArray(), m_endPoint);
 
       // Returns true once the packet is sent. No reply is awaited, so this does not confirm that
       // the device took the address.
