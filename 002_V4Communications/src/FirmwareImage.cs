@@ -184,7 +184,7 @@ namespace V4Communications
         uint Address, dwBaseAddress = 0, dwCurrentAddress = 0, dwLength;
         int index = 0;
         uint data;
-        uint ncTotalAddress;
+        uint checksum;
 
         // Skip initial SO if any
         if (cp[index] == 'S' && cp[index + 1] == '0')
@@ -330,15 +330,15 @@ namespace V4Communications
         ep[epRecordIndex] = 0x0;
 
         dwLength = dwCurrentAddress - dwBaseAddress;
-        ncTotalAddress = 0;
+        checksum = 0;
         // Each group of four bytes is summed as a big-endian word. The sum wraps modulo 2^32 in
         // the default unchecked context.
         for (int i = 0; i < dwLength; i += 4)
         {
           data = System.BitConverter.ToUInt32(m_imageData, i);
-          ncTotalAddress += (uint)IPAddress.HostToNetworkOrder((int)data);
+          checksum += (uint)IPAddress.HostToNetworkOrder((int)data);
         }
-        m_checksum = ncTotalAddress;
+        m_checksum = checksum;
 
         m_baseAddress = dwBaseAddress;
         m_recordLen = dwLength;

@@ -980,18 +980,18 @@ namespace V4Communications
 
                 case (int)MessageID.INPUT_LEVEL_CHANGED_EVENT:
                     {
-                        var imagerStatusChange = new InputLevelChanged();
-                        ReadObject(data, imagerStatusChange);
+                        var inputLevelChanged = new InputLevelChanged();
+                        ReadObject(data, inputLevelChanged);
 
                         // One event per input whose changed flag is set. The index is the
                         // zero-based array position, and all events share the message's
                         // encoderTicks.
-                        for (int inputNumber = 0; inputNumber < imagerStatusChange.inputStates.Length; inputNumber++)
+                        for (int inputNumber = 0; inputNumber < inputLevelChanged.inputStates.Length; inputNumber++)
                         {
-                            if (imagerStatusChange.inputStates[inputNumber].inputChanged)
+                            if (inputLevelChanged.inputStates[inputNumber].inputChanged)
                             {
-                                bool state = imagerStatusChange.inputStates[inputNumber].inputstate != 0;
-                                EventManager.FireEvent(m_id, new ImagerInputChangedEvent(inputNumber, state, imagerStatusChange.encoderTicks));
+                                bool state = inputLevelChanged.inputStates[inputNumber].inputstate != 0;
+                                EventManager.FireEvent(m_id, new ImagerInputChangedEvent(inputNumber, state, inputLevelChanged.encoderTicks));
                             }
                         }
                         break;

@@ -409,11 +409,11 @@ namespace V4Communications
             }
             else
             {
-                byte[] array = BuildMessageBuffer(msg);
+                byte[] messageBuffer = BuildMessageBuffer(msg);
                 // BuildMessageBuffer left the sequence at 0, so the counter is written into byte 6
                 // of the framed buffer here.
-                array[6] = ++m_sequenceNumber;
-                result = m_port.Send(array);
+                messageBuffer[6] = ++m_sequenceNumber;
+                result = m_port.Send(messageBuffer);
             }
 
             if (!result)
