@@ -987,7 +987,7 @@ namespace TIPSSystem.Hardware
             }
 
             // Error 1001 on this line also blocks the start.
-            if ((goodtoContinue) && (ErrorManager.Current.IsErrorReported(Configuration.Guid, 1001, 0)))
+            if ((goodtoContinue) && (ErrorManager.Current.IsErrorReported(Configuration.Guid, ErrorAndWarningCodes.PEN_STALL_INK_EMPTY_ERROR, 0)))
             {
                 TSGCompact.UI.CE.CustomMessageBox.Show(Resources.CannotStartJob);
                 goodtoContinue = false;
@@ -1177,11 +1177,11 @@ namespace TIPSSystem.Hardware
                     printController.PrintMonitor.ResetBulkEmptyVolumes();
 
                     // clear the bulk ink empty error
-                    EventManager.FireEvent(Guid.Empty, new ErrorEvent((int)ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR, ErrorType.InkError, config.ShortNameWithLine, m_configuration.Guid, true));
+                    EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR, ErrorType.InkError, config.ShortNameWithLine, m_configuration.Guid, true));
                     if (config.EnableBulkInkEmptyAlarm == false)
                     {
                         // clear the bulk ink empty warning
-                        EventManager.FireEvent(Guid.Empty, new ErrorEvent((int)ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning, config.ShortNameWithLine, m_configuration.Guid, true));
+                        EventManager.FireEvent(Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning, config.ShortNameWithLine, m_configuration.Guid, true));
                     }
                 }
             }

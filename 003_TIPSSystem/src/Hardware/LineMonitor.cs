@@ -327,7 +327,7 @@ namespace TIPSSystem.Hardware
 
                             if (!m_line.Configuration.DisableCounterMismatchWarning)
                             {
-                                Tsg.Messaging.EventManager.FireEvent(Guid.Empty, new TIPSSystem.Utilities.ErrorEvent(1006, TIPSSystem.Utilities.ErrorType.Error, m_line.Configuration.ShortName, m_line.Configuration.Guid, false));
+                                Tsg.Messaging.EventManager.FireEvent(Guid.Empty, new TIPSSystem.Utilities.ErrorEvent(Utilities.ErrorAndWarningCodes.COMPLETED_COUNT_MISMATCH_ERROR, TIPSSystem.Utilities.ErrorType.Error, m_line.Configuration.ShortName, m_line.Configuration.Guid, false));
                             }
                         }
 
@@ -390,7 +390,7 @@ namespace TIPSSystem.Hardware
                     // counter restarts. Any in-band reading also resets the counter.
                     if (pc.CurrentStatus.EncoderMismatchCounter > 5)
                     {
-                        Tsg.Messaging.EventManager.FireEvent(Guid.Empty, new TIPSSystem.Utilities.ErrorEvent(1005, TIPSSystem.Utilities.ErrorType.Error, pc.Configuration.ShortNameWithLine, m_line.Configuration.Guid, false));
+                        Tsg.Messaging.EventManager.FireEvent(Guid.Empty, new TIPSSystem.Utilities.ErrorEvent(Utilities.ErrorAndWarningCodes.ENCODER_MISMATCH_ERROR, TIPSSystem.Utilities.ErrorType.Error, pc.Configuration.ShortNameWithLine, m_line.Configuration.Guid, false));
                         pc.CurrentStatus.EncoderMismatchCounter = 0;
                     }
                 }
@@ -437,7 +437,7 @@ namespace TIPSSystem.Hardware
             HandleStackLightsOnError(evnt.ErrorRecord.ErrorType, Hardware.StackLightState.FLASH, Hardware.StackLightState.FLASH);
 
             string CustomMsg = "";
-            if (evnt.ErrorRecord.Code == 1000)
+            if (evnt.ErrorRecord.Code == Utilities.ErrorAndWarningCodes.FIRMWARE_ERROR_CODE)
             {
                 // Firmware codes 5 and 21 of error 1000 abort printing with the pen buffer
                 // message.
@@ -469,7 +469,7 @@ namespace TIPSSystem.Hardware
                 }
             }
 
-            else if (evnt.ErrorRecord.Code == 1009)
+            else if (evnt.ErrorRecord.Code == Utilities.ErrorAndWarningCodes.PAGE_SYNCHRONIZATION_ERROR)
             {
                 if (m_currentStatus.State == ControllerState.Printing || m_currentStatus.State == ControllerState.ReadyToPrint || m_currentStatus.State == ControllerState.Configuring)
                 {
@@ -477,7 +477,7 @@ namespace TIPSSystem.Hardware
                     CustomMsg = string.Format(Properties.Resources.JobAbortMessage, Properties.Resources.ErrorPageSynchronization);
                 }
             }
-            else if (evnt.ErrorRecord.Code == 1010)
+            else if (evnt.ErrorRecord.Code == Utilities.ErrorAndWarningCodes.ENCODER_OVERSPEED_ERROR)
             {
                 if (m_currentStatus.State == ControllerState.Printing || m_currentStatus.State == ControllerState.ReadyToPrint)
                 {
@@ -485,9 +485,9 @@ namespace TIPSSystem.Hardware
                     CustomMsg = string.Format(Properties.Resources.JobAbortMessage, Properties.Resources.ErrorOverSpeed);
                 }
             }
-            else if (evnt.ErrorRecord.Code == 1004
-                || evnt.ErrorRecord.Code == 1020
-                || (evnt.ErrorRecord.Code == 1001 && m_line.Configuration.GlobalPenConfig.InkTracking.MonitorInkOnCartridgeEmpty))
+            else if (evnt.ErrorRecord.Code == Utilities.ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR
+                || evnt.ErrorRecord.Code == Utilities.ErrorAndWarningCodes.CARTRIDGE_ID_MISREAD
+                || (evnt.ErrorRecord.Code == Utilities.ErrorAndWarningCodes.PEN_STALL_INK_EMPTY_ERROR && m_line.Configuration.GlobalPenConfig.InkTracking.MonitorInkOnCartridgeEmpty))
             {
                 if (m_currentStatus.State == ControllerState.Printing || m_currentStatus.State == ControllerState.ReadyToPrint)
                 {
@@ -621,7 +621,7 @@ namespace TIPSSystem.Hardware
                 // Error 1010 is fired with true as the final argument. The raised case in
                 // CheckOverSpeedError passes false.
                 Tsg.Messaging.EventManager.FireEvent(Guid.Empty, 
-                                                     new Utilities.ErrorEvent(1010,
+                                                     new Utilities.ErrorEvent(Utilities.ErrorAndWarningCodes.ENCODER_OVERSPEED_ERROR,
                                                                               Utilities.ErrorType.Error,
                                                                               m_line.Configuration.ShortName,
                                                                               m_line.Configuration.Guid, 
@@ -779,7 +779,7 @@ namespace TIPSSystem.Hardware
 
                     // Out of tolerance
                     Tsg.Messaging.EventManager.FireEvent(Guid.Empty, 
-                        new TIPSSystem.Utilities.ErrorEvent(1009, 
+                        new TIPSSystem.Utilities.ErrorEvent(Utilities.ErrorAndWarningCodes.PAGE_SYNCHRONIZATION_ERROR, 
                                                             TIPSSystem.Utilities.ErrorType.Error, 
                                                             m_line.Configuration.ShortName, 
                                                             m_line.Configuration.Guid, 
@@ -803,7 +803,7 @@ namespace TIPSSystem.Hardware
             {
                 // Error: OverSpeed
                 Tsg.Messaging.EventManager.FireEvent(Guid.Empty,
-                    new TIPSSystem.Utilities.ErrorEvent(1010,
+                    new TIPSSystem.Utilities.ErrorEvent(Utilities.ErrorAndWarningCodes.ENCODER_OVERSPEED_ERROR,
                         TIPSSystem.Utilities.ErrorType.Error, 
                         m_line.Configuration.ShortName, 
                         m_line.Configuration.Guid, 

@@ -514,7 +514,7 @@ namespace TIPSSystem.Hardware
                     // The last argument is true only when the error code is zero.
                     bool newError = (newImagerStatus.ErrorCode == 0) ? true : false;
                     EventManager.FireEvent(System.Guid.Empty,
-                                           new ErrorEvent(1000,
+                                           new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE,
                                                           newImagerStatus.ErrorCode,
                                                           ErrorType.Error,
                                                           m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, newError));
@@ -528,7 +528,7 @@ namespace TIPSSystem.Hardware
                 // This is the same fire-while-set, fire-once-on-clear rule as for errors.
                 bool newWarning = (newImagerStatus.WarningCode == 0) ? true : false;
                 EventManager.FireEvent(System.Guid.Empty,
-                                           new ErrorEvent(2000,
+                                           new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_WARNING_CODE,
                                                           newImagerStatus.WarningCode,
                                                           ErrorType.Warning,
                                                           m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, newWarning));
@@ -620,19 +620,19 @@ namespace TIPSSystem.Hardware
                             Configuration.LineConfig.ShortName,
                             string.Format("Bulk Ink Empty Error. One of the pens used {0} ml of ink", PrintMonitor.MostInkUsed()));
                         EventManager.FireEvent(System.Guid.Empty,
-                                new ErrorEvent(2013, ErrorType.InkWarning,
+                                new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning,
                                 m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
                         EventManager.FireEvent(System.Guid.Empty,
-                                new ErrorEvent(1004, ErrorType.InkError,
+                                new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR, ErrorType.InkError,
                                 m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
                     }
                     else if (raiseBulkAlarm == false)  // clear error
                     {
                         EventManager.FireEvent(System.Guid.Empty,
-                                new ErrorEvent(2013, ErrorType.InkWarning,
+                                new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning,
                                 m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
                         EventManager.FireEvent(System.Guid.Empty,
-                                new ErrorEvent(1004, ErrorType.InkError,
+                                new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR, ErrorType.InkError,
                                 m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
                     }
                 }
@@ -644,7 +644,7 @@ namespace TIPSSystem.Hardware
                             Configuration.LineConfig.ShortName,
                             string.Format("Bulk Ink Empty Warning."));
                         EventManager.FireEvent(System.Guid.Empty, 
-                                new ErrorEvent(2013, ErrorType.InkWarning,
+                                new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning,
                                 m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
                     }
                     // no need to handle clear error; done when for bulk not empty clear     
@@ -702,14 +702,14 @@ namespace TIPSSystem.Hardware
                             if (TipsController.Current.Configuration.DisablePenTestErrors == false || CreateAlarm)
                             {
                                 EventManager.FireEvent(System.Guid.Empty,
-                                    new ErrorEvent(1002, ErrorType.Error,
+                                    new ErrorEvent(ErrorAndWarningCodes.PEN_TEST_ERROR, ErrorType.Error,
                                     deviceName, m_configuration.LineConfig.Guid, CreateAlarm));
                             }
 
                             if (penStatus.TestStatusOK == true)
                             {
                                 EventManager.FireEvent(System.Guid.Empty,
-                                    new ErrorEvent(2002, ErrorType.Warning,
+                                    new ErrorEvent(ErrorAndWarningCodes.PEN_TEST_WARNING, ErrorType.Warning,
                                     deviceName, m_configuration.LineConfig.Guid, true));
                             }
                         }
@@ -717,7 +717,7 @@ namespace TIPSSystem.Hardware
                             penStatus.TestStatusOK == true)
                         {
                             EventManager.FireEvent(System.Guid.Empty,
-                                new ErrorEvent(2002, ErrorType.Warning,
+                                new ErrorEvent(ErrorAndWarningCodes.PEN_TEST_WARNING, ErrorType.Warning,
                                 deviceName, m_configuration.LineConfig.Guid, penStatus.TestStatusOK));
                         }
                     }
@@ -726,7 +726,7 @@ namespace TIPSSystem.Hardware
                             penStatus.DriverNotResponding == true)
                     {
                         EventManager.FireEvent(System.Guid.Empty,
-                            new ErrorEvent(1003, ErrorType.Error,
+                            new ErrorEvent(ErrorAndWarningCodes.PEN_DRIVER_ERROR, ErrorType.Error,
                             deviceName, m_configuration.LineConfig.Guid, (penStatus.DriverNotResponding ? false : true)));
                     }
 
@@ -736,7 +736,7 @@ namespace TIPSSystem.Hardware
                             penStatus.InkLevelLow == true)
                         {
                             EventManager.FireEvent(System.Guid.Empty,
-                                new ErrorEvent(2001, ErrorType.InkWarning,
+                                new ErrorEvent(ErrorAndWarningCodes.PEN_STALL_INK_LOW_WARNING, ErrorType.InkWarning,
                                 deviceName, m_configuration.LineConfig.Guid, (penStatus.InkLevelLow ? false : true)));
                         }
 
@@ -744,7 +744,7 @@ namespace TIPSSystem.Hardware
                             penStatus.InkLevelEmpty == true)
                         {
                             EventManager.FireEvent(System.Guid.Empty,
-                                new ErrorEvent(1001, ErrorType.InkError,
+                                new ErrorEvent(ErrorAndWarningCodes.PEN_STALL_INK_EMPTY_ERROR, ErrorType.InkError,
                                 deviceName, m_configuration.LineConfig.Guid, (penStatus.InkLevelEmpty ? false : true)));
                         }
 
@@ -767,7 +767,7 @@ namespace TIPSSystem.Hardware
                         }
 
                         EventManager.FireEvent(System.Guid.Empty,
-                            new ErrorEvent(1020, ErrorType.Error,
+                            new ErrorEvent(ErrorAndWarningCodes.CARTRIDGE_ID_MISREAD, ErrorType.Error,
                             deviceName, m_configuration.LineConfig.Guid, createError));
                     }
                 }
@@ -826,7 +826,7 @@ namespace TIPSSystem.Hardware
                 EventManager.FireEvent(m_configuration.Guid,
                                        new UpdateStatusEvent());
                 EventManager.FireEvent(m_configuration.Guid,
-                                       new ErrorEvent(2004,
+                                       new ErrorEvent(ErrorAndWarningCodes.JET_ENGINE_DISCONNECT,
                                        ErrorType.Warning,
                                        m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
 
@@ -1422,7 +1422,7 @@ namespace TIPSSystem.Hardware
                                     }
                                     // A true last argument clears the disconnected warning 2004
                                     // raised in OnImagerDisconnected.
-                                    EventManager.FireEvent(m_configuration.Guid, new ErrorEvent(2004, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
+                                    EventManager.FireEvent(m_configuration.Guid, new ErrorEvent(ErrorAndWarningCodes.JET_ENGINE_DISCONNECT, ErrorType.Warning, m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, true));
                                 }
                                 else
                                 {
@@ -1642,8 +1642,8 @@ namespace TIPSSystem.Hardware
             if(!BulkPenExists())
             {
                 this.PrintMonitor.ResetBulkEmptyVolumes();
-                EventManager.FireEvent(System.Guid.Empty, new ErrorEvent(2013, ErrorType.InkWarning, this.Configuration.ShortNameWithLine, this.Configuration.LineConfig.Guid, true));
-                EventManager.FireEvent(System.Guid.Empty, new ErrorEvent(1004, ErrorType.InkError, this.Configuration.ShortNameWithLine, this.Configuration.LineConfig.Guid, true));
+                EventManager.FireEvent(System.Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_WARNING, ErrorType.InkWarning, this.Configuration.ShortNameWithLine, this.Configuration.LineConfig.Guid, true));
+                EventManager.FireEvent(System.Guid.Empty, new ErrorEvent(ErrorAndWarningCodes.BULK_INK_EMPTY_ERROR, ErrorType.InkError, this.Configuration.ShortNameWithLine, this.Configuration.LineConfig.Guid, true));
             }
             EventManager.FireEvent(Configuration.Guid,
                        new UpdateStatusEvent());
@@ -1927,7 +1927,7 @@ namespace TIPSSystem.Hardware
             if (errorEvent.ErrorCode != 24)  // 0x18 -- Error Unit not connected
             {
                 EventManager.FireEvent(System.Guid.Empty,
-                                       new ErrorEvent(1000,
+                                       new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE,
                                                       errorEvent.ErrorCode,
                                                       ErrorType.Error,
                                                       m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
@@ -1940,7 +1940,7 @@ namespace TIPSSystem.Hardware
             if(!IsPermanentlySuppressedWarning(warningEvent.ImagerWarning.warningCode))
             {
                 EventManager.FireEvent(System.Guid.Empty,
-                                       new ErrorEvent(2000,
+                                       new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_WARNING_CODE,
                                                       warningEvent.ImagerWarning.warningCode,
                                                       ErrorType.Warning,
                                                       m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
@@ -2197,7 +2197,7 @@ namespace TIPSSystem.Hardware
                     else
                     {
                         EventManager.FireEvent(System.Guid.Empty,
-                            new ErrorEvent(1000,
+                            new ErrorEvent(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE,
                                            ackEvent.responseCode,
                                            ErrorType.Error,
                                            m_configuration.ShortNameWithLine, m_configuration.LineConfig.Guid, false));
