@@ -41,8 +41,8 @@ namespace TIPSSystem.Hardware
 
         private const ImagerLogLevels COMMAND_LOGGING_64KBYTES = (ImagerLogLevels)0x8001;
         private const ImagerLogLevels COMMAND_LOGGING_64BYTES = (ImagerLogLevels)0x8000;
-        private const ImagerLogLevels LOG_OFF_ALL = (ImagerLogLevels)0;
-        private const int LOAD_INK_DATABASE_MESSAGE_ID = 155;
+        private const ImagerLogLevels LOG_OFF_ALL = ImagerLogLevels.None;
+        private const int LOAD_EMBEDDED_DATABASE_MESSAGE_ID = (int)MessageID.LOAD_EMBEDDED_DATABASE;
 
         #region Members
 
@@ -2184,9 +2184,9 @@ namespace TIPSSystem.Hardware
                 ackEvent.messageID, V4Communications.V4Messages.V4Messages.GetMessageName(ackEvent.messageID), ackEvent.responseCode);
             lock (this)
             {
-                if (ackEvent.messageID == LOAD_INK_DATABASE_MESSAGE_ID)
+                if (ackEvent.messageID == LOAD_EMBEDDED_DATABASE_MESSAGE_ID)
                 {
-                    // Only the ink database message counts. A nonzero response code is raised as
+                    // Only the embedded database message counts. A nonzero response code is raised as
                     // error 1000 with that code.
                     if (ackEvent.responseCode == 00)
                     {
@@ -2556,8 +2556,8 @@ namespace TIPSSystem.Hardware
 
         private void OnPurgeDone(object eventData)
         {
-            PurgeDoneEvent event1 = new PurgeDoneEvent(eventData as PurgeDone, this);
-            EventManager.FireEvent(TipsController.Current.Configuration.Guid, event1);
+            PurgeDoneEvent purgeDoneEvent = new PurgeDoneEvent(eventData as PurgeDone, this);
+            EventManager.FireEvent(TipsController.Current.Configuration.Guid, purgeDoneEvent);
         }
 
         internal void SendClearImageBuffer()
@@ -2606,7 +2606,7 @@ namespace TIPSSystem.Hardware
 
         public bool VerifyValidPenIds(ref List<string> pens)
         {
-            bool flag = true;
+            bool allValid = true;
             int MAX_STATUS_COUNT = 14;
 
             foreach (PenConfig penConfig in Configuration.PenConfigs)
@@ -2618,24 +2618,24 @@ namespace TIPSSystem.Hardware
                     {
                         pens.Add(penConfig.PenLabel);
                         Logger.AddLog(LogType.SystemAlarm, Configuration.ShortNameWithLine, "Pen stall {0} is empty", penConfig.PenLetter);
-                        flag = false;
+                        allValid = false;
                         continue;
                     }
                     else
                     {
                         int i = (int)penConfig.PenLetter - (int)PenLetter.A;
                         // Fewer than 286 good nozzles counts as an unreadable cartridge ID.
-                        if ((long)ImagerStatus.PenStatusList[i].GoodNozzles < 300 - MAX_STATUS_COUNT)
+                        if (ImagerStatus.PenStatusList[i].GoodNozzles < 300 - MAX_STATUS_COUNT)
                         {
                             pens.Add(penConfig.PenLabel);
                             Logger.AddLog(LogType.SystemAlarm, Configuration.ShortNameWithLine, "Unable to read Cartridge ID from pen {0}", penConfig.PenLetter);
-                            flag = false;
+                            allValid = false;
                             continue;
                         }
                     }
                 }
             }
-            return flag;
+            return allValid;
         }
 
         public void OnUpdateFirmwareNotRequired()
@@ -2673,11 +2673,11 @@ namespace TIPSSystem.Hardware
             config.inputSelect = (ushort)m_configuration.LineConfig.BiDirectionalPrintConfig.Input;
 
             uint reverseSensorDelayInPixels;
-            foreach (PenConfig pandle in m_configuration.PenConfigs)
+            foreach (PenConfig pen in m_configuration.PenConfigs)
             {
-                reverseSensorDelayInPixels = (uint)(((pandle.ReverseDistanceFromSensor * m_configuration.Encoder.Dpi * 2) + 0.5) /
-                    (m_configuration.Sensor.ResolutionSelect + 1)) + (uint)pandle.ReverseAlignmentAdjustment;
-                switch (pandle.PenLetter)
+                reverseSensorDelayInPixels = (uint)(((pen.ReverseDistanceFromSensor * m_configuration.Encoder.Dpi * 2) + 0.5) /
+                    (m_configuration.Sensor.ResolutionSelect + 1)) + (uint)pen.ReverseAlignmentAdjustment;
+                switch (pen.PenLetter)
                 {
                     case PenLetter.A:
                         config.Pen_A_SensorDelay = reverseSensorDelayInPixels;
