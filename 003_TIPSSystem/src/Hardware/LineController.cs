@@ -404,8 +404,8 @@ namespace TIPSSystem.Hardware
                         if (m_currentJob.JobProperties.PrintingCodePage > 0)
                         {
                             Encoding jobEncoding = Encoding.GetEncoding((int)m_currentJob.JobProperties.PrintingCodePage);
-                            byte[] bytevarys = jobEncoding.GetBytes(variableValue);
-                            recordBytesList.AddRange(bytevarys);
+                            byte[] variableBytes = jobEncoding.GetBytes(variableValue);
+                            recordBytesList.AddRange(variableBytes);
                         }
                         else
                         {
@@ -431,7 +431,7 @@ namespace TIPSSystem.Hardware
                         // clear the buffers on all the spittoons as a precaution
                         pc.SendClearPrintingSystem();
                     }
-                    pc.SendUserVariableValues((byte[])recordBytesList.ToArray());
+                    pc.SendUserVariableValues(recordBytesList.ToArray());
                 }
             }
         }
@@ -977,8 +977,8 @@ namespace TIPSSystem.Hardware
             foreach (PrintController pc in m_sortedPCList)
             {
                 // increase wait delay, communication is failing on first cathegory
-                int cathegoryReceiveDelay = pc.Configuration.EnableCommandLogging ? 30000 : 10000;
-                if (pc.RetrievePenIds(cathegoryReceiveDelay) == false)
+                int timeout = pc.Configuration.EnableCommandLogging ? 30000 : 10000;
+                if (pc.RetrievePenIds(timeout) == false)
                 {
                     TSGCompact.UI.CE.CustomMessageBox.Show(Resources.PenIdsRetrieveError, "ERROR!");
                     goodtoContinue = false;
