@@ -489,15 +489,15 @@ namespace TIPSSystem.Hardware
 
                 Logger.AddLog(LogType.Info, "TipsController", $"Loading firmware file: {firmwareFile}. Version: {firmwareImage.Version}, Hardware Type: {hwType.ToString()}");
 
-                FirmwareImage pointInDict;
-                if (!m_firmwareImages.TryGetValue(hwType, out pointInDict))
+                FirmwareImage storedImage;
+                if (!m_firmwareImages.TryGetValue(hwType, out storedImage))
                 {
                     m_firmwareImages.Add(hwType, firmwareImage);
                 }
                 else
                 {
                     // if we already have a higher firmware version for the new hardware skip this new firmware file
-                    if (firmwareImage.Version >= pointInDict.Version)
+                    if (firmwareImage.Version >= storedImage.Version)
                     {
                         m_firmwareImages[hwType] = firmwareImage;
                     }
@@ -886,16 +886,16 @@ namespace TIPSSystem.Hardware
                 }
 
                 // DIR config
-                if (((SimpleIpsEvent)eventData).Message.MessageID == (int)SimpleIpsCommand.DirConfig)
+                if (ipsEvent.Message.MessageID == (int)SimpleIpsCommand.DirConfig)
                 {
-                    ProcessIPS_DirConfigCmd(((SimpleIpsEvent)eventData));
+                    ProcessIPS_DirConfigCmd(ipsEvent);
                     return;
                 }
 
                 // LOADRUNXML
-                if (((SimpleIpsEvent)eventData).Message.MessageID == (int)SimpleIpsCommand.LoadRunXMLJob)
+                if (ipsEvent.Message.MessageID == (int)SimpleIpsCommand.LoadRunXMLJob)
                 {
-                    ProcessIPS_LoadRunXMLJobCmd(((SimpleIpsEvent)eventData));
+                    ProcessIPS_LoadRunXMLJobCmd(ipsEvent);
                     return;
                 }
             }
@@ -1020,7 +1020,7 @@ namespace TIPSSystem.Hardware
             DirConfigCmd cmd = ipsEvent.Message as DirConfigCmd;
             IIpsProxy mProxy = ipsEvent.Proxy;
 
-            bool error = true;
+            bool validResolution = true;
 
             // resolution setting only - only 600dpi is tested
             // xscale setting is nothing valid right now.
@@ -1038,10 +1038,10 @@ namespace TIPSSystem.Hardware
             else
             {
                 mProxy.SendMessage(cmd.Source, new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.INVALID_PARAMETER_ERROR, Properties.Resources.ErrorInvalidParameter));
-                error = false;
+                validResolution = false;
             }
 
-            if (error)
+            if (validResolution)
             {
                 // allow the line to change the DIRConfig for the hardware verticalResolution
                 DirConfigChangedEvent resEvent = new DirConfigChangedEvent();
