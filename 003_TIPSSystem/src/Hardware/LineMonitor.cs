@@ -441,7 +441,7 @@ namespace TIPSSystem.Hardware
             {
                 // Firmware codes 5 and 21 of error 1000 abort printing with the pen buffer
                 // message.
-                if (evnt.ErrorRecord.FirmwareErrorCode == 5 || evnt.ErrorRecord.FirmwareErrorCode == 21)
+                if (evnt.ErrorRecord.FirmwareErrorCode == (uint)V4Communications.ImagerErrors.PEN_BUFFER_OUT_OF_SYNC || evnt.ErrorRecord.FirmwareErrorCode == (uint)V4Communications.ImagerErrors.PARTIAL_PEN_UNDERRUN)
                 {
                     if (m_currentStatus.State == ControllerState.Printing || m_currentStatus.State == ControllerState.ReadyToPrint)
                     {
@@ -449,17 +449,17 @@ namespace TIPSSystem.Hardware
                         CustomMsg = string.Format(Properties.Resources.JobAbortMessage, Properties.Resources.ErrorPenBufferOutOfSync);
                     }
                 }
-                else if (evnt.ErrorRecord.FirmwareErrorCode == 10 && m_currentStatus.State == ControllerState.Configuring)
+                else if (evnt.ErrorRecord.FirmwareErrorCode == (uint)V4Communications.ImagerErrors.COMMUNICATIONS_BUFFER_OVERFLOW && m_currentStatus.State == ControllerState.Configuring)
                 {
                     m_line.StopCurrentJob();
                 }
-                else if (evnt.ErrorRecord.FirmwareErrorCode == 9 && m_currentStatus.State == ControllerState.Configuring)
+                else if (evnt.ErrorRecord.FirmwareErrorCode == (uint)V4Communications.ImagerErrors.COMMAND_EXECUTION_ERROR && m_currentStatus.State == ControllerState.Configuring)
                 {
                     // Firmware code 9 while Configuring resets the monitor to Idle directly,
                     // without stopping the job.
                     PrintingStopped();
                 }
-                else if (evnt.ErrorRecord.FirmwareErrorCode == 1)
+                else if (evnt.ErrorRecord.FirmwareErrorCode == (uint)V4Communications.ImagerErrors.PEN_UNDERRUN)
                 {
                     if ((m_currentStatus.State == ControllerState.Printing || m_currentStatus.State == ControllerState.ReadyToPrint)
                         && TipsController.Current.Configuration.StopOnDataUnderrun)
