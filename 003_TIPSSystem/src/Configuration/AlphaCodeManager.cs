@@ -187,16 +187,16 @@ namespace TIPSSystem.Configuration
         /// <returns></returns>
         public List<IAlphaCode> GetDefaultCodes()
         {
-            int num = 'A';
+            int letter = 'A';
 
             var codes = new List<IAlphaCode>();
             for (int hour = 0; hour < 24; hour++)
             {
-                if (num == 'I' || num == 'O') num++; //skip any I's and O's - not valid alpha codes
+                if (letter == 'I' || letter == 'O') letter++; //skip any I's and O's - not valid alpha codes
 
-                codes.Add(new AlphaHour(hour, Convert.ToChar(num).ToString()));
+                codes.Add(new AlphaHour(hour, Convert.ToChar(letter).ToString()));
 
-                num++;
+                letter++;
             }
             return codes;
         }

@@ -247,14 +247,14 @@ namespace TIPSSystem.Configuration
         /// </summary>
         public string GenerateDefaultInkTypes4()
         {
-            int[] array = new int[]
+            int[] cartridgeTypeIds = new int[]
             {
-                1,
-                2,
+                (int)PresetInk.DefaultManaged,
+                (int)PresetInk.DefaultNonManaged,
                 1024
             };
             List<InkType> list = new List<InkType>();
-            foreach (int cartridgeTypeId in array)
+            foreach (int cartridgeTypeId in cartridgeTypeIds)
             {
                 InkType inkType = GetInkType(cartridgeTypeId);
                 if (inkType != null)
@@ -262,7 +262,7 @@ namespace TIPSSystem.Configuration
                     list.Add(inkType);
                 }
             }
-            string @string;
+            string inkTypesXml;
             if (list.Count > 0)
             {
                 using (MemoryStream memoryStream = new MemoryStream())
@@ -270,22 +270,22 @@ namespace TIPSSystem.Configuration
                     Serializer serializer = new Serializer(memoryStream, this._rootTag, true);
                     serializer.Write("REVISION", "0.0.0.Default");
                     serializer.BeginSection("inkTypes");
-                    foreach (InkType current in list)
+                    foreach (InkType inkType in list)
                     {
                         serializer.BeginSection("inkType");
-                        current.SaveAsUserDefined(serializer);
+                        inkType.SaveAsUserDefined(serializer);
                         serializer.EndSection();
                     }
                     serializer.EndSection();
                     serializer.Save();
                     // Encoding.Default is the system ANSI code page, so characters outside it in
                     // descriptions may not come through unchanged.
-                    @string = System.Text.Encoding.Default.GetString(memoryStream.ToArray(), 0, (int)memoryStream.Length);
+                    inkTypesXml = System.Text.Encoding.Default.GetString(memoryStream.ToArray(), 0, (int)memoryStream.Length);
                 }
             }
             else
-                @string = string.Empty;
-            return @string;
+                inkTypesXml = string.Empty;
+            return inkTypesXml;
         }
     }
 }

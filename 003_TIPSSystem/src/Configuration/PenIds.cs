@@ -157,7 +157,7 @@ namespace TIPSSystem.Configuration
             else
             {
                 // Any code without the 0x200000 bit, including an empty pen, returns 2.
-                inkTypeId = 2;
+                inkTypeId = (int)PresetInk.DefaultNonManaged;
             }
 
             return inkTypeId;
