@@ -534,7 +534,7 @@ namespace TIPSSystem.Jobs
         // -------------------------------------------------------------------
         private bool IsMappedToDirectorVariable(Ips.Variables.Variable var)
         {
-            UInt32 num = 0;
+            UInt32 startValue = 0;
 
             // This method also rewrites the variable, so calling it changes the variable even
             // though its name suggests a plain test.
@@ -550,9 +550,9 @@ namespace TIPSSystem.Jobs
                 var.Prompt = "";
                 var.UsedInJob = true;
                 var.Type = VariableType.UInt32;
-                var.DefaultValue = num;
-                var.CompiledDefaultValue = num;
-                var.ValueOnJobStart = num;
+                var.DefaultValue = startValue;
+                var.CompiledDefaultValue = startValue;
+                var.ValueOnJobStart = startValue;
 
                 return true;
             }

@@ -103,9 +103,9 @@ namespace TIPSSystem.LineScriptFiles
                 serializer.EndSection();
             }
 
-            ArrayList array = serializer.ReadCollection("scriptVariables", "scriptVariable", typeof(ScriptVariable));
+            ArrayList scriptVariables = serializer.ReadCollection("scriptVariables", "scriptVariable", typeof(ScriptVariable));
             m_scriptVariables.Clear();
-            foreach (ScriptVariable sv in array)
+            foreach (ScriptVariable sv in scriptVariables)
             {
                 m_scriptVariables.Add(sv.Name, sv);
             }
