@@ -202,7 +202,7 @@ namespace TIPSSystem.Configuration
                             // A missing type falls back to -1, which matches no case below, so cfg
                             // stays null.
                             ProtocolCfg.V4ProtocolEnum type =
-                                (ProtocolCfg.V4ProtocolEnum)serializer.Read("type", unchecked((ProtocolCfg.V4ProtocolEnum)(-1)), typeof(ProtocolCfg.V4ProtocolEnum));
+                                (ProtocolCfg.V4ProtocolEnum)serializer.Read("type", (ProtocolCfg.V4ProtocolEnum)(-1), typeof(ProtocolCfg.V4ProtocolEnum));
 
                             ProtocolCfg cfg=null;
 
