@@ -465,7 +465,7 @@ namespace TIPSSystem.Configuration
             }
             else
             {
-                return penOrder = new PenLetter[] { PenLetter.A, PenLetter.B, PenLetter.C, PenLetter.D };
+                return new PenLetter[] { PenLetter.A, PenLetter.B, PenLetter.C, PenLetter.D };
             }
         }
 
