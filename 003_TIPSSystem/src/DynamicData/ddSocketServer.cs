@@ -100,16 +100,9 @@ namespace TIPSSystem.DynamicData
                     ISocketClient newConnection = ci.Invoke(new object[] { newSocket, _config }) as ISocketClient;
                     newConnection.ReceivedMessage += new EventHandler<EventArgs>(ReceivedMessageFromClient);
 
-                    bool lockTaken = false;
-                    try
+                    lock (m_connections)
                     {
-                        System.Threading.Monitor.Enter(m_connections = m_connections, ref lockTaken);
-
                         m_connections.Add(newConnection, newConnection);
-                    }
-                    finally
-                    {
-                        if (lockTaken) System.Threading.Monitor.Exit(m_connections);
                     }
 
                     Logger.AddLog(LogType.Info,
@@ -144,17 +137,10 @@ namespace TIPSSystem.DynamicData
 
         public List<ISocketClient> GetConnections()
         {
-            bool lockTaken = false;
             List<ISocketClient> cloneOfConnections;
-            try
+            lock (m_connections)
             {
-                System.Threading.Monitor.Enter(m_connections = m_connections, ref lockTaken);
-
                 cloneOfConnections = new List<ISocketClient>(m_connections.Values);
-            }
-            finally
-            {
-                if (lockTaken) System.Threading.Monitor.Exit(m_connections);
             }
 
             return cloneOfConnections;
@@ -164,11 +150,8 @@ namespace TIPSSystem.DynamicData
         {
             ClientDisconnectedEvent cde = eventData as ClientDisconnectedEvent;
 
-            bool lockTaken = false;
-            try
+            lock (m_connections)
             {
-                System.Threading.Monitor.Enter(m_connections = m_connections, ref lockTaken);
-
                 if (m_connections.ContainsKey(cde.Client))
                 {
                     m_connections.Remove(cde.Client);
@@ -181,10 +164,6 @@ namespace TIPSSystem.DynamicData
 
                     cde.Client.Disconnect(null);
                 }
-            }
-            finally
-            {
-                if (lockTaken) System.Threading.Monitor.Exit(m_connections);
             }
         }
         #endregion

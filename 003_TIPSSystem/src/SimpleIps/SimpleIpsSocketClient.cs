@@ -254,10 +254,8 @@ namespace TIPSSystem.SimpleIps
             {
 
                 // Reset the watchdog
-                bool lockTaken = false;
-                try
+                lock (_watchdog.SyncRoot)
                 {
-                    Monitor.Enter(_watchdog.SyncRoot, ref lockTaken);
                     // An expired watchdog means a partial message sat unfinished too long, so the
                     // parser drops it; the timeout reply is sent here only if the writer thread
                     // has not already sent one.
@@ -273,10 +271,6 @@ namespace TIPSSystem.SimpleIps
                         }
                         _watchdog.Reset();
                     }
-                }
-                finally
-                {
-                    if (lockTaken) Monitor.Exit(_watchdog.SyncRoot);
                 }
 
                 // Read from socket
@@ -323,10 +317,8 @@ namespace TIPSSystem.SimpleIps
             while (!killThread)
             {
                 // Check the watchdog
-                bool lockTaken = false;
-                try
+                lock (_watchdog.SyncRoot)
                 {
-                    Monitor.Enter(_watchdog.SyncRoot, ref lockTaken);
                     // The writer wakes at least once per keep-alive timeout, so it can report a
                     // stalled partial message even while the reader is blocked in Receive; Tag1
                     // keeps that to one reply per stall.
@@ -338,10 +330,6 @@ namespace TIPSSystem.SimpleIps
                         // second reply when it next resets the watchdog.
                         _watchdog.Tag1 = true;
                     }
-                }
-                finally
-                {
-                    if (lockTaken) Monitor.Exit(_watchdog.SyncRoot);
                 }
 
 
