@@ -262,9 +262,9 @@ namespace TIPSSystem.SimpleIps
                     if (_watchdog.Expired)
                     {
                         parser.Reset();
-                        // Tag1 is set by the writer thread after it sends its own timeout reply,
-                        // so this check keeps a single stall from producing two timeout replies.
-                        if (!_watchdog.Tag1)
+                        // TimeoutReported is set by the writer thread after it sends its own timeout
+                        // reply, so this check keeps a single stall from producing two timeout replies.
+                        if (!_watchdog.TimeoutReported)
                         {
                             var cmd = new ResultCmd(false, ErrorType.Error, 1016, "Timeout");
                             Send(cmd);
@@ -320,15 +320,15 @@ namespace TIPSSystem.SimpleIps
                 lock (_watchdog.SyncRoot)
                 {
                     // The writer wakes at least once per keep-alive timeout, so it can report a
-                    // stalled partial message even while the reader is blocked in Receive; Tag1
-                    // keeps that to one reply per stall.
-                    if (_watchdog.Expired && !_watchdog.Tag1)
+                    // stalled partial message even while the reader is blocked in Receive;
+                    // TimeoutReported keeps that to one reply per stall.
+                    if (_watchdog.Expired && !_watchdog.TimeoutReported)
                     {
                         var cmd = new ResultCmd(false, ErrorType.Error, 1016, "Timeout");
                         Send(cmd);
                         // Marks the timeout as already reported so the reader does not send a
                         // second reply when it next resets the watchdog.
-                        _watchdog.Tag1 = true;
+                        _watchdog.TimeoutReported = true;
                     }
                 }
 

@@ -21,8 +21,8 @@ namespace TIPSSystem.SimpleIps {
         }
         public void Reset() {
             _startTime = null;
-            // Reset also clears Tag1, so the next timeout will be reported again.
-            Tag1 = false;
+            // Reset also clears TimeoutReported, so the next timeout will be reported again.
+            TimeoutReported = false;
         }
 
         public Boolean Expired {
@@ -32,7 +32,7 @@ namespace TIPSSystem.SimpleIps {
                 return (DateTime.Now.Subtract((DateTime)_startTime).TotalMilliseconds > _timeoutInMsec);
             }
         }
-        public Boolean Tag1 {
+        public Boolean TimeoutReported {
             get;
             set;
         }
