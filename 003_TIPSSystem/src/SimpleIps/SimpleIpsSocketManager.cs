@@ -14,7 +14,7 @@ namespace TIPSSystem.SimpleIps
 
     public class SimpleIpsSocketManager
     {
-        private static SimpleIpsSocketManager m_ftpSocketManager;
+        private static SimpleIpsSocketManager m_simpleIpsSocketManager;
         
         private ISimpleIpsConfig _config;
         private Dictionary<SimpleIpsSocketClient, SimpleIpsSocket> m_connections;
@@ -26,9 +26,9 @@ namespace TIPSSystem.SimpleIps
         /// </summary>
         public static void CreateInstance(ISimpleIpsConfig config)
         {
-            if (m_ftpSocketManager == null)
+            if (m_simpleIpsSocketManager == null)
             {
-                m_ftpSocketManager = new SimpleIpsSocketManager(config);
+                m_simpleIpsSocketManager = new SimpleIpsSocketManager(config);
             }
         }
 
@@ -36,7 +36,7 @@ namespace TIPSSystem.SimpleIps
         {
             get
             {
-                return m_ftpSocketManager;
+                return m_simpleIpsSocketManager;
             }
         }
 
