@@ -478,7 +478,7 @@ namespace TIPSSystem.DynamicData
             EventManager.FireEvent(Guid.Empty, new ddEvent(command, this));
 
             // See if we are looking for this response from the serial device
-            if ((command.MessageID != 0x30)
+            if ((command.MessageID != (byte)ddCommand.KeepAlive)
              && (m_messageResponse.Waiting == true)
              && (command.MessageID == m_messageResponse.ResponseMessageID))
             {

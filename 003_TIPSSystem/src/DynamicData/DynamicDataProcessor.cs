@@ -179,31 +179,31 @@ namespace TIPSSystem.DynamicData
                             {
                                 switch (info.Message.MessageID)
                                 {
-                                    case 18:
+                                    case (byte)ddCommand.Get_System_Status:
                                         ProcessDD_GetSystemStatus(lineIndex, info);
                                         break;
 
-                                    case 16:
+                                    case (byte)ddCommand.Execute_Purge:
                                         ProcessDD_ExecutePurge(lineIndex, info);
                                         break;
 
-                                    case 17:
+                                    case (byte)ddCommand.Clear_Print_System:
                                         ProcessDD_ClearPrintSystem(lineIndex);
                                         break;
 
-                                    case 240:
+                                    case (byte)ddCommand.PrintDynamicData:
                                         ProcessDD_PrintDynamicData(lineIndex, info);
                                         break;
 
-                                    case 20:
+                                    case (byte)ddCommand.StopJob:
                                         ProcessDD_StopJob(lineIndex, info);
                                         break;
 
-                                    case 21:
+                                    case (byte)ddCommand.StartJob:
                                         ProcessDD_StartJob(lineIndex, info);
                                         break;
 
-                                    case 19:
+                                    case (byte)ddCommand.Initialize_Static_Record_Data:
                                         ProcessDD_InitializeStaticRecordData(lineIndex, info);
                                         break;
                                 }

@@ -209,8 +209,8 @@ namespace TIPSSystem.DynamicData
             return result;
         }
         /// <summary>
-        /// Any reply with command id 32 counts as the acknowledgement; the reply itself is
-        /// discarded.
+        /// Any reply with the Command_Acknowledge id counts as the acknowledgement; the reply
+        /// itself is discarded.
         /// </summary>
         public bool SendMessageAndGetAck(IddCommand msg, Int32 timeout)
         {
@@ -220,7 +220,7 @@ namespace TIPSSystem.DynamicData
             }
             bool result = false;
             IddCommand resp = null;
-            if (_client.SendMessageAndGetResponse(msg, 32, timeout, ref resp))
+            if (_client.SendMessageAndGetResponse(msg, (byte)ddCommand.Command_Acknowledge, timeout, ref resp))
             {
                 result = true;
             }

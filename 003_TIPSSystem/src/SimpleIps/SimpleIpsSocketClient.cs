@@ -368,10 +368,9 @@ namespace TIPSSystem.SimpleIps
                         {
                             try
                             {
-                                // Message ID 22 is the acknowledgement itself and is never
-                                // acknowledged back, so waiting for an ack only happens for other
-                                // messages.
-                                if (Send(command) && (command.MessageID != 22))
+                                // An Ack is never acknowledged back, so waiting for an ack only
+                                // happens for other messages.
+                                if (Send(command) && (command.MessageID != (byte)SimpleIpsCommand.Ack))
                                 {
                                     // Only one unacknowledged message is outstanding at a time,
                                     // because the next queued item is not taken until this wait
@@ -585,8 +584,8 @@ namespace TIPSSystem.SimpleIps
         }
         internal void OnReceivedMessage(ISimpleIpsCommand command)
         {
-            // Message ID 22 is an ack; it only wakes the writer thread and gets no ack of its own.
-            if (command.MessageID == 22)
+            // An Ack only wakes the writer thread and gets no ack of its own.
+            if (command.MessageID == (byte)SimpleIpsCommand.Ack)
             {
                 // Signal the ack event
                 m_receivedAckEvent.Set();
@@ -608,9 +607,9 @@ namespace TIPSSystem.SimpleIps
             }
 
 
-            // Message ID 24 is never passed to a waiting SendMessageAndGetResponse caller, even if
+            // A KeepAlive is never passed to a waiting SendMessageAndGetResponse caller, even if
             // its ID was requested.
-            if (command.MessageID != 24)
+            if (command.MessageID != (byte)SimpleIpsCommand.KeepAlive)
             {
                 if (m_messageResponse.Waiting)
                 {
