@@ -210,11 +210,11 @@ namespace TIPSSystem.DynamicData
                             }
                             catch (ddException)
                             {
-                                info.SendMessageBack(lineIndex, false, ErrorType.Error, 1013, string.Empty);
+                                info.SendMessageBack(lineIndex, false, ErrorType.Error, ErrorAndWarningCodes.UNEXPECTED_ERROR, string.Empty);
                             }
                             catch (Exception)
                             {
-                                FireErrorEvent(1013);
+                                FireErrorEvent(ErrorAndWarningCodes.UNEXPECTED_ERROR);
                             }
                         }
                     }
@@ -225,7 +225,7 @@ namespace TIPSSystem.DynamicData
             catch (ThreadAbortException) { }
             catch (Exception)
             {
-                FireErrorEvent(1013);
+                FireErrorEvent(ErrorAndWarningCodes.UNEXPECTED_ERROR);
             }
             finally
             {
@@ -245,7 +245,7 @@ namespace TIPSSystem.DynamicData
                 (lineController.LineMonitor.CurrentStatus.State != ControllerState.Printing)
                )
             {
-                info.SendMessageBack(lineIndex, false, ErrorType.Error, 1019, string.Empty);
+                info.SendMessageBack(lineIndex, false, ErrorType.Error, ErrorAndWarningCodes.INCOMPATIBLE_IMAGER_STATE, string.Empty);
                 return ;
             }
 
@@ -275,7 +275,7 @@ namespace TIPSSystem.DynamicData
                 (!_queues[lineIndex].IsActivated)
                )
             {
-                info.SendMessageBack(lineIndex, false, ErrorType.Error, 1019, string.Empty);
+                info.SendMessageBack(lineIndex, false, ErrorType.Error, ErrorAndWarningCodes.INCOMPATIBLE_IMAGER_STATE, string.Empty);
                 return;
             }
 
@@ -388,13 +388,13 @@ namespace TIPSSystem.DynamicData
                 LineController lineController = TipsController.Current.LineControllers.Find( (lc) => lc.Configuration.Guid == info.LineId );
 
                 IddCommand error = null;
-                if (info.ErrorType == ErrorType.Error && info.ErrorCode == 1000)
+                if (info.ErrorType == ErrorType.Error && info.ErrorCode == ErrorAndWarningCodes.FIRMWARE_ERROR_CODE)
                     error = new ImagerError(info.FirmwareErrorCode);
                 else if (info.ErrorType == ErrorType.Warning)
                 {
-                    if (info.ErrorCode == 2000)
+                    if (info.ErrorCode == ErrorAndWarningCodes.FIRMWARE_WARNING_CODE)
                         error = new ImagerWarning(info.FirmwareErrorCode);
-                    else if (info.ErrorCode == 2006 || info.ErrorCode == 2005)
+                    else if (info.ErrorCode == ErrorAndWarningCodes.CARTRIDGE_MISMATCH_WARNING || info.ErrorCode == ErrorAndWarningCodes.JET_FUEL_CARTRIDGE_WARNING)
                         error = new ImagerWarning((uint)info.ErrorCode);
 
                 }
@@ -448,7 +448,7 @@ namespace TIPSSystem.DynamicData
 
         private static void FireErrorEvent(int errorCode)
         {
-            Logger.AddLog(LogType.Error, "DD", ErrorAndWarningCodes.GetDescription(1000, (uint)errorCode), new object[] { });
+            Logger.AddLog(LogType.Error, "DD", ErrorAndWarningCodes.GetDescription(ErrorAndWarningCodes.FIRMWARE_ERROR_CODE, (uint)errorCode), new object[] { });
 
             if (!TipsController.Current.Configuration.HideDDErrors)
             {

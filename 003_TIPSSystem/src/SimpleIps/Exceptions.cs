@@ -17,8 +17,8 @@ namespace TIPSSystem.SimpleIps
         /// <summary>
         /// 1013 is the default code when none is supplied.
         /// </summary>
-        public CorrupedJobException() { ErrorCode = 1013; }
-        public CorrupedJobException(string message, Exception innerException) : base(message, innerException) { ErrorCode = 1013; }
+        public CorrupedJobException() { ErrorCode = ErrorAndWarningCodes.UNEXPECTED_ERROR; }
+        public CorrupedJobException(string message, Exception innerException) : base(message, innerException) { ErrorCode = ErrorAndWarningCodes.UNEXPECTED_ERROR; }
         /// <summary>
         /// The code must be a valid index into WARNING_MESSAGES or the constructor throws.
         /// </summary>

@@ -87,7 +87,7 @@ namespace TIPSSystem.SimpleIps
                     if ((ctrl.LineMonitor.CurrentStatus.State == ControllerState.NotConnected) || 
                         (ctrl.LineMonitor.CurrentStatus.State == ControllerState.NotAvailable))
                     {
-                        errorCode = 2015;
+                        errorCode = ErrorAndWarningCodes.PRINTER_OFFLINE_WARNING;
                         success = false;
                         break;
                     }
@@ -95,7 +95,7 @@ namespace TIPSSystem.SimpleIps
                     // unreachable.
                     if (ctrl.LineMonitor.CurrentStatus.State != ControllerState.Idle)
                     {
-                        errorCode = 2016;
+                        errorCode = ErrorAndWarningCodes.PRINTER_BUSY_WARNING;
                         success = false;
                         break;
                     }
@@ -171,7 +171,7 @@ namespace TIPSSystem.SimpleIps
             if (missingJob)
             {
                 success = false;
-                errorCode = 2014;
+                errorCode = ErrorAndWarningCodes.MISSING_JOBS_WARNING;
             }
             return success;
         }
@@ -226,13 +226,13 @@ namespace TIPSSystem.SimpleIps
             {
                 success = false;
                 Logger.AddLog(LogType.Error, LogName, "SaveRemoteXmlJobs. OutOfMemoryException: {0}", oEx.Message);
-                errorCode = 1022;
+                errorCode = ErrorAndWarningCodes.OUT_OF_MEMORY_ERROR;
             }
             catch (Exception ex)
             {
                 success = false;
                 Logger.AddLog(LogType.Error, LogName, "SaveRemoteXmlJobs. Exception: {0}", ex.Message);
-                errorCode = 1013;
+                errorCode = ErrorAndWarningCodes.UNEXPECTED_ERROR;
             }
 
             return success;
@@ -311,7 +311,7 @@ namespace TIPSSystem.SimpleIps
                             bool result = currentLineCtrl.LoadJob(xmlJob, false);
                             if (!result)
                             {
-                                errorCode = 2010;
+                                errorCode = ErrorAndWarningCodes.UNABLE_LOAD_JOB;
                                 success = false;
                                 break;
                             }
@@ -326,13 +326,13 @@ namespace TIPSSystem.SimpleIps
             catch (OutOfMemoryException oEx)
             {
                 Logger.AddLog(LogType.Error, LogName, "SaveRemoteXmlJobs. OutOfMemoryException: {0}", oEx.Message);
-                errorCode = 1022;
+                errorCode = ErrorAndWarningCodes.OUT_OF_MEMORY_ERROR;
                 success = false;
             }
             catch (Exception ex)
             {
                 Logger.AddLog(LogType.Error, LogName, "SaveRemoteXmlJobs. Exception: {0}", ex.Message);
-                errorCode = 2010;
+                errorCode = ErrorAndWarningCodes.UNABLE_LOAD_JOB;
                 success = false;
             }
             return success;
@@ -380,7 +380,7 @@ namespace TIPSSystem.SimpleIps
                     // for.
                     if (waitAny < 0)
                     {
-                        errorCode = 2011;
+                        errorCode = ErrorAndWarningCodes.UNABLE_RUN_JOB;
                         success = false;
                         break;
                     }
@@ -395,7 +395,7 @@ namespace TIPSSystem.SimpleIps
             catch (Exception ex)
             {
                 Logger.AddLog(LogType.Error, LogName, "AutoStartRemoteXmlJobs. Exception: {0}", ex.Message);
-                errorCode = 2011;
+                errorCode = ErrorAndWarningCodes.UNABLE_RUN_JOB;
                 success = false;
             }
 
@@ -470,13 +470,13 @@ namespace TIPSSystem.SimpleIps
             catch (OutOfMemoryException oEx)
             {
                 Logger.AddLog(LogType.Error, LogName, "SaveRemoteXmlJobs. OutOfMemoryException: {0}", oEx.Message);
-                errorCode = 1022;
+                errorCode = ErrorAndWarningCodes.OUT_OF_MEMORY_ERROR;
                 success = false;
             }
             catch (Exception ex)
             {
                 Logger.AddLog(LogType.Error, LogName, "SaveRemoteXmlJobs. Exception: {0}", ex.Message);
-                errorCode = 2010;
+                errorCode = ErrorAndWarningCodes.UNABLE_LOAD_JOB;
                 success = false;
             }
             return success;

@@ -266,7 +266,7 @@ namespace TIPSSystem.SimpleIps
                         // reply, so this check keeps a single stall from producing two timeout replies.
                         if (!_watchdog.TimeoutReported)
                         {
-                            var cmd = new ResultCmd(false, ErrorType.Error, 1016, "Timeout");
+                            var cmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.INVALID_XML_ERROR, "Timeout");
                             Send(cmd);
                         }
                         _watchdog.Reset();
@@ -324,7 +324,7 @@ namespace TIPSSystem.SimpleIps
                     // TimeoutReported keeps that to one reply per stall.
                     if (_watchdog.Expired && !_watchdog.TimeoutReported)
                     {
-                        var cmd = new ResultCmd(false, ErrorType.Error, 1016, "Timeout");
+                        var cmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.INVALID_XML_ERROR, "Timeout");
                         Send(cmd);
                         // Marks the timeout as already reported so the reader does not send a
                         // second reply when it next resets the watchdog.
@@ -518,7 +518,7 @@ namespace TIPSSystem.SimpleIps
                             {
                                 var ack = new AckCmd(Guid.Empty, Guid.Empty, msg.GetAckName());
                                 Send(ack);
-                                var cmd = new ResultCmd(false, ErrorType.Error, 1024, "Job cannot be larger than 2 MB");
+                                var cmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.XML_JOB_EXCEEDS_2MB, "Job cannot be larger than 2 MB");
                                 Send(cmd);
                             }
                             else
@@ -537,7 +537,7 @@ namespace TIPSSystem.SimpleIps
                             var ack = new AckCmd(Guid.Empty, Guid.Empty, msg.GetAckName());
                             Send(ack);
                             var desc = String.Format(" LineNumber: {0}, LinePosition: {1}", xml.LineNumber, xml.LinePosition);
-                            var cmd = new ResultCmd(false, ErrorType.Error, 1016, desc);
+                            var cmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.INVALID_XML_ERROR, desc);
                             Send(cmd);
                             // The parser is cleared after a bad message, so any later messages
                             // still pending in the same batch are dropped.
@@ -547,7 +547,7 @@ namespace TIPSSystem.SimpleIps
                         {
                             var ack = new AckCmd(Guid.Empty, Guid.Empty, msg.GetAckName());
                             Send(ack);
-                            var cmd = new ResultCmd(false, ErrorType.Error, 1017, ex.Message);
+                            var cmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.UNKNOWN_COMMAND, ex.Message);
                             Send(cmd);
                             parser.Reset();
                         }
@@ -556,7 +556,7 @@ namespace TIPSSystem.SimpleIps
             }
             catch (Exception ex)
             {
-                var cmd = new ResultCmd(false, ErrorType.Error, 1013, ex.Message);
+                var cmd = new ResultCmd(false, ErrorType.Error, ErrorAndWarningCodes.UNEXPECTED_ERROR, ex.Message);
                 Send(cmd);
                 parser.Reset();
             }
