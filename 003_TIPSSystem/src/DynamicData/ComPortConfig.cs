@@ -28,9 +28,9 @@ namespace TIPSSystem.DynamicData
             serializer.Write("PortName", PortName);
             serializer.Write("BaudRate", BaudRate);
             // Enums are stored by name and read back by type in Load.
-            serializer.Write("Parity", (Parity).ToString());
+            serializer.Write("Parity", Parity.ToString());
             serializer.Write("DataBits", DataBits);
-            serializer.Write("StopBits", (StopBits).ToString());
+            serializer.Write("StopBits", StopBits.ToString());
         }
 
         public void Load(Serializer serializer)

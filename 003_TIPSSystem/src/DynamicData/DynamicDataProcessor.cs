@@ -340,7 +340,7 @@ namespace TIPSSystem.DynamicData
                 info.Proxy.SendMessage(response);
             }
 
-            _readyStatus[lineIndex] = new Nullable<bool>(lineController.LineMonitor.CurrentStatus.State == ControllerState.ReadyToPrint);
+            _readyStatus[lineIndex] = lineController.LineMonitor.CurrentStatus.State == ControllerState.ReadyToPrint;
 
         }
 
@@ -494,7 +494,7 @@ namespace TIPSSystem.DynamicData
                     IddCommand tmp = currentStatus ? new SystemReady() as IddCommand : new SystemNotReady() as IddCommand;
 
                     SendCommand(tmp, lineController.Configuration.LineNumber);
-                    _readyStatus[lineNumber] = new Nullable<bool>(currentStatus); ;
+                    _readyStatus[lineNumber] = currentStatus;
 
                 }
             }

@@ -21,8 +21,8 @@ namespace TIPSSystem.SimpleIps
             uint crc = 0xffffffff; //initialize iterative crc value
             for (int i = 0; i < bytes.Length; ++i)
             {
-                byte index = (byte)(((crc) & 0xff) ^ bytes[i]);
-                crc = (uint)((crc >> 8) ^ table[index]);
+                byte index = (byte)((crc & 0xff) ^ bytes[i]);
+                crc = (crc >> 8) ^ table[index];
             }
             return ~crc; // invert bit values
         }
@@ -54,7 +54,7 @@ namespace TIPSSystem.SimpleIps
                 {
                     if ((temp & 1) == 1)
                     {
-                        temp = (uint)((temp >> 1) ^ poly);
+                        temp = (temp >> 1) ^ poly;
                     }
                     else
                     {

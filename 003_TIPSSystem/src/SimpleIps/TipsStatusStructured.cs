@@ -43,7 +43,7 @@ namespace TIPSSystem.SimpleIps
         public void ReadXml(XmlElement cmdElement)
         {
             Lines.Clear();
-            cmdElement = (XmlElement)cmdElement["Lines"];
+            cmdElement = cmdElement["Lines"];
             XmlNodeList lst = cmdElement.GetElementsByTagName("LineStatus");
             LineStatusStructured l;
             foreach (XmlNode node in lst)
