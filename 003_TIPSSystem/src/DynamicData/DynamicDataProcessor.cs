@@ -147,10 +147,10 @@ namespace TIPSSystem.DynamicData
         {
             if (eventData is ddEvent && (eventData as ddEvent).Message is IToDirector)
             {
-                ddEvent rv = (ddEvent)eventData;
+                ddEvent receivedEvent = (ddEvent)eventData;
                 lock (_syncRoot)
                 {
-                    m_ddQueue.Enqueue(rv);
+                    m_ddQueue.Enqueue(receivedEvent);
                 }
             }
         }
@@ -478,10 +478,10 @@ namespace TIPSSystem.DynamicData
 
             if (lineController != null && lineController.Configuration.Enabled)
             {
-                int lineNumber = lineController.Configuration.LineNumber - 1;
+                int lineIndex = lineController.Configuration.LineNumber - 1;
                 if (lineController.LineMonitor.CurrentStatus.State == ControllerState.Configuring)
                 {
-                    Reset(lineNumber);
+                    Reset(lineIndex);
                 }
 
                 bool currentStatus = (
@@ -489,12 +489,12 @@ namespace TIPSSystem.DynamicData
                     (lineController.LineMonitor.CurrentStatus.State == ControllerState.Printing)
                   );
 
-                if ((_readyStatus[lineNumber] != currentStatus))
+                if ((_readyStatus[lineIndex] != currentStatus))
                 {
-                    IddCommand tmp = currentStatus ? new SystemReady() as IddCommand : new SystemNotReady() as IddCommand;
+                    IddCommand response = currentStatus ? new SystemReady() as IddCommand : new SystemNotReady() as IddCommand;
 
-                    SendCommand(tmp, lineController.Configuration.LineNumber);
-                    _readyStatus[lineNumber] = currentStatus;
+                    SendCommand(response, lineController.Configuration.LineNumber);
+                    _readyStatus[lineIndex] = currentStatus;
 
                 }
             }
