@@ -107,9 +107,9 @@ namespace TIPSSystem.SimpleIps
         private bool IsLineNumberExists(int lineNumber, List<int> lineNumbers)
         {
             bool found = false;
-            foreach (int num in lineNumbers)
+            foreach (int requestedLineNumber in lineNumbers)
             {
-                if (lineNumber == num)
+                if (lineNumber == requestedLineNumber)
                 {
                     found = true;
                     break;

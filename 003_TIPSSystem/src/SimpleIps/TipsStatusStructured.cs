@@ -45,12 +45,12 @@ namespace TIPSSystem.SimpleIps
             Lines.Clear();
             cmdElement = cmdElement["Lines"];
             XmlNodeList lst = cmdElement.GetElementsByTagName("LineStatus");
-            LineStatusStructured l;
+            LineStatusStructured line;
             foreach (XmlNode node in lst)
             {
-                l = new LineStatusStructured();
-                l.ReadXml(node as XmlElement);
-                Lines.Add(l);
+                line = new LineStatusStructured();
+                line.ReadXml(node as XmlElement);
+                Lines.Add(line);
             }
         }
 
