@@ -197,13 +197,13 @@ namespace TIPSSystem.Utilities
             {
                 Serializer deserializer = new Serializer(filePath, "tips.ui.operationsLog", false);
 
-                ArrayList array = deserializer.ReadCollection("operationsRecords", "operationsRecord", typeof(OperationsRecord));
+                ArrayList records = deserializer.ReadCollection("operationsRecords", "operationsRecord", typeof(OperationsRecord));
                 // The list is cleared only after the read succeeds. A bad or unreadable file keeps
                 // the current records and is handed to TryToSaveInvalidFile.
                 lock (m_operationRecords)
                 {
                     m_operationRecords.Clear();
-                    foreach (OperationsRecord record in array)
+                    foreach (OperationsRecord record in records)
                     {
                         m_operationRecords.Add(record);
                     }

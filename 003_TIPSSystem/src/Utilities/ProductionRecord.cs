@@ -112,7 +112,7 @@ namespace TIPSSystem.Utilities
             try
             {
                 Serializer deserializer = new Serializer(filePath, "tips.ui.productionLog", false);
-                ArrayList array = deserializer.ReadCollection("productionRecords", "productionRecord", typeof(ProductionRecord));
+                ArrayList records = deserializer.ReadCollection("productionRecords", "productionRecord", typeof(ProductionRecord));
 
                 // Reset happens only after the file parsed, so a failed load keeps the old records
                 // and total.
@@ -120,7 +120,7 @@ namespace TIPSSystem.Utilities
                 {
                     ProductionRecords.Clear();
                     TotalPages = 0;
-                    foreach (ProductionRecord record in array)
+                    foreach (ProductionRecord record in records)
                     {
                         ProductionRecords.Add(record);
                         TotalPages += record.PagesPrinted;
