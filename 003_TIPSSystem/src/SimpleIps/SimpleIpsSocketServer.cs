@@ -88,15 +88,15 @@ namespace TIPSSystem.SimpleIps
 
             while (m_shutingDown == false)
             {
-                Socket s = null;
+                Socket newSocket = null;
                 try
                 {
-                    s = m_listener.AcceptSocket();
+                    newSocket = m_listener.AcceptSocket();
                     
-                    s.Blocking = true;
+                    newSocket.Blocking = true;
                     LingerOption lo = new LingerOption(false, 0);
-                    s.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, lo);
-                    s.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
+                    newSocket.SetSocketOption(SocketOptionLevel.Socket, SocketOptionName.Linger, lo);
+                    newSocket.SetSocketOption(SocketOptionLevel.Tcp, SocketOptionName.Debug, 1);
 
                     System.Reflection.ConstructorInfo ci = _socketClientType.GetConstructor(new System.Type[] { typeof(Socket), typeof(ISimpleIpsConfig), typeof(bool) });
                     if (ci == null)
@@ -104,7 +104,7 @@ namespace TIPSSystem.SimpleIps
                         throw new System.ApplicationException("ISocketClient object is missing required constructor");
                     }
 
-                    ISocketClient client = (ISocketClient)ci.Invoke(new object[] { s, _config, false });
+                    ISocketClient client = (ISocketClient)ci.Invoke(new object[] { newSocket, _config, false });
                     client.ReceivedMessage += new EventHandler<EventArgs>(ReceivedMessageFromClient);
 
                     lock (m_connections)
@@ -112,20 +112,20 @@ namespace TIPSSystem.SimpleIps
                         m_connections.Add(client, client);
                     }
 
-                    Logger.AddLog(LogType.Error, "SimpleIpsSocketServer", "Connected to client, IP:{0}", s.RemoteEndPoint.ToString());
+                    Logger.AddLog(LogType.Error, "SimpleIpsSocketServer", "Connected to client, IP:{0}", newSocket.RemoteEndPoint.ToString());
                     if (ClientConnected != null)
                     {
                         ClientConnected(this, new ClientConnectedEventArgs() { Client = client });
                     }
-                    client.Startup(s);
+                    client.Startup(newSocket);
                 }
                 catch (Exception ex)
                 {
                     // An accepted connection that cannot be set up is closed, not left open.
-                    if (s != null)
+                    if (newSocket != null)
                     {
                         Logger.AddLog(LogType.Error, "SimpleIpsSocketServer", "Client not served ({0})", ex.Message);
-                        s.Close();
+                        newSocket.Close();
                     }
                 }
             }
