@@ -118,18 +118,18 @@ namespace TIPSSystem.Utilities
         private byte[] BuildMessage(int messageId, object data)
         {
             MemoryStream ms = new MemoryStream();
-            TsgBinaryWriter tbr = new TsgBinaryWriter(ms, false);
+            TsgBinaryWriter writer = new TsgBinaryWriter(ms, false);
 
             // write the common part for all messages
-            tbr.Write(TIPS_MESSAGE_HEADER);
-            tbr.Write(messageId);
+            writer.Write(TIPS_MESSAGE_HEADER);
+            writer.Write(messageId);
 
             // write the extra information if necessary based on the message id
             if (data != null && data is IBinaryReadWrite)
-                ((IBinaryReadWrite)data).Write(tbr);
+                ((IBinaryReadWrite)data).Write(writer);
 
             ms.Close();
-            tbr.Close();
+            writer.Close();
 
             return ms.ToArray();
         }
