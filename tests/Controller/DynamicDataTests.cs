@@ -2,6 +2,7 @@ using System;
 using System.Collections.Concurrent;
 using System.IO;
 using System.Linq;
+using System.Net.Sockets;
 using System.Text;
 using Tests.V4;
 using TIPSSystem.Configuration;
@@ -63,6 +64,24 @@ namespace Tests.Controller
             {
                 client.Connect();
                 Assert.True(client.IsConnected());
+
+                // Clients that send GetSystemStatus as soon as they connect get its ack and answer.
+                for (int i = 0; i < 10; i++)
+                {
+                    using (TcpClient eager = new TcpClient("127.0.0.1", ddConfig.DD_PORT2))
+                    {
+                        NetworkStream stream = eager.GetStream();
+                        stream.ReadTimeout = TIMEOUT;
+                        stream.Write(new byte[] { 0x02, 0x12, 0x03 }, 0, 3);
+                        byte[] answer = new byte[7];
+                        for (int read = 0, n; read < answer.Length; read += n)
+                        {
+                            n = stream.Read(answer, read, answer.Length - read);
+                            Assert.True(n > 0, "Connection closed before the answer");
+                        }
+                        Assert.Equal(new byte[] { 0x02, 0x20, 0x12, 0x03, 0x02, 0x23, 0x03 }, answer);
+                    }
+                }
 
                 // A COM command whose client was closed before the answer: the answer fails (reported,
                 // kept off the error records here), and the next command is still served.

@@ -56,7 +56,7 @@ namespace TIPSSystem.DynamicData
         }
 
         /// <summary>
-        /// An accepted socket, started at once. The server end is the local end, so
+        /// An accepted socket, served once Startup is called. The server end is the local end, so
         /// ServerPortNumber is the listening port (PortAscii + line index).
         /// </summary>
         public ddSocketClient(Socket socket, IddConfig config)
@@ -65,7 +65,7 @@ namespace TIPSSystem.DynamicData
             IPEndPoint local = (IPEndPoint)socket.LocalEndPoint;
             m_serverIpAddress = local.Address.ToString();
             m_serverPort = local.Port;
-            SetSocket(socket);
+            m_socket = socket;
         }
 
         public void Startup(Socket socket)

@@ -110,6 +110,7 @@ namespace TIPSSystem.DynamicData
                         "Connected to client, IP:{0}", new object[] { newSocket.RemoteEndPoint.ToString() });
 
                     EventManager.FireEvent(m_id, new ClientConnectedEvent(newConnection));
+                    newConnection.Startup(newSocket);
                 }
                 catch (Exception ex)
                 {
