@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Sockets;
 using System.Text;
+using System.Threading.Tasks;
 using Tests.V4;
 using TIPSSystem.Configuration;
 using TIPSSystem.DynamicData;
@@ -65,8 +66,9 @@ namespace Tests.Controller
                 client.Connect();
                 Assert.True(client.IsConnected());
 
-                // Clients that send GetSystemStatus as soon as they connect get its ack and answer.
-                for (int i = 0; i < 10; i++)
+                // Clients that send GetSystemStatus as soon as they connect get its ack and answer,
+                // also when many connect at once.
+                Action askEagerly = () =>
                 {
                     using (TcpClient eager = new TcpClient("127.0.0.1", ddConfig.DD_PORT2))
                     {
@@ -81,7 +83,12 @@ namespace Tests.Controller
                         }
                         Assert.Equal(new byte[] { 0x02, 0x20, 0x12, 0x03, 0x02, 0x23, 0x03 }, answer);
                     }
+                };
+                for (int i = 0; i < 10; i++)
+                {
+                    askEagerly();
                 }
+                Parallel.For(0, 500, new ParallelOptions { MaxDegreeOfParallelism = 20 }, i => askEagerly());
 
                 // A COM command whose client was closed before the answer: the answer fails (reported,
                 // kept off the error records here), and the next command is still served.

@@ -389,10 +389,15 @@ namespace TIPSSystem.DynamicData
                 Send(new CommandAcknowledge(command.MessageID));
             }
 
-            EventHandler<EventArgs> handler = ReceivedMessage;
-            if (handler != null)
+            // Under the lock that ddSocketManager wraps this client under: a ddSocket hears the
+            // command only if it was added before, and then the manager passes nothing on.
+            lock (this)
             {
-                handler(this, new ddMessageEventArgs() { Command = command });
+                EventHandler<EventArgs> handler = ReceivedMessage;
+                if (handler != null)
+                {
+                    handler(this, new ddMessageEventArgs() { Command = command });
+                }
             }
 
             // A keep-alive never answers a request.

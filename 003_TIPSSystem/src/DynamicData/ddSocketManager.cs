@@ -67,10 +67,13 @@ namespace TIPSSystem.DynamicData
         }
 
         /// <summary>
-        /// Wraps the client once; returns the new wrapper, or null if it was wrapped already.
+        /// Wraps the client once; returns the new wrapper, or null if it was wrapped already. It
+        /// runs under the client's lock, which the client holds while it passes on a command, so a
+        /// wrapper is added between two commands and hears every later one itself.
         /// </summary>
         private ddSocket AddClient(ddSocketClient client)
         {
+            lock (client)
             lock (m_connections)
             {
                 if (m_connections.ContainsKey(client))
