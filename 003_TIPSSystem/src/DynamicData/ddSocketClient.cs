@@ -29,6 +29,7 @@ namespace TIPSSystem.DynamicData
         private Socket m_socket = null;
         private bool m_connected = false;
         private object m_sendLock = new object();
+        private object m_readerLock = new object();
 
         private int m_ackTimeout = 10000;
         private AutoResetEvent m_receivedAckEvent = new AutoResetEvent(false);
@@ -99,9 +100,13 @@ namespace TIPSSystem.DynamicData
             set
             {
                 m_readerThreadPriority = value;
-                if (m_readerThread != null)
+                // Under the lock the reader ends under: an ended thread's priority cannot be set.
+                lock (m_readerLock)
                 {
-                    m_readerThread.Priority = m_readerThreadPriority;
+                    if (m_readerThread != null)
+                    {
+                        m_readerThread.Priority = m_readerThreadPriority;
+                    }
                 }
             }
         }
@@ -252,6 +257,11 @@ namespace TIPSSystem.DynamicData
                 {
                     Logger.AddLog(LogType.Debug, "ddSocketClient", "Lost socket connection because we read 0 bytes");
                     OnDisconnected();
+                    lock (m_readerLock)
+                    {
+                        if (ReferenceEquals(m_readerThread, Thread.CurrentThread))
+                            m_readerThread = null;
+                    }
                     break;
                 }
 
