@@ -105,6 +105,7 @@ namespace TIPSSystem.DynamicData
 
         /// <summary>
         /// The wrapper is dropped but not disposed: queued ddEvents may still answer through it.
+        /// Its bus subscription goes, or every later disconnect is delivered to each wrapper ever made.
         /// </summary>
         private void OnClientDiconnected(Object eventData)
         {
@@ -114,6 +115,7 @@ namespace TIPSSystem.DynamicData
             {
                 if ((client != null) && m_connections.ContainsKey(client))
                 {
+                    EventManager.Unregister(m_connections[client]);
                     m_connections.Remove(client);
                 }
             }
