@@ -95,7 +95,8 @@ namespace TIPSSystem.SimpleIps
         }
         /// <summary>
         /// Removes the client from the connection table when it reports a disconnect; an unknown
-        /// client is ignored.
+        /// client is ignored. Its wrapper leaves the bus, or every later disconnect is delivered to
+        /// each wrapper ever made.
         /// </summary>
         private void OnClientDiconnected(Object eventData)
         {
@@ -106,6 +107,7 @@ namespace TIPSSystem.SimpleIps
                 var client = ev.Client as SimpleIpsSocketClient;
                 if (m_connections.ContainsKey(client))
                 {
+                    EventManager.Unregister(m_connections[client]);
                     m_connections.Remove(client);
                 }
             }
