@@ -80,6 +80,10 @@ namespace Tests.Controller
                     pen.PowerEnable = true;
                 }
                 pens[3].LockInkCartridgeTypeId = 7;
+                // A reply to a request sent before the change (a reconnection in an earlier test
+                // sends one) can still be on its way and answer a later request with the old IDs.
+                pc.SendGetPenIds();
+                ControllerFixture.WaitFor(() => pc.Configuration.PenIds.IsIncjetCartridge(PenLetter.A), "the new pen IDs");
 
                 Assert.True(line.VerifyPenIds(ref nonJetFuel, ref mismatch, ref lockMismatch));
                 string jetEngine = OemSettings.Current.GetJetEngineShortName(1);
